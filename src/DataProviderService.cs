@@ -109,7 +109,7 @@ public class DataProviderService : IDataService, IService, IDataPersistence
     {
         string path = mapping.storedPath.GetPath();
         List<T> dataArr = new List<T>();
-        if (!File.Exists(path))
+        if (!Directory.Exists(path))
         {//that mean dont have yet!
             TextAsset[] textAssets = Resources.LoadAll<TextAsset>(mapping.defaultPath);
 

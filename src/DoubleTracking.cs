@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class DoubleTracking : ITracking
+{
+    public double value;
+}

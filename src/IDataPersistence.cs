@@ -1,0 +1,4 @@
+public interface IDataPersistence
+{
+    void SaveAll();
+}

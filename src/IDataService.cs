@@ -1,0 +1,5 @@
+public interface IDataService : IService
+{
+    T GetSingleData<T>(string key);
+    void LoadSingleData<T>(DataMapping mapping);
+}

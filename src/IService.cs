@@ -1,0 +1,4 @@
+public interface IService
+{
+    void Init();
+}

@@ -1,0 +1,6 @@
+public class XLeaderboardItem
+{
+    public string leaderboardid;
+    public int rank;
+    public double score;
+}

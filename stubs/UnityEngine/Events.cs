@@ -1,0 +1,53 @@
+// Stand-in for UnityEngine.Events. Listeners added while the host builds a scene or a prefab
+// stand for the Inspector's persistent listeners: they count in GetPersistentEventCount, survive
+// RemoveAllListeners and are copied by Instantiate.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    public abstract class UnityEventBase
+    {
+        readonly List<Delegate> persistent = new List<Delegate>();
+        readonly List<Delegate> runtime = new List<Delegate>();
+
+        public int GetPersistentEventCount() => persistent.Count;
+        public void RemoveAllListeners() => runtime.Clear();
+
+        protected void Add(Delegate listener) => (Loop.IsBuilding ? persistent : runtime).Add(listener);
+        protected Delegate[] Listeners => persistent.Concat(runtime).ToArray();
+
+        internal void CopyPersistent(UnityEventBase from, Func<object, object> map)
+        {
+            persistent.Clear();
+            foreach (var d in from.persistent)
+            {
+                var target = map(d.Target);
+                persistent.Add(target != d.Target && target is Object ? Delegate.CreateDelegate(d.GetType(), target, d.Method) : d);
+            }
+        }
+    }
+
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => Add(call);
+        public void Invoke()
+        {
+            foreach (UnityAction a in Listeners) a();
+        }
+    }
+
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => Add(call);
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> a in Listeners) a(arg0);
+        }
+    }
+}

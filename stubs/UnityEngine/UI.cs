@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.UI.
+namespace UnityEngine.UI
+{
+    internal static class Namespace { }
+}
