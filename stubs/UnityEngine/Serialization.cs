@@ -31,6 +31,13 @@ namespace UnityEngine
 
         static bool IsStandIn(Type t) => t.Assembly == typeof(Object).Assembly;
 
+        /// <summary>A stand-in component's own state, below the object and behaviour bookkeeping.</summary>
+        static IEnumerable<FieldInfo> StandInFields(Type type)
+        {
+            for (var t = type; t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+                foreach (var f in t.GetFields(Fields)) yield return f;
+        }
+
         static bool IsSerializableClass(Type t) =>
             t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(t)
             && !typeof(Delegate).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null && t != typeof(string);
@@ -104,9 +111,10 @@ namespace UnityEngine
 
         static void CopyComponent(Component from, Component to, Dictionary<object, object> map)
         {
-            var fields = IsStandIn(from.GetType())
-                ? AllFields(from.GetType(), typeof(Component)).Where(f => !f.IsInitOnly || typeof(UnityEventBase).IsAssignableFrom(f.FieldType) || ListElement(f.FieldType) != null)
-                : SerializedFields(from.GetType()).Concat(AllFields(typeof(Behaviour), typeof(Component)));
+            var fields = (IsStandIn(from.GetType())
+                ? StandInFields(from.GetType()).Where(f => !f.IsInitOnly || typeof(UnityEventBase).IsAssignableFrom(f.FieldType) || ListElement(f.FieldType) != null)
+                : SerializedFields(from.GetType()))
+                .Concat(from is Behaviour ? AllFields(typeof(Behaviour), typeof(Component)) : new FieldInfo[0]);
             foreach (var f in fields)
             {
                 var value = f.GetValue(from);

@@ -1,5 +1,115 @@
-// Stand-in for UnityEngine.UI.
+// Stand-in for UnityEngine.UI: components as plain state. Clicks, toggles and drags reach them
+// through the EventSystem stand-in (EventSystems.cs).
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
 namespace UnityEngine.UI
 {
-    internal static class Namespace { }
+    public abstract partial class Graphic : UIBehaviour, IRequiresRectTransform
+    {
+        [SerializeField] Color graphicColor = Color.white;
+        [SerializeField] Material graphicMaterial;
+        [SerializeField] bool graphicRaycastTarget = true;
+        public Color color { get => graphicColor; set => graphicColor = value; }
+        public Material material { get => graphicMaterial; set => graphicMaterial = value; }
+        public bool raycastTarget { get => graphicRaycastTarget; set => graphicRaycastTarget = value; }
+        public RectTransform rectTransform => (RectTransform)transform;
+    }
+
+    public abstract class MaskableGraphic : Graphic { }
+
+    public class Image : MaskableGraphic
+    {
+        [SerializeField] Sprite imageSprite;
+        [SerializeField] float imageFillAmount = 1f;
+        public Sprite sprite { get => imageSprite; set => imageSprite = value; }
+        public float fillAmount { get => imageFillAmount; set => imageFillAmount = Mathf.Clamp01(value); }
+
+        /// <summary>Sizes the rect to the sprite's pixel size.</summary>
+        public void SetNativeSize()
+        {
+            if (imageSprite != null) rectTransform.sizeDelta = imageSprite.rect.size;
+        }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        [SerializeField] Texture rawTexture;
+        public Texture texture { get => rawTexture; set => rawTexture = value; }
+    }
+
+    public class Text : MaskableGraphic
+    {
+        [SerializeField] string textValue = "";
+        public string text { get => textValue; set => textValue = value ?? ""; }
+    }
+
+    public partial class Selectable : UIBehaviour, IRequiresRectTransform
+    {
+        [SerializeField] bool selectableInteractable = true;
+        public bool interactable { get => selectableInteractable; set => selectableInteractable = value; }
+        public bool IsInteractable() => selectableInteractable && isActiveAndEnabled;
+        public void Select() => EventSystem.current?.SetSelectedGameObject(gameObject, null);
+    }
+
+    public partial class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+        [SerializeField] ButtonClickedEvent buttonOnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get => buttonOnClick; set => buttonOnClick = value; }
+    }
+
+    public partial class Toggle : Selectable
+    {
+        public class ToggleEvent : UnityEvent<bool> { }
+        [SerializeField] ToggleEvent toggleOnValueChanged = new ToggleEvent();
+        [SerializeField] bool toggleIsOn;
+        public ToggleEvent onValueChanged { get => toggleOnValueChanged; set => toggleOnValueChanged = value; }
+        /// <summary>Setting a new value raises onValueChanged, as in Unity.</summary>
+        public bool isOn
+        {
+            get => toggleIsOn;
+            set
+            {
+                if (toggleIsOn == value) return;
+                toggleIsOn = value;
+                toggleOnValueChanged.Invoke(value);
+            }
+        }
+    }
+
+    public class InputField : Selectable
+    {
+        [SerializeField] string inputText = "";
+        public string text { get => inputText; set => inputText = value ?? ""; }
+    }
+
+    public class ScrollRect : UIBehaviour, IRequiresRectTransform
+    {
+        [SerializeField] RectTransform scrollContent;
+        [SerializeField] RectTransform scrollViewport;
+        [SerializeField] Vector2 scrollNormalizedPosition;
+        public RectTransform content { get => scrollContent; set => scrollContent = value; }
+        public RectTransform viewport { get => scrollViewport; set => scrollViewport = value; }
+        public Vector2 normalizedPosition { get => scrollNormalizedPosition; set => scrollNormalizedPosition = value; }
+    }
+
+    public class Shadow : MonoBehaviour
+    {
+        [SerializeField] Color shadowEffectColor = new Color(0, 0, 0, 0.5f);
+        public Color effectColor { get => shadowEffectColor; set => shadowEffectColor = value; }
+    }
+
+    public class Outline : Shadow { }
+
+    public class CanvasScaler : UIBehaviour { }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        public virtual bool IsActive() => isActiveAndEnabled;
+        internal bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
+    }
 }
