@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using DG.Tweening;
 
 /// <summary>
 /// Credits factory output for time away. After more than 30 seconds it shows a popup offering

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using PW.Manager;
 using DG.Tweening;
 using UnityEngine.EventSystems;
 using Spine.Unity;

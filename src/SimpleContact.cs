@@ -1,4 +1,3 @@
-using Firebase.Extensions;
 using UnityEngine;
 
 public class SimpleContact : MonoBehaviour

@@ -283,7 +283,7 @@ public class TutorialManager : MonoBehaviour {
 
 				// checkBy is expected to set IsUntilCheckPass to true when the condition holds; it
 				// is reset first so a stale true cannot let the step pass.
-				currentStep.checkBy(currentStep.untilValue);
+				currentStep.checkBy.Invoke(currentStep.untilValue);
 
 				if (!IsUntilCheckPass) {
 					IsProcessing = false;
@@ -310,7 +310,7 @@ public class TutorialManager : MonoBehaviour {
 				DOTween.Kill("CheckInterval");
 			}
 
-			if (currentStep != null && currentStep.trackingEvent != TrackingEvent.NONE) {
+			if (currentStep != null && currentStep.trackingEvent != Step.TUTORIALTRACKINGEVENTS.None) {
 				ServiceCenter.Instance.AnalyticTracking(currentStep.trackingEvent);
 			}
 
@@ -358,13 +358,13 @@ public class TutorialManager : MonoBehaviour {
 				masker.SetMaskSize(Vector2.zero);
 				masker.Show();
 
-				nextStep.callback();
+				nextStep.callback.Invoke();
 
 				if (nextStep.timeout > 0) {
 					yield return new WaitForSeconds(nextStep.timeout);
 				}
 
-				if (nextStep.trackingEvent != TrackingEvent.NONE) {
+				if (nextStep.trackingEvent != Step.TUTORIALTRACKINGEVENTS.None) {
 					ServiceCenter.Instance.AnalyticTracking(nextStep.trackingEvent);
 				}
 
@@ -585,7 +585,7 @@ public class TutorialManager : MonoBehaviour {
 					DG.Tweening.Sequence sequence = DOTween.Sequence()
 					.AppendInterval(currentStep.checkInterval)
 					.AppendCallback(() => {
-						currentStep.checkIntervalCallback();
+						currentStep.checkIntervalCallback.Invoke();
 					}).SetLoops(-1);
 
 					sequence.SetId("CheckInterval");
@@ -705,13 +705,13 @@ public class TutorialManager : MonoBehaviour {
 			masker.SetMaskSize(Vector2.zero);
 			masker.Show();
 
-			nextStep.callback();
+			nextStep.callback.Invoke();
 
 			if (nextStep.timeout > 0) {
 				yield return new WaitForSeconds(nextStep.timeout);
 			}
 
-			if (nextStep.trackingEvent != TrackingEvent.NONE) {
+			if (nextStep.trackingEvent != Step.TUTORIALTRACKINGEVENTS.None) {
 				ServiceCenter.Instance.AnalyticTracking(nextStep.trackingEvent);
 			}
 
@@ -910,7 +910,7 @@ public class TutorialManager : MonoBehaviour {
 				DG.Tweening.Sequence sequence = DOTween.Sequence()
 				.AppendInterval(currentStep.checkInterval)
 				.AppendCallback(() => {
-					currentStep.checkIntervalCallback();
+					currentStep.checkIntervalCallback.Invoke();
 				}).SetLoops(-1);
 
 				sequence.SetId("CheckInterval");

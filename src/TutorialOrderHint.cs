@@ -1,4 +1,3 @@
-using Obmenex.Buddy999;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

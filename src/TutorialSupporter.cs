@@ -90,7 +90,7 @@ public class TutorialSupporter : MonoBehaviour
                 // and the Refind* methods match on the step number instead.
                 int step = i;
                 if (steps[i].findTranformCallback != null)
-                    steps[i].findTranformCallback(step);
+                    steps[i].findTranformCallback.Invoke(step);
             }
             else
             {
@@ -160,7 +160,7 @@ public class TutorialSupporter : MonoBehaviour
                 {
                     int step = i;
                     if (steps[i].findCheckpointCallback != null)
-                        steps[i].findCheckpointCallback(step);
+                        steps[i].findCheckpointCallback.Invoke(step);
                 }
             }
         }
