@@ -14,7 +14,8 @@ public class Item : MonoBehaviour,  IPointerClickHandler, IBeginDragHandler, IDr
         INTERACT,
         FLOWER,
         PIECE,
-        TRASH
+        TRASH,
+        FRAME
     }
 
     public enum MoveType

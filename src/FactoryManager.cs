@@ -1,0 +1,48 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds the factory's machines and garden upgrades; one live instance is reachable through
+/// Instance.
+/// </summary>
+public class FactoryManager : MonoBehaviour
+{
+    public static FactoryManager Instance
+    {
+        get { return _instance; }
+    }
+
+    /// <summary>
+    /// All 8 machines in material order, locked ones too.
+    /// </summary>
+    public FactoryMachine[] factoryMachines;
+    /// <summary>
+    /// The 4 garden upgrades; index is upgradeID - 1.
+    /// </summary>
+    public FactoryUpgrade[] factoryUpgrades;
+
+    private bool bSkipDestroy;
+    private static FactoryManager _instance;
+
+    private void Awake()
+    {
+        // A second copy destroys itself and leaves the live instance in place.
+        if (_instance != null && _instance != this)
+        {
+            bSkipDestroy = true;
+            Destroy(gameObject);
+            return;
+        }
+
+        _instance = this;
+    }
+
+    private void OnDestroy()
+    {
+        if (bSkipDestroy)
+        {
+            return;
+        }
+
+        _instance = null;
+    }
+}
