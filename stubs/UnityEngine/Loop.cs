@@ -46,6 +46,7 @@ namespace UnityEngine
             SceneManager.Reset();
             Resources.Reset();
             DG.Tweening.TweenRunner.Clear();
+            UnityEngine.Purchasing.StandInStore.Reset();
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = Path.GetFullPath(persistentDataPath);
             PlayerPrefs.Load();
