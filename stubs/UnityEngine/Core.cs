@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-    public class YieldInstruction { }
+    public class YieldInstruction { internal YieldInstruction() { } }
 
     public sealed class WaitForSeconds : YieldInstruction
     {
@@ -21,7 +21,7 @@ namespace UnityEngine
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    public class AsyncOperation : YieldInstruction { }
+    public class AsyncOperation : YieldInstruction { internal AsyncOperation() { } }
 
     public sealed class Coroutine : YieldInstruction
     {
@@ -92,7 +92,7 @@ namespace UnityEngine
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
     }
 
-    public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+    public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, LinuxPlayer = 13 }
 
     public static class Application
     {

@@ -1,5 +1,7 @@
-// Stand-in for Input and Screen: no input unless the host or a test sets it (Loop.SetMouse, Loop.SetKey).
+// Stand-in for Input and Screen: no input unless the host or a test sets it (Loop.SetMouse, Loop.SetKey,
+// Loop.SetScreen). Each frame, before Update, it sends the OnMouse* messages to the 2D collider under the mouse.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -14,6 +16,7 @@ namespace UnityEngine
     public static class Input
     {
         static bool mouse, mousePrev, mouseNext;
+        static GameObject mouseDownHit;
         static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysPrev = new HashSet<KeyCode>(), keysNext = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; internal set; }
@@ -34,6 +37,43 @@ namespace UnityEngine
             mousePrev = mouse; mouse = mouseNext;
             keysPrev.Clear(); keysPrev.UnionWith(keys);
             keys.Clear(); keys.UnionWith(keysNext);
+            SendMouseEvents();
+        }
+
+        /// <summary>As Unity: OnMouseDown on the collider pressed, OnMouseDrag to it while held, on release
+        /// OnMouseUp to it and OnMouseUpAsButton if the mouse is still over it.</summary>
+        static void SendMouseEvents()
+        {
+            if (GetMouseButtonDown(0))
+            {
+                mouseDownHit = MouseHit();
+                SendMouse(mouseDownHit, "OnMouseDown");
+            }
+            else if (GetMouseButtonUp(0))
+            {
+                var down = mouseDownHit;
+                mouseDownHit = null;
+                bool over = down != null && down == MouseHit();
+                SendMouse(down, "OnMouseUp");
+                if (over) SendMouse(down, "OnMouseUpAsButton");
+            }
+            else if (mouse) SendMouse(mouseDownHit, "OnMouseDrag");
+        }
+
+        /// <summary>The object of the nearest collider under the mouse, seen through the main camera.</summary>
+        static GameObject MouseHit()
+        {
+            var cam = Camera.main;
+            if (cam == null || !cam.pixelRect.Contains(mousePosition)) return null;
+            var hits = new RaycastHit2D[1];
+            return Physics2D.GetRayIntersectionNonAlloc(cam.ScreenPointToRay(mousePosition), hits) > 0 ? hits[0].collider.gameObject : null;
+        }
+
+        static void SendMouse(GameObject go, string message)
+        {
+            if (go == null || !go.activeInHierarchy) return;
+            foreach (var mb in go.components.OfType<MonoBehaviour>().ToArray())
+                if (!mb.destroyed) Loop.Send(mb, message);
         }
 
         internal static void Reset()
@@ -41,6 +81,7 @@ namespace UnityEngine
             mouse = mousePrev = mouseNext = false;
             keys.Clear(); keysPrev.Clear(); keysNext.Clear();
             mousePosition = Vector3.zero;
+            mouseDownHit = null;
         }
     }
 
@@ -48,5 +89,6 @@ namespace UnityEngine
     {
         public static int width { get; internal set; } = 1080;
         public static int height { get; internal set; } = 1920;
+        internal static void Reset() { width = 1080; height = 1920; }
     }
 }

@@ -43,6 +43,7 @@ namespace UnityEngine
             Frame = 0; fixedTime = 0;
             Time.Reset();
             Input.Reset();
+            StandIns.Reset();
             SceneManager.Reset();
             Resources.Reset();
             DG.Tweening.TweenRunner.Clear();
@@ -83,6 +84,24 @@ namespace UnityEngine
             Resume(Phase.EndOfFrame);
             RunDestroys();
         }
+
+        // ---- input, as a player's hand or a device would give it ----
+
+        /// <summary>A tap: on the top-most UI object under the point (pointer down, a frame, click on the first
+        /// IPointerClickHandler up its parents), or, where no UI is hit, a mouse press and release (OnMouse*).</summary>
+        public static void Click(Vector2 screenPoint) => EventSystems.PointerInput.Click(screenPoint);
+
+        /// <summary>A drag from one screen point to another in the given number of frames: on the UI object hit
+        /// at `from` (pointer down, begin drag, drag each step, end drag on the first IDragHandler up its
+        /// parents), or, where no UI is hit, the mouse held down and moved (OnMouse*, Input).</summary>
+        public static void Drag(Vector2 from, Vector2 to, int steps) => EventSystems.PointerInput.Drag(from, to, steps);
+
+        /// <summary>Mouse position and left button, taken at the start of the next frame.</summary>
+        public static void SetMouse(Vector3 position, bool pressed) => Input.Set(position, pressed);
+        /// <summary>A key held or released, taken at the start of the next frame.</summary>
+        public static void SetKey(KeyCode key, bool pressed) => Input.SetKey(key, pressed);
+        /// <summary>The screen's size in pixels.</summary>
+        public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
 
         /// <summary>Focus gained or lost (OnApplicationFocus to every active behaviour).</summary>
         public static void Focus(bool hasFocus) => ForEachBehaviour(mb => mb.awoken, "OnApplicationFocus", hasFocus);

@@ -128,7 +128,7 @@ namespace UnityEngine
         internal bool IsZero => x == 0 && y == 0 && z == 0 && w == 0;
         internal Quaternion Normalized => IsZero ? identity : this;
 
-        public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
+        internal static Quaternion Mul(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
             a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
             a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
@@ -155,7 +155,7 @@ namespace UnityEngine
         }
 
         /// <summary>Unity's order: z, then x, then y.</summary>
-        public static Quaternion Euler(float x, float y, float z) => Axis(y, 0, 1, 0) * Axis(x, 1, 0, 0) * Axis(z, 0, 0, 1);
+        public static Quaternion Euler(float x, float y, float z) => Mul(Mul(Axis(y, 0, 1, 0), Axis(x, 1, 0, 0)), Axis(z, 0, 0, 1));
 
         public Vector3 eulerAngles
         {

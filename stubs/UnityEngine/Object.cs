@@ -132,8 +132,9 @@ namespace UnityEngine
                 return transform;
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                if (GetComponent(req.type) == null) AddComponent(req.type);
+                if (!req.type.IsAbstract && GetComponent(req.type) == null) AddComponent(req.type);
             var c = AddComponentInternal(type);
+            if (c is Collider2D collider) collider.FitToSprite();
             Loop.Created(c);
             return c;
         }
@@ -153,7 +154,7 @@ namespace UnityEngine
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
             Collect(this, list, includeInactive);

@@ -195,7 +195,7 @@ namespace UnityEngine
             protected override List<MemberInfo> GetSerializableMembers(Type type)
             {
                 if (type.Assembly == typeof(Object).Assembly && type.IsValueType) return base.GetSerializableMembers(type);
-                return AllFields(type, typeof(Object)).Where(IsSerialized).Cast<MemberInfo>().Reverse().ToList();
+                return AllFields(type, typeof(Object)).Where(IsSerialized).GroupBy(f => f.DeclaringType).Reverse().SelectMany(g => g).Cast<MemberInfo>().ToList();
             }
 
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)

@@ -61,8 +61,8 @@ namespace UnityEngine
 
         public Quaternion rotation
         {
-            get => parentTransform == null ? localRot : parentTransform.rotation * localRot;
-            set => localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
+            get => parentTransform == null ? localRot : Quaternion.Mul(parentTransform.rotation, localRot);
+            set => localRotation = parentTransform == null ? value : Quaternion.Mul(Quaternion.Inverse(parentTransform.rotation), value);
         }
 
         public Vector3 position

@@ -44,23 +44,42 @@ namespace UnityEngine.UI
         public string text { get => textValue; set => textValue = value ?? ""; }
     }
 
-    public partial class Selectable : UIBehaviour, IRequiresRectTransform
+    public partial class Selectable : UIBehaviour, IRequiresRectTransform, IPointerDownHandler
     {
         [SerializeField] bool selectableInteractable = true;
         public bool interactable { get => selectableInteractable; set => selectableInteractable = value; }
-        public bool IsInteractable() => selectableInteractable && isActiveAndEnabled;
-        public void Select() => EventSystem.current?.SetSelectedGameObject(gameObject, null);
+        public bool IsInteractable() => selectableInteractable;
+        public void Select()
+        {
+            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, null);
+        }
+
+        /// <summary>A press selects it (its pressed look is not drawn).</summary>
+        void IPointerDownHandler.OnPointerDown(PointerEventData eventData)
+        {
+            if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+        }
     }
 
-    public partial class Button : Selectable
+    public partial class Button : Selectable, IPointerClickHandler
     {
+        void IPointerClickHandler.OnPointerClick(PointerEventData eventData)
+        {
+            if (IsActive() && IsInteractable()) buttonOnClick.Invoke();
+        }
+
         public class ButtonClickedEvent : UnityEvent { }
         [SerializeField] ButtonClickedEvent buttonOnClick = new ButtonClickedEvent();
         public ButtonClickedEvent onClick { get => buttonOnClick; set => buttonOnClick = value; }
     }
 
-    public partial class Toggle : Selectable
+    public partial class Toggle : Selectable, IPointerClickHandler
     {
+        void IPointerClickHandler.OnPointerClick(PointerEventData eventData)
+        {
+            if (IsActive() && IsInteractable()) isOn = !isOn;
+        }
+
         public class ToggleEvent : UnityEvent<bool> { }
         [SerializeField] ToggleEvent toggleOnValueChanged = new ToggleEvent();
         [SerializeField] bool toggleIsOn;
@@ -94,7 +113,7 @@ namespace UnityEngine.UI
         public Vector2 normalizedPosition { get => scrollNormalizedPosition; set => scrollNormalizedPosition = value; }
     }
 
-    public class Shadow : MonoBehaviour
+    public class Shadow : UIBehaviour
     {
         [SerializeField] Color shadowEffectColor = new Color(0, 0, 0, 0.5f);
         public Color effectColor { get => shadowEffectColor; set => shadowEffectColor = value; }
@@ -103,13 +122,4 @@ namespace UnityEngine.UI
     public class Outline : Shadow { }
 
     public class CanvasScaler : UIBehaviour { }
-}
-
-namespace UnityEngine.EventSystems
-{
-    public abstract class UIBehaviour : MonoBehaviour
-    {
-        public virtual bool IsActive() => isActiveAndEnabled;
-        internal bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
-    }
 }
