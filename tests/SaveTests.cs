@@ -51,7 +51,7 @@ public class SaveTests : GameTest
         var backup = JsonConvert.DeserializeObject<PlayerData>(JsonConvert.SerializeObject(PD));
         backup.gold.value = 999;
         backup.onscreenTimer = PD.onscreenTimer + 100;
-        backup.factoryOrderDatas.Add(new FactoryOrderData { id = 1005, coin = 40 });
+        backup.factoryOrderDatas.Add(new FactoryOrderData { id = 1005, customerId = 1, coin = 40 });
         Loop.Quit();
         PlayerPrefs.SetString("SAVE_PLANB", JsonConvert.SerializeObject(backup));
         PlayerPrefs.SetString("OnscreenTimer", backup.onscreenTimer.ToString());
