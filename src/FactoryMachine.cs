@@ -1020,10 +1020,10 @@ public class FactoryMachine : MonoBehaviour
         }
         ///factory upgrade 3
         float factoryMachineFactor = 1;
-        // Only the first factoryUpgrade3Level minus 1 entries count. The last entry matching this
+        // Only the first factoryUpgrade3Level entries count. The last entry matching this
         // materialID wins, so factors further down the list override earlier ones for the same
         // machine.
-        for (int i = 0; i < ServiceCenter.Instance.playerData.factoryUpgrade3Level.value - 1; i++)
+        for (int i = 0; i < ServiceCenter.Instance.playerData.factoryUpgrade3Level.value; i++)
         {
             if (i < FactorySceneUI.Instance.upgradeFactoryToMachine.factoryMachineFactors.Count)
             {
@@ -1072,7 +1072,7 @@ public class FactoryMachine : MonoBehaviour
         }
         ///factory upgrade 3
         float factoryMachineFactor = 1;
-        for (int i = 0; i < ServiceCenter.Instance.playerData.factoryUpgrade3Level.value - 1; i++)
+        for (int i = 0; i < ServiceCenter.Instance.playerData.factoryUpgrade3Level.value; i++)
         {
             if (i < FactorySceneUI.Instance.upgradeFactoryToMachine.factoryMachineFactors.Count)
             {
