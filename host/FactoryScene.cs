@@ -276,7 +276,6 @@ public static partial class FactoryScene
         {
             var image = Image("Image", offline.materialTexts[i].transform, 0, 60);
             image.raycastTarget = false;   // copies of it fly to the storage
-            image.sprite = Asset<Sprite>("Materials/Material" + (i + 1));
             offline.materialImages[i] = image.gameObject.AddComponent<NativeSizeScale>().gameObject;
         }
         offline.claimButton = Button("Claim", popup, -250, -300);
@@ -302,7 +301,7 @@ public static partial class FactoryScene
         var popup = Hidden(UI("MaterialUnlockPanel", canvas, 540, 960));
         var panel = UI("Panel", popup);
         ui.materialUnlockPanel = popup.gameObject;
-        for (int i = 1; i <= 8; i++) Image("Material" + i, panel, 0, 150).sprite = Asset<Sprite>("Materials/Material" + i);
+        for (int i = 1; i <= 8; i++) Image("Material" + i, panel, 0, 150);
         Text("Text", panel, 0, -100);
     }
 
