@@ -135,7 +135,8 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public void Play() { }
         public void Stop() { }
-        public void PlayOneShot(AudioClip clip) { }
+        /// <summary>Plays nothing: the clip's name is only logged.</summary>
+        public void PlayOneShot(AudioClip clip) => Debug.Log("AudioSource.PlayOneShot: " + (clip != null ? clip.name : "null"));
     }
 
     public sealed class Animator : Behaviour { }
