@@ -729,6 +729,7 @@ public class ShopPopup : MonoBehaviour
     /// </summary>
     public void ConfirmStarter()
     {
+        ServiceCenter.Instance.playerData.hasStarter = true;
         ServiceCenter.Instance.playerData.gem.value += packStarterValue;
         trackingService.UpdateObject(ServiceCenter.Instance.playerData.gem);
         
@@ -875,6 +876,7 @@ public class ShopPopup : MonoBehaviour
     {
         DateTime currentTime = DateTime.Now;
         
+        ServiceCenter.Instance.playerData.hasSpecial = true;
         ServiceCenter.Instance.playerData.gem.value += packSpecialValue;
         trackingService.UpdateObject(ServiceCenter.Instance.playerData.gem);
         
