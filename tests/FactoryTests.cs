@@ -15,16 +15,6 @@ public class FactoryTests : GameTest
     /// <summary>A tap on the object's screen position.</summary>
     static void Tap(Component c) => Loop.Click(c.transform.position);
 
-    /// <summary>Starts on a save past the tutorial (orders on), changed as given.</summary>
-    void StartWith(Action<PlayerData> change)
-    {
-        Start();
-        PD.tutorialStep = 1;
-        PD.canGenerateOrder = true;
-        change(PD);
-        Restart();
-    }
-
     /// <summary>Opens the garden upgrades as the garden button does.</summary>
     static UpgradeFactoryPopup OpenGarden()
     {

@@ -37,6 +37,16 @@ public abstract class GameTest : IDisposable
         Start();
     }
 
+    /// <summary>Starts on a save past the tutorial (orders on), changed as given.</summary>
+    protected void StartWith(Action<PlayerData> change)
+    {
+        Start();
+        PD.tutorialStep = 1;
+        PD.canGenerateOrder = true;
+        change(PD);
+        Restart();
+    }
+
     /// <summary>What Debug.Log printed while the action ran.</summary>
     protected static string Logged(Action action)
     {
