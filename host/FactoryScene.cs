@@ -72,7 +72,7 @@ public static partial class FactoryScene
         for (int i = 1; i <= 3; i++) sound.listRoomAudio.Add(Asset<AudioClip>("Music/Room" + i));
     }
 
-    /// <summary>PopupManager's canvas: the loading cover, the tutorial backgrounds and the TutorialManager.</summary>
+    /// <summary>PopupManager's canvas: the loading cover, the tutorial backgrounds, the TutorialManager and the tutorial's dialogs.</summary>
     static void PopupCanvas(TemplateList templateList)
     {
         var canvas = Canvas("PopupCanvas", 10).transform;
@@ -86,10 +86,13 @@ public static partial class FactoryScene
         popups.tutorialBackground2 = TutorialBackground("TutorialBackground2", canvas);
         popups.tutorialBackground3 = TutorialBackground("TutorialBackground3", canvas);
         // tutorialMaxStep stays 0: no steps are written, so a save past step 0 runs as after the tutorial.
-        var tutorial = UI<TutorialManager>("TutorialManager", canvas);
+        // The mask is stretched over the screen: TutorialMasker measures from the screen's centre.
+        var tutorial = UI<TutorialManager>("TutorialManager", canvas, 540, 960);
+        ((RectTransform)tutorial.transform).sizeDelta = new Vector2(1080, 1920);
         tutorial.gameObject.AddComponent<TutorialMasker>().GetComponent<Image>().material = Asset<Material>("TutorialMask");
         UI("Hand", tutorial.transform);
         UI("Arrow", tutorial.transform);
+        TutorialDialogs(canvas);
     }
 
     static GameObject TutorialBackground(string name, Transform parent)

@@ -47,6 +47,9 @@ namespace Spine
         internal bool Loop { get; }
         internal float Time;
         internal bool Ended;
+
+        /// <summary>The animation's name, as spine-csharp gives it.</summary>
+        public override string ToString() => Animation;
     }
 
     public class AnimationState
@@ -77,6 +80,9 @@ namespace Spine
             QueueEnd(old);
             Drain();
         }
+
+        /// <summary>The current animation of each track, as spine-csharp lists them ("&lt;none&gt;" when no track plays).</summary>
+        public override string ToString() => tracks.Count == 0 ? "<none>" : string.Join(", ", tracks.Values);
 
         /// <summary>Poses nothing; answers whether any track has an animation to apply.</summary>
         public bool Apply(Skeleton skeleton)

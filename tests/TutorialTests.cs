@@ -1,0 +1,299 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>F. Tutorial: steps, checkpoints, skips, the mask's input filter, runtime binding, hint hands.</summary>
+public class TutorialTests : GameTest
+{
+    static TutorialManager Tutorial => TutorialManager.Instance;
+    static TutorialMasker Mask => Tutorial.GetComponent<TutorialMasker>();
+    static Transform Machine(int id) => Object.FindObjectOfType<FactoryManager>().factoryMachines[id - 1].transform;
+    static Transform Result(int id) => Machine(id).Find("Result");
+    /// <summary>A child of PopupManager's canvas; the newest canvas while a scene is built again (the kept one goes on).</summary>
+    static Transform Dialog(string name) => Object.FindObjectsOfType<PopupManager>().Last().transform.Find(name);
+
+    /// <summary>A tap on the object's screen position.</summary>
+    static void Tap(Component c) => Loop.Click(c.transform.position);
+
+    /// <summary>A step as the Inspector makes one (strings, arrays and events empty), resuming at itself.</summary>
+    static Step NewStep(int number, Transform follow = null, Action<Step> set = null)
+    {
+        var step = new Step
+        {
+            step = number, restartStep = number, transformToFollow = follow,
+            transformsToCheck = new Transform[0], namesToCheck = new string[0], nameToFind = "", nameDragFrom = "",
+            nameDragTo = "", nameToAllowMove = "", description = "", methodNameIf = "",
+            callback = new UnityEvent(), checkIntervalCallback = new UnityEvent(), checkBy = new UntilCheckEvent(),
+            findTranformCallback = new FindTransformEvent(), findCheckpointCallback = new FindTransformEvent(),
+        };
+        set?.Invoke(step);
+        return step;
+    }
+
+    static Step Action(int number, UnityAction callback) => NewStep(number, set: s => { s.isAction = true; s.callback.AddListener(callback); });
+
+    static Step Check(int number, Step.CheckType type, params Transform[] targets) =>
+        NewStep(number, set: s => { s.isMultiCheck = true; s.checkType = type; s.transformsToCheck = targets; });
+
+    /// <summary>
+    /// Runs FactoryScene with these steps as its scene data (made again each time it is built), from a
+    /// save at the given step.
+    /// </summary>
+    void StartAt(int saved, Func<Step[]> steps, Action<PlayerData> save = null)
+    {
+        Loop.SceneBuilders["FactoryScene"] = () =>
+        {
+            FactoryScene.Build();
+            var list = steps();
+            Object.FindObjectOfType<TutorialSupporter>().steps = list;
+            foreach (var manager in Object.FindObjectsOfType<TutorialManager>()) manager.tutorialMaxStep = list.Max(s => s.step);
+        };
+        Start();
+        PD.tutorialStep = saved;
+        save?.Invoke(PD);
+        Restart();
+    }
+
+    [Fact]
+    public void ASavedStepStartsAndATapOnItsTargetRunsTheActionStepAfterItAndSaves()
+    {
+        StartAt(1, () => new[]
+        {
+            NewStep(1, Machine(1)),
+            Action(2, () => PopupManager.Instance.ShowTutorialBackground()),
+            NewStep(3, Result(1)),
+        });
+        Loop.Run(0.1f);
+        Assert.True(Mask.IsShowing());
+        Assert.Same(Machine(1), Mask.transformToFollow);
+
+        Tap(Machine(1));
+        Assert.True(PopupManager.Instance.tutorialBackground.activeSelf);
+        Assert.Equal(3, PD.tutorialStep);
+        Assert.Same(Result(1), Mask.transformToFollow);
+
+        Restart();
+        Loop.Run(0.1f);
+        Assert.Equal(3, Tutorial.tutorialStep);
+        Assert.Same(Result(1), Mask.transformToFollow);
+    }
+
+    [Fact]
+    public void ACheckpointStepPassesOnceAllOrAnyOfItsTargetsAreTapped()
+    {
+        StartAt(1, () => new[]
+        {
+            Action(1, () => { TutorialSupporter.Instance.ShowTutorialCustomerSayGood(); TutorialSupporter.Instance.ShowTutorialMaxSayNewOrder(); }),
+            Check(2, Step.CheckType.ALL, Dialog("TutorialCustomerSayGood"), Dialog("TutorialMaxSayNewOrder")),
+            Check(3, Step.CheckType.ANY, Dialog("TutorialCustomerSayGood"), Dialog("TutorialMaxSayNewOrder")),
+            NewStep(4, Machine(1)),
+        });
+        Loop.Run(0.1f);
+        Tap(Dialog("TutorialCustomerSayGood"));
+        Tap(Dialog("TutorialCustomerSayGood"));
+        Assert.Equal(2, Tutorial.tutorialStep);
+        Tap(Dialog("TutorialMaxSayNewOrder"));
+        Assert.Equal(3, Tutorial.tutorialStep);
+        Tap(Dialog("TutorialMaxSayNewOrder"));
+        Assert.Equal(4, PD.tutorialStep);
+    }
+
+    [Fact]
+    public void SkipPassesTheStoryAndAStepSkipsItselfOnceItsConditionHolds()
+    {
+        StartAt(1, () => new[]
+        {
+            Action(1, () => TutorialSupporter.Instance.ShowStory()),
+            NewStep(2, set: s => s.isNoMask = true),
+            Action(3, () => { TutorialSupporter.Instance.CloseStory(); TutorialSupporter.Instance.ShowTutorialMaxSayBooster(); }),
+            NewStep(4, Dialog("TutorialMaxSayBooster"), s => { s.isCanSkip = true; s.methodNameIf = "IsTaskInactive"; s.gotoStep = 6; }),
+            NewStep(5, Machine(1)),
+            NewStep(6, Result(1)),
+        });
+        Loop.Run(0.1f);
+        var story = FactorySceneUI.Instance.storyGameobject;
+        Assert.True(story.activeSelf);
+        Tap(story.transform.Find("Skip"));
+        Assert.False(story.activeSelf);
+        Assert.Equal(4, PD.tutorialStep);
+
+        Loop.Run(1f);
+        Assert.Equal(4, PD.tutorialStep);
+        Dialog("TutorialMaxSayBooster").gameObject.SetActive(false);
+        Loop.Run(0.6f);
+        Assert.Equal(6, PD.tutorialStep);
+    }
+
+    [Fact]
+    public void UnderTheMaskATapReachesOnlyTheStepsTarget()
+    {
+        StartAt(1, () => new[] { NewStep(1, Machine(1)), NewStep(2, Result(1)), NewStep(3, Machine(1)) });
+        Loop.Run(2.2f);
+        Tap(Result(1));
+        Assert.Equal(0, PD.material.materials[0]);
+        Assert.Equal(1, Tutorial.tutorialStep);
+
+        Tap(Machine(1));
+        Tap(Result(1));
+        Assert.Equal(3, PD.material.materials[0]);
+        Assert.Equal(3, PD.tutorialStep);
+    }
+
+    [Fact]
+    public void TargetsThatAppearLaterAreBoundByTheirNames()
+    {
+        StartAt(1, () => new[]
+        {
+            NewStep(1, set: s => s.nameToFind = "Offer/Buy"),
+            NewStep(2, set: s => { s.isMultiNameCheck = true; s.namesToCheck = new[] { "Offer/Close" }; }),
+            NewStep(3, Machine(1)),
+        });
+        var offer = Scenes.UI("Offer", FactorySceneUI.Instance.transform, 540, 960);
+        var buy = Scenes.Button("Buy", offer, -100, 0);
+        var close = Scenes.Button("Close", offer, 100, 0);
+        offer.gameObject.AddComponent<TutorialNeedTransform>();
+        Loop.Run(0.1f);
+        Assert.Same(buy.transform, Mask.transformToFollow);
+
+        Tap(buy);
+        Tap(close);   // under the mask that covers the screen: only a checkpoint takes the tap
+        Assert.Equal(3, PD.tutorialStep);
+    }
+
+    [Fact]
+    public void AKeptTargetRebindsItsStepWhenItsSceneLoadsAgain()
+    {
+        StartAt(1, () => new[] { NewStep(1, KeptButton()), NewStep(2, Machine(1)) });
+        SceneManager.LoadScene("FactoryScene");
+        Loop.Run(0.1f);
+        var next = PopupManager.Instance.transform.Find("Next");
+        Assert.Same(next, Mask.transformToFollow);
+
+        Tap(next);
+        Assert.Equal(2, PD.tutorialStep);
+    }
+
+    /// <summary>A button on PopupManager's canvas, which is kept across scenes, with TutorialStepTransform.</summary>
+    static Transform KeptButton()
+    {
+        var next = Scenes.Button("Next", Dialog("TutorialManager").parent, 540, 400);
+        next.gameObject.AddComponent<TutorialStepTransform>();
+        return next.transform;
+    }
+
+    [Fact]
+    public void TheFindActionsMakeEachDialogTheCheckpointOfItsStep()
+    {
+        string[] names = { "TutorialCustomerSayGood", "TutorialMaxSayNewOrder", "TutorialMaxSayBooster", "TutorialLilySayUseGem" };
+        StartAt(1, () =>
+        {
+            var s = Object.FindObjectOfType<TutorialSupporter>();
+            UnityAction[] shows = { s.ShowTutorialCustomerSayGood, s.ShowTutorialMaxSayNewOrder, s.ShowTutorialMaxSayBooster, s.ShowTutorialLilySayUseGem };
+            UnityAction<int>[] finds =
+            {
+                s.FindTutorialCustomerSayGoodTransformCheck, s.FindTutorialMaxSayNewOrderTransformCheck,
+                s.FindTutorialMaxSayBoosterTransformCheck, s.FindTutorialLilySayUseGemTransformCheck,
+            };
+            return Enumerable.Range(0, 4).SelectMany(i => new[]
+            {
+                Action(2 * i + 1, shows[i]),
+                NewStep(2 * i + 2, set: c => { c.isMultiCheck = c.isActionFindCheck = true; c.checkType = Step.CheckType.ANY; c.findCheckpointCallback.AddListener(finds[i]); }),
+            }).Append(NewStep(9, Machine(1))).ToArray();
+        });
+        Loop.Run(0.1f);
+        for (int i = 0; i < 4; i++)
+        {
+            Assert.Equal(2 * i + 2, Tutorial.tutorialStep);
+            Tap(Dialog(names[i]));
+        }
+        Assert.Equal(9, PD.tutorialStep);
+    }
+
+    /// <summary>Slip 7: the refound achievement row is the step's checkpoint, not a target to follow.</summary>
+    [Fact]
+    public void RefindingTheAchievementCheckpointMakesTheRowItsCheckpoint()
+    {
+        StartAt(1, () =>
+        {
+            var popup = AchievementPopup();
+            var s = Object.FindObjectOfType<TutorialSupporter>();
+            return new[]
+            {
+                Action(1, () => { popup.ShowPopup(); s.RefindAchievementCheckPoint(2); }),
+                Check(2, Step.CheckType.ANY),
+                NewStep(3, Machine(1)),
+            };
+        }, pd => pd.achievements.Single(a => a.id == "ProduceMaterial1").count = 100);
+        Loop.Run(0.1f);
+        Tap(global::AchievementPopup.Instance.GetAchievementTransform("ProduceMaterial1"));
+        Assert.Equal(3, PD.tutorialStep);
+        Assert.Equal("Booster_1.1", PD.haveBoosters.Single().id);
+    }
+
+    /// <summary>A plain AchievementPopup (the scene's own comes with the meta popups); its rows are made mid-screen.</summary>
+    static AchievementPopup AchievementPopup()
+    {
+        Loop.AssetBuilders["AchievementRow"] = () =>
+        {
+            var row = Scenes.Button("AchievementRow", null, 540, 960);
+            foreach (var text in new[] { "Name", "Description", "Progress", "Reward" }) Scenes.Text(text, row.transform);
+            Scenes.Image("RewardImage", row.transform);
+            return row.gameObject;
+        };
+        var popup = Scenes.UI<AchievementPopup>("AchievementPopup", Object.FindObjectOfType<FactorySceneUI>().transform);
+        popup.achievementContent = Scenes.UI("Content", popup.transform);
+        popup.achievementItemPref = Resources.Load<GameObject>("AchievementRow");
+        popup.boosterScriptable = Resources.Load<BoosterScriptable>("Data/BoosterScriptable");
+        return popup;
+    }
+
+    [Fact]
+    public void TheHintHandsShowWhenTheirConditionsHold()
+    {
+        StartAt(1, () => new[] { Action(1, () => TutorialCollectMaterialHint.Instance.enabled = true), NewStep(2, Result(1)), NewStep(3, Machine(1)) },
+            pd => pd.factoryOrderDatas.Add(new FactoryOrderData
+            {
+                customerId = 1,
+                factoryOrderTaskDatas = { new FactoryOrderTaskData { materials = new double[] { 3, 0, 0, 0, 0, 0, 0, 0 } } },
+            }));
+        var orderHand = Object.FindObjectOfType<TutorialOrderHint>().tutorialOrderHand;
+        var claimHand = Object.FindObjectOfType<TutorialOrderClaimHint>().tutorialHand;
+        var collectHand = Machine(1).GetComponent<FactoryMachine>().tutorialHint;
+        var claim = FactorySceneUI.Instance.orderInfoShippingButton;
+        claim.interactable = false;   // as ShowOrderInfo makes it until every task is done
+        Loop.Run(2.4f);
+        claim.interactable = true;
+        Loop.Run(4.5f);
+        Assert.False(claimHand.activeSelf);
+        Assert.False(collectHand.activeSelf);
+        Assert.False(orderHand.activeSelf);
+        Loop.Run(0.6f);
+        Assert.True(claimHand.activeSelf);
+        Assert.True(collectHand.activeSelf);
+
+        Tap(Result(1));
+        Assert.True(orderHand.activeSelf);
+        Loop.Run(1f);
+        Assert.False(collectHand.activeSelf);
+    }
+
+    [Fact]
+    public void ADialogsCharacterTalksThenIdles()
+    {
+        Start();
+        var dialog = Dialog("TutorialMaxSayBooster").gameObject;
+        var character = dialog.GetComponent<TutorialEnableChracter>().character;
+        TutorialSupporter.Instance.ShowTutorialMaxSayBooster();
+        Assert.True(character.gameObject.activeInHierarchy);
+        Assert.Equal("talk", character.AnimationState.ToString());
+        Loop.Run(1.1f);
+        Assert.Equal("idle", character.AnimationState.ToString());
+
+        dialog.SetActive(false);
+        Assert.False(character.gameObject.activeSelf);
+    }
+}
