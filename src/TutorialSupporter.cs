@@ -1015,7 +1015,7 @@ public class TutorialSupporter : MonoBehaviour
         {
             if (steps[i].step == step)
             {
-                FindTutorialAchievementTransformFollow(i);
+                FindTutorialAchievementTransformCheck(i);
                 break;
             }
         }

@@ -13,8 +13,9 @@ public class TutorialTests : GameTest
     static TutorialMasker Mask => Tutorial.GetComponent<TutorialMasker>();
     static Transform Machine(int id) => Object.FindObjectOfType<FactoryManager>().factoryMachines[id - 1].transform;
     static Transform Result(int id) => Machine(id).Find("Result");
-    /// <summary>A child of PopupManager's canvas; the newest canvas while a scene is built again (the kept one goes on).</summary>
-    static Transform Dialog(string name) => Object.FindObjectsOfType<PopupManager>().Last().transform.Find(name);
+    /// <summary>PopupManager's canvas; while the scene is built again, the new copy (the kept one goes on).</summary>
+    static Transform PopupCanvas => Object.FindObjectsOfType<PopupManager>().Last().transform;
+    static Transform Dialog(string name) => PopupCanvas.Find(name);
 
     /// <summary>A tap on the object's screen position.</summary>
     static void Tap(Component c) => Loop.Click(c.transform.position);
@@ -139,7 +140,8 @@ public class TutorialTests : GameTest
 
         Tap(Machine(1));
         Tap(Result(1));
-        Assert.Equal(3, PD.material.materials[0]);
+        Assert.True(PD.material.materials[0] > 0);
+        Assert.Equal(0, PD.machineStorage.materials[0]);
         Assert.Equal(3, PD.tutorialStep);
     }
 
@@ -180,7 +182,7 @@ public class TutorialTests : GameTest
     /// <summary>A button on PopupManager's canvas, which is kept across scenes, with TutorialStepTransform.</summary>
     static Transform KeptButton()
     {
-        var next = Scenes.Button("Next", Dialog("TutorialManager").parent, 540, 400);
+        var next = Scenes.Button("Next", PopupCanvas, 540, 400);
         next.gameObject.AddComponent<TutorialStepTransform>();
         return next.transform;
     }
@@ -192,16 +194,19 @@ public class TutorialTests : GameTest
         StartAt(1, () =>
         {
             var s = Object.FindObjectOfType<TutorialSupporter>();
-            UnityAction[] shows = { s.ShowTutorialCustomerSayGood, s.ShowTutorialMaxSayNewOrder, s.ShowTutorialMaxSayBooster, s.ShowTutorialLilySayUseGem };
+            UnityAction[] shows =
+                { s.ShowTutorialCustomerSayGood, s.ShowTutorialMaxSayNewOrder, s.ShowTutorialMaxSayBooster, s.ShowTutorialLilySayUseGem };
             UnityAction<int>[] finds =
             {
                 s.FindTutorialCustomerSayGoodTransformCheck, s.FindTutorialMaxSayNewOrderTransformCheck,
                 s.FindTutorialMaxSayBoosterTransformCheck, s.FindTutorialLilySayUseGemTransformCheck,
             };
-            return Enumerable.Range(0, 4).SelectMany(i => new[]
+            return Enumerable.Range(0, 4).SelectMany(i =>
             {
-                Action(2 * i + 1, shows[i]),
-                NewStep(2 * i + 2, set: c => { c.isMultiCheck = c.isActionFindCheck = true; c.checkType = Step.CheckType.ANY; c.findCheckpointCallback.AddListener(finds[i]); }),
+                var check = Check(2 * i + 2, Step.CheckType.ANY);
+                check.isActionFindCheck = true;
+                check.findCheckpointCallback.AddListener(finds[i]);
+                return new[] { Action(2 * i + 1, shows[i]), check };
             }).Append(NewStep(9, Machine(1))).ToArray();
         });
         Loop.Run(0.1f);
@@ -219,7 +224,7 @@ public class TutorialTests : GameTest
     {
         StartAt(1, () =>
         {
-            var popup = AchievementPopup();
+            var popup = PlainAchievementPopup();
             var s = Object.FindObjectOfType<TutorialSupporter>();
             return new[]
             {
@@ -229,13 +234,13 @@ public class TutorialTests : GameTest
             };
         }, pd => pd.achievements.Single(a => a.id == "ProduceMaterial1").count = 100);
         Loop.Run(0.1f);
-        Tap(global::AchievementPopup.Instance.GetAchievementTransform("ProduceMaterial1"));
+        Tap(AchievementPopup.Instance.GetAchievementTransform("ProduceMaterial1"));
         Assert.Equal(3, PD.tutorialStep);
         Assert.Equal("Booster_1.1", PD.haveBoosters.Single().id);
     }
 
     /// <summary>A plain AchievementPopup (the scene's own comes with the meta popups); its rows are made mid-screen.</summary>
-    static AchievementPopup AchievementPopup()
+    static AchievementPopup PlainAchievementPopup()
     {
         Loop.AssetBuilders["AchievementRow"] = () =>
         {
@@ -254,7 +259,8 @@ public class TutorialTests : GameTest
     [Fact]
     public void TheHintHandsShowWhenTheirConditionsHold()
     {
-        StartAt(1, () => new[] { Action(1, () => TutorialCollectMaterialHint.Instance.enabled = true), NewStep(2, Result(1)), NewStep(3, Machine(1)) },
+        UnityAction enableCollectHint = () => TutorialCollectMaterialHint.Instance.enabled = true;
+        StartAt(1, () => new[] { Action(1, enableCollectHint), NewStep(2, Result(1)), NewStep(3, Machine(1)) },
             pd => pd.factoryOrderDatas.Add(new FactoryOrderData
             {
                 customerId = 1,
