@@ -1,5 +1,5 @@
 // Stand-in for Input and Screen: no input unless the host or a test sets it (Loop.SetMouse, Loop.SetKey,
-// Loop.SetScreen). Each frame, before Update, it sends the OnMouse* messages to the 2D collider under the mouse.
+// Loop.SetTouches, Loop.SetScreen). Each frame, before Update, it sends the OnMouse* messages to the 2D collider under the mouse.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -19,9 +19,12 @@ namespace UnityEngine
         static GameObject mouseDownHit;
         static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysPrev = new HashSet<KeyCode>(), keysNext = new HashSet<KeyCode>();
 
+        static Touch[] touches = new Touch[0];
+        static Vector2[] touchesNext = new Vector2[0];
+
         public static Vector3 mousePosition { get; internal set; }
-        public static int touchCount => 0;
-        public static Touch GetTouch(int index) => new Touch();
+        public static int touchCount => touches.Length;
+        public static Touch GetTouch(int index) => touches[index];
         public static bool GetMouseButton(int button) => button == 0 && mouse;
         public static bool GetMouseButtonDown(int button) => button == 0 && mouse && !mousePrev;
         public static bool GetMouseButtonUp(int button) => button == 0 && !mouse && mousePrev;
@@ -30,6 +33,7 @@ namespace UnityEngine
 
         internal static void Set(Vector3 position, bool pressed) { mousePosition = position; mouseNext = pressed; }
         internal static void SetKey(KeyCode key, bool pressed) { if (pressed) keysNext.Add(key); else keysNext.Remove(key); }
+        internal static void SetTouches(Vector2[] positions) => touchesNext = positions ?? new Vector2[0];
 
         /// <summary>Takes the state set since the last frame, before the frame's Update.</summary>
         internal static void Step()
@@ -37,6 +41,8 @@ namespace UnityEngine
             mousePrev = mouse; mouse = mouseNext;
             keysPrev.Clear(); keysPrev.UnionWith(keys);
             keys.Clear(); keys.UnionWith(keysNext);
+            var before = touches;
+            touches = touchesNext.Select((p, i) => new Touch { position = p, deltaPosition = i < before.Length ? p - before[i].position : Vector2.zero }).ToArray();
             SendMouseEvents();
         }
 
@@ -80,6 +86,7 @@ namespace UnityEngine
         {
             mouse = mousePrev = mouseNext = false;
             keys.Clear(); keysPrev.Clear(); keysNext.Clear();
+            touches = new Touch[0]; touchesNext = new Vector2[0];
             mousePosition = Vector3.zero;
             mouseDownHit = null;
         }

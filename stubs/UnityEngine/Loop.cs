@@ -101,6 +101,9 @@ namespace UnityEngine
         public static void SetMouse(Vector3 position, bool pressed) => Input.Set(position, pressed);
         /// <summary>A key held or released, taken at the start of the next frame.</summary>
         public static void SetKey(KeyCode key, bool pressed) => Input.SetKey(key, pressed);
+        /// <summary>Fingers on the screen at these points (none: all lifted), taken at the start of the next frame;
+        /// each touch's deltaPosition is its move since the frame before.</summary>
+        public static void SetTouches(params Vector2[] positions) => Input.SetTouches(positions);
         /// <summary>The screen's size in pixels.</summary>
         public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
 

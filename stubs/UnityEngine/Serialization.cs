@@ -99,7 +99,9 @@ namespace UnityEngine
             foreach (var c in source.components)
             {
                 if (c is Transform || c.destroyed) continue;
-                map[c] = clone.AddComponentInternal(c.GetType());
+                var copy = clone.AddComponentInternal(c.GetType());
+                map[c] = copy;
+                Loop.Created(copy);   // inside CloneHierarchy's Build: Awake/OnEnable once every field is copied
             }
             foreach (var child in source.transform.children)
             {
