@@ -9,6 +9,7 @@ public static class Scenes
     public static void Register()
     {
         Loop.SceneBuilders["FactoryScene"] = FactoryScene.Build;
+        Loop.SceneBuilders["RoomScene"] = RoomScene.Build;
     }
 
     /// <summary>A new object under a parent (or at the root).</summary>
