@@ -1210,8 +1210,6 @@ public class RoomSceneUI : MonoBehaviour
         pieceBonusBar.SetBarValue(activeCount, factoryOrderData.factoryOrderTaskDatas.Count);
         ReceiptPopup.Instance.pieceBonusBar.SetBarValue(activeCount, factoryOrderData.factoryOrderTaskDatas.Count);
 
-        // SetTrashBarValue writes to the same text, so whichever of the two runs last decides what
-        // it shows.
         orderBonusText.text = "+" + (activeCount * decorTaskBonus) + "%";
     }
 
@@ -1228,7 +1226,7 @@ public class RoomSceneUI : MonoBehaviour
         trashBonusBar.SetBarValue(activeCount, 3);
         ReceiptPopup.Instance.trashBonusBar.SetBarValue(activeCount, 3);
 
-        orderBonusText.text = "+" + (activeCount * trashTaskBonus) + "%";
+        trashBonusText.text = "+" + (activeCount * trashTaskBonus) + "%";
     }
 
     public void ShowBonusRate(Vector3 vStart, int index)
