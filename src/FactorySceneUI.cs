@@ -2589,7 +2589,7 @@ public class FactorySceneUI : MonoBehaviour
 	}
 
 	public void ShowOrderPreview() {
-		OrderPreviewPopup.Instance.ShowPopup(ServiceCenter.Instance.playerData.currentMapOrder);
+		OrderPreviewPopup.Instance.ShowPopup(0);
 	}
 
 	public void ShowSettingPopup() {
