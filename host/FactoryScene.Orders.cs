@@ -129,13 +129,7 @@ public static partial class FactoryScene
         popup.mainMove = UI("Truck", popup.transform);
         popup.dropFx = UI<ParticleSystem>("DropFx", popup.mainMove);
         popup.tasks = new Image[TaskSlots];
-        for (int i = 0; i < TaskSlots; i++)
-        {
-            var item = UI("Item" + (i + 1), popup.transform);
-            popup.tasks[i] = Image("Image", item);
-            popup.tasks[i].gameObject.AddComponent<NativeSizeScale>();
-            UI<ParticleSystem>("DropFx", item);
-        }
+        for (int i = 0; i < TaskSlots; i++) popup.tasks[i] = Image("Image", UI("Item" + (i + 1), popup.transform));
         return popup;
     }
 }
