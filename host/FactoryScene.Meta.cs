@@ -31,7 +31,7 @@ public static partial class FactoryScene
         ui.achievementButton.GetComponent<Button>().onClick.AddListener(achievements.ShowPopup);
 
         var leaderboard = LeaderBoard(canvas);
-        Wired("Leaderboard", hud, 330, -340, () => leaderboard.SetActive(true));
+        Wired("Leaderboard", hud, 730, -340, () => leaderboard.SetActive(true));
 
         TestPanel(canvas);
         CrossPromote();

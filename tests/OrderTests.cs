@@ -205,7 +205,6 @@ public class OrderTests : GameTest
     [Fact]
     public void AFinishedOrderIsShippedToTheRoom()
     {
-        Loop.SceneBuilders.TryAdd("RoomScene", () => { });
         StartAtMap();
         OpenMap();
         var order = Accept(1);
