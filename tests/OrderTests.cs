@@ -179,6 +179,18 @@ public class OrderTests : GameTest
         Assert.Equal(1, PD.currentInListOrder);
     }
 
+    /// <summary>Crafts the task in slot i: its material popup's finish button, then the materials dragged onto the craft machine.</summary>
+    static void Craft(int i)
+    {
+        Tap(Task(i));
+        Loop.Run(0.35f);
+        Tap(Popup("FinishButton"));
+        Loop.Tick(0.02f);
+        var craft = UI.craftDecorPopup;
+        Loop.Drag(OnScreen(craft.material1.transform), OnScreen(craft.craftMachine), 10);
+        Loop.Run(1.6f);
+    }
+
     [Fact]
     public void DraggingTheMaterialsOntoTheCraftMachineFinishesTheTask()
     {
@@ -187,14 +199,9 @@ public class OrderTests : GameTest
         var task = Accept(1).factoryOrderTaskDatas[0];
         var before = PD.material.materials.ToArray();
 
-        Tap(Task(0));
-        Loop.Run(0.35f);
-        Tap(Popup("FinishButton"));
-        Loop.Tick(0.02f);
-        var craft = UI.craftDecorPopup;
-        Loop.Drag(OnScreen(craft.material1.transform), OnScreen(craft.craftMachine), 10);
-        Loop.Run(1.6f);
+        Craft(0);
 
+        var craft = UI.craftDecorPopup;
         Assert.True(task.finished);
         Assert.Equal(before.Zip(task.materials, (have, need) => have - need), PD.material.materials);
         Assert.True(Task(0).Find("FinishCheck1").gameObject.activeSelf);
@@ -209,8 +216,7 @@ public class OrderTests : GameTest
         OpenMap();
         var order = Accept(1);
         Assert.False(UI.orderInfoShippingButton.interactable);
-        order.factoryOrderTaskDatas.ForEach(t => t.finished = true);   // a save whose decor is all crafted
-        Restart();
+        for (int i = 0; i < order.factoryOrderTaskDatas.Count; i++) Craft(i);
         Assert.True(UI.orderInfoShippingButton.interactable);
         var pictures = ActiveSlots.Select(i => Art(Task(i))).ToArray();
 
