@@ -329,19 +329,49 @@ public class RoomTests : GameTest
     }
 
     [Fact]
+    public void FacebookInvitesFromTheRoomAreAnsweredCancelled()
+    {
+        StartRoom(1);
+        string log = Logged(() => { UI.InviteFriend2(); UI.InviteFriend3(); UI.InviteFriend4(); });
+        Assert.Equal(3, log.Split('\n').Count(l => l.Contains("FacebookGameRequest") && l.Contains("cancelled")));
+    }
+
+    /// <summary>From the factory at house level 5: the map's first order accepted, its decor crafted and a coin reward (as a save holds them), shipped.</summary>
+    FactoryOrderData ShipAMapOrder()
+    {
+        Start();
+        PD.tutorialStep = 1;
+        PD.houseValue.value = 3600;
+        Restart();
+        Tap(FactorySceneUI.Instance.getNewOrder);
+        Loop.Run(0.7f);
+        Tap(MapPopup.Instance.order1Transform);
+        Tap(OrderPreviewPopup.Instance.transform.Find("Accept"));
+        Loop.Run(0.7f);
+        var order = PD.factoryOrderDatas.Single();
+        order.factoryOrderTaskDatas.ForEach(t => t.finished = true);
+        order.coin = 500;
+        Restart();
+        Tap(FactorySceneUI.Instance.orderInfoShippingButton);
+        Loop.Run(3.8f);
+        return order;
+    }
+
+    [Fact]
     public void WhatARoomEarnedStaysSavedThroughFactoryAndRoomAgain()
     {
-        var all = Enumerable.Range(1, 8).ToArray();
-        StartRoom(all);
-        foreach (int n in all) DropIcon(n, Spot(n));
+        var order = ShipAMapOrder();
+        Assert.Equal("RoomScene", Scene);
+        foreach (int n in order.factoryOrderTaskDatas.Select(t => int.Parse(t.itemRealId.Substring("Decor_1.".Length)))) DropIcon(n, Spot(n));
         Tap(UI.orderClaimButton);
         Tap(Receipt.getPaidButton);
         double paid = PD.gold.value;
+        Assert.True(paid > 20);
         Loop.Run(3.8f);
         Assert.Equal("FactoryScene", Scene);
 
-        PD.factoryOrderDatas.Add(Order(OrderId + 1, new[] { 1 }));
-        GoToRoom(OrderId + 1);
+        PD.factoryOrderDatas.Add(Order(OrderId + 100, new[] { 1 }));
+        GoToRoom(OrderId + 100);
         Assert.Equal("RoomScene", Scene);
         Assert.Equal(paid, JsonConvert.DeserializeObject<PlayerData>(File.ReadAllText(SavePath)).gold.value);
     }
