@@ -38,13 +38,6 @@ public static partial class FactoryScene
         Add("RemoteSettingConsumer").AddComponent<RemoteSettingConsumer>();
     }
 
-    /// <summary>A prefab: the host builds it when Resources.Load asks for its path.</summary>
-    static GameObject Prefab(string path, Func<Transform> build)
-    {
-        Loop.AssetBuilders[path] = () => build().gameObject;
-        return Asset<GameObject>(path);
-    }
-
     /// <summary>A button under a parent whose click calls the action (a persistent listener).</summary>
     static Button Wired(string name, Transform parent, float x, float y, UnityAction click)
     {

@@ -26,9 +26,7 @@ public static partial class RoomScene
         manager.rightWall = Wall("RightWall", room, 2.5f, 2, 5, 5, "RightWall");
         manager.currentSelectHighlight = Prefab("Prefabs/Room/Highlight", () =>
         {
-            var highlight = Add("Highlight");
-            highlight.AddComponent<SpriteRenderer>();
-            return highlight;
+            return Add("Highlight").AddComponent<SpriteRenderer>();
         });
         var stylePref = StyleButtonPrefab();
         for (int n = 1; n <= 8; n++)
@@ -99,6 +97,6 @@ public static partial class RoomScene
         Image("Picture", button);
         Text("Price", Image("Image", button, 0, -60).transform);
         Text("LockText", button);
-        return button.gameObject;
+        return button;
     });
 }

@@ -144,8 +144,8 @@ public static partial class RoomScene
         ui.decorTabNotice = Hidden(Image("Notice", panel.Find("DecorTab"), 40, 40)).gameObject;
         ui.listDecorItemPref = Prefab("Prefabs/UI/DecorListItem", () =>
         {
-            var item = Button("DecorListItem", null).gameObject;
-            Image("Image", item.transform);
+            var item = Button("DecorListItem", null).transform;
+            Image("Image", item);
             return item;
         });
     }
@@ -156,13 +156,6 @@ public static partial class RoomScene
         tab.isOn = on;
         tab.onValueChanged.AddListener(changed);
         return tab;
-    }
-
-    /// <summary>A prefab asset the scene refers to: built by the host as the engine keeps it, and cloned by Instantiate.</summary>
-    static GameObject Prefab(string path, System.Func<GameObject> build)
-    {
-        Loop.AssetBuilders[path] = build;
-        return Asset<GameObject>(path);
     }
 
     /// <summary>The drag marks, alerts and effects RoomSceneUI shows, switched off.</summary>

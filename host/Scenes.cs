@@ -63,6 +63,13 @@ public static class Scenes
         return canvas;
     }
 
+    /// <summary>A prefab asset the scene refers to: built by the host as the engine keeps it, and cloned by Instantiate.</summary>
+    public static GameObject Prefab(string path, System.Func<Component> build)
+    {
+        Loop.AssetBuilders[path] = () => build().gameObject;
+        return Asset<GameObject>(path);
+    }
+
     /// <summary>An asset from Resources: a data asset's JSON, or blank art.</summary>
     public static T Asset<T>(string path) where T : Object => Resources.Load<T>(path);
 

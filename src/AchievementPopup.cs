@@ -23,34 +23,16 @@ public class AchievementPopup : MonoBehaviour
     public Sprite gemSprite;
 
     private TrackingService trackingService;
-    private bool bSkipDestroy;
     private static AchievementPopup _instance;
 
     private void Awake()
     {
-        if (_instance != null && _instance != this)
-        {
-            bSkipDestroy = true;
-            Destroy(gameObject);
-            return;
-        }
-
         _instance = this;
     }
 
     private void Start()
     {
         trackingService = ServiceCenter.Instance.GetService<TrackingService>();
-    }
-
-    private void OnDestroy()
-    {
-        if (bSkipDestroy)
-        {
-            return;
-        }
-
-        _instance = null;
     }
 
     public void ShowPopup()

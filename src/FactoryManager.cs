@@ -20,29 +20,10 @@ public class FactoryManager : MonoBehaviour
     /// </summary>
     public FactoryUpgrade[] factoryUpgrades;
 
-    private bool bSkipDestroy;
     private static FactoryManager _instance;
 
     private void Awake()
     {
-        // A second copy destroys itself and leaves the live instance in place.
-        if (_instance != null && _instance != this)
-        {
-            bSkipDestroy = true;
-            Destroy(gameObject);
-            return;
-        }
-
         _instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (bSkipDestroy)
-        {
-            return;
-        }
-
-        _instance = null;
     }
 }

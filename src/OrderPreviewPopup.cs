@@ -30,29 +30,11 @@ public class OrderPreviewPopup : MonoBehaviour
     [HideInInspector]
     public int orderID;
 
-    private bool bSkipDestroy;
     private static OrderPreviewPopup _instance;
 
     private void Awake()
     {
-        if (_instance != null && _instance != this)
-        {
-            bSkipDestroy = true;
-            Destroy(gameObject);
-            return;
-        }
-
         _instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (bSkipDestroy)
-        {
-            return;
-        }
-
-        _instance = null;
     }
 
     public void ShowPopup(int slot)

@@ -109,8 +109,6 @@ namespace UnityEngine
 
         /// <summary>Focus gained or lost (OnApplicationFocus to every active behaviour).</summary>
         public static void Focus(bool hasFocus) => ForEachBehaviour(mb => mb.awoken, "OnApplicationFocus", hasFocus);
-        /// <summary>Paused or resumed (OnApplicationPause).</summary>
-        public static void Pause(bool paused) => ForEachBehaviour(mb => mb.awoken, "OnApplicationPause", paused);
 
         /// <summary>Quits the way Unity does: focus lost, OnApplicationQuit, PlayerPrefs saved, every object destroyed.</summary>
         public static void Quit()
