@@ -1139,6 +1139,7 @@ public class FactorySceneUI : MonoBehaviour
 		newOrderData.coin = orderData.coin;
 		newOrderData.gem = orderData.gem;
 		newOrderData.booster = orderData.booster;
+		newOrderData.description = orderData.description;
 		// shipping true sends ClaimOrder down the shipping-popup path instead of paying out
 		// directly.
 		newOrderData.shipping = true;

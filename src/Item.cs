@@ -572,7 +572,7 @@ public class Item : MonoBehaviour,  IPointerClickHandler, IBeginDragHandler, IDr
 
             // A successful order claim snaps the item back to its origin through GoOrg, which also
             // locks it against further touch.
-            if (RoomSceneUI.Instance.CheckOrderClaim(this))
+            if (decorUIDrag != null && RoomSceneUI.Instance.CheckOrderClaim(this))
             {
                 GoOrg();
 

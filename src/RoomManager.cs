@@ -229,9 +229,8 @@ public class RoomManager : MonoBehaviour
             var listZ = roomCanLayerItems.OrderBy(arg1 => -arg1.transform.position.z);
             float firstZvalue = listZ.First().transform.position.z;
 
-            // This subtracts 0.1 even though this pass targets the highest z.
             if (Mathf.Abs(firstZvalue - listZ.ElementAt(1).transform.position.z) < Mathf.Epsilon)
-                firstZvalue -= 0.1f;
+                firstZvalue += 0.1f;
 
             int i = 0;
             foreach (var item in listZ)

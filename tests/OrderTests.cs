@@ -169,10 +169,12 @@ public class OrderTests : GameTest
     {
         StartAtMap(pd => pd.currentMapOrder = 2);
         OpenMap();
+        var offered = MapOrders.order1Data.description;
         var order = Accept(1);
 
         Tap(UI.orderInfoAvatar.transform.Find("Info"));
         Assert.Equal(Pictures(order), PreviewPictures);
+        Assert.Equal(offered, Preview.descriptionText.text);
         Tap(Preview.transform.Find("Accept"));
 
         Assert.Equal(order.id, PD.factoryOrderDatas.Single().id);

@@ -142,7 +142,7 @@ public class RoomTests : GameTest
 
         var board = OpenBillboard(item);
         Tap(board.transform.Find("Bottom"));
-        Assert.All(trash, t => Assert.True(item.transform.position.z > t.transform.position.z));
+        Assert.All(RoomManager.Instance.roomCanLayerItems.Where(other => other != item), other => Assert.True(item.transform.position.z > other.transform.position.z));
         Tap(board.transform.Find("Close"));
         Loop.Run(0.4f);
 
@@ -169,6 +169,7 @@ public class RoomTests : GameTest
 
         var carried = Room<TrashItem>("Trash3");
         var bin = Room<TrashBinItem>("TrashBin");
+        Loop.Drag(OnScreen(carried.transform.position), OnScreen(carried.transform.position + new Vector3(1.2f, -1)), 10);
         Loop.Drag(OnScreen(carried.transform.position), OnScreen(bin.transform.position + new Vector3(1, -1)), 20);
         Loop.Run(0.5f);
         Assert.True(carried == null);
