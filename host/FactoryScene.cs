@@ -1,6 +1,6 @@
 // FactoryScene, the first scene: the persistent managers, the factory (8 machines, 4 garden
 // upgrades), FactorySceneUI with its HUD and popups. Other parts of the scene are built in the
-// other FactoryScene.*.cs files; the partial hooks at the end are for parts not built yet.
+// other FactoryScene.*.cs files, joined by the partial methods at the end.
 using DG.Tweening;
 using Spine.Unity;
 using UnityEngine;

@@ -77,7 +77,6 @@ public class ServiceCenter : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        // A copy that destroys itself in Awake loads nothing and listens to nothing.
         if (bSkipDestroy) return;
         services = new List<IService>();
         services.Add(new DataProviderService());

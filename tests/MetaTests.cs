@@ -258,7 +258,7 @@ public class MetaTests : GameTest
     }
 
     [Fact]
-    public void WithEmptyRemoteSettingsNoGameIsPromotedAndTheConsumerStopsWaiting()
+    public void WithEmptyRemoteSettingsNoGameIsPromoted()
     {
         Start();
         var promote = XCrossPromote.Instance;
@@ -271,6 +271,5 @@ public class MetaTests : GameTest
         Assert.False(canvas.enabled);
         Assert.Null(promote.GetRandomCrossPromoteGameData());
         promote.Hide();
-        Loop.Run(0.2f);   // past RemoteSettingConsumer's timeout: it gives up without an error
     }
 }

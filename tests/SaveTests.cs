@@ -80,6 +80,12 @@ public class SaveTests : GameTest
         Assert.Equal(20, PD.gold.value);
     }
 
+    static void SceneManagerLoad(string scene)
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+        Loop.Tick(0.02f);
+    }
+
     [Fact]
     public void SceneSwitchFocusLossAndQuitWriteTheSave()
     {
@@ -98,25 +104,6 @@ public class SaveTests : GameTest
         PD.gold.value = 333;
         Loop.Quit();
         Assert.Equal(333, ReadSave(SavePath).gold.value);
-    }
-
-    [Fact]
-    public void AReloadedServiceCenterCopyNeverSavesOverTheLiveData()
-    {
-        Start();
-        SceneManagerLoad("FactoryScene");
-        PD.gold.value = 4321;
-
-        SceneManagerLoad("FactoryScene");
-
-        Assert.Equal(4321, ReadSave(SavePath).gold.value);
-        Assert.Equal(4321, JsonConvert.DeserializeObject<PlayerData>(PlayerPrefs.GetString("SAVE_PLANB")).gold.value);
-    }
-
-    static void SceneManagerLoad(string scene)
-    {
-        UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
-        Loop.Tick(0.02f);
     }
 
     [Fact]

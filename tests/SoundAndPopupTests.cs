@@ -1,7 +1,8 @@
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
-/// <summary>G1 SoundManager, G3 PopupManager.</summary>
+/// <summary>G1 SoundManager, G3 PopupManager and the Popup toast.</summary>
 public class SoundAndPopupTests : GameTest
 {
     [Fact]
@@ -59,5 +60,28 @@ public class SoundAndPopupTests : GameTest
         popups.HideTutorialBackground2();
         Assert.True(popups.tutorialBackground.transform.Find("TapContinue").gameObject.activeSelf);
         Assert.False(popups.tutorialBackground2.activeSelf);
+    }
+
+    [Fact]
+    public void AToastCanBeDeletedAfterItsSecondAndTellsSo()
+    {
+        Start();
+        var toast = new GameObject("Popup").AddComponent<Popup>();
+        toast.itemImage = new GameObject("Image").AddComponent<Image>();
+        toast.itemName = new GameObject("Name").AddComponent<Text>();
+        toast.deleteBtn = new GameObject("Delete").AddComponent<Button>();
+        toast.deleteBtn.interactable = false;
+        int told = 0;
+        toast.eventDeletePopup.AddListener(() => told++);
+
+        Loop.Run(0.9f);
+        Assert.False(toast.deleteBtn.interactable);
+        Loop.Run(0.2f);
+        Assert.True(toast.deleteBtn.interactable);
+
+        toast.DeletePopup();
+        Loop.Tick(0.02f);
+        Assert.Equal(1, told);
+        Assert.True(toast == null);
     }
 }

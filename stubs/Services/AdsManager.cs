@@ -1,5 +1,5 @@
 // Stand-in for the game's rewarded-video ads manager (compiled with the game). No ad network:
-// every request answers "no ad" unless a test has made one ad available (AdAvailable).
+// every request answers "no ad".
 using System;
 using UnityEngine;
 
@@ -7,12 +7,6 @@ public class AdsManager : MonoBehaviour
 {
     private static AdsManager _instance;
     public static AdsManager Instance { get { return _instance; } }
-
-    /// <summary>
-    /// Test hook, not part of the game's manager: true makes the next rewarded video play to the
-    /// end and reward; showing it uses it up. False (the start) answers "no ad".
-    /// </summary>
-    public static bool AdAvailable;
 
     private void Awake()
     {
@@ -25,27 +19,15 @@ public class AdsManager : MonoBehaviour
         DontDestroyOnLoad(gameObject);
     }
 
-    static bool PlayAd()
-    {
-        if (!AdAvailable)
-        {
-            Debug.Log("AdsManager: no ad");
-            return false;
-        }
-        AdAvailable = false;
-        Debug.Log("AdsManager: ad watched, rewarded");
-        return true;
-    }
-
-    /// <summary>The shop's free gems: on a reward the shop confirms them.</summary>
+    /// <summary>The shop's free gems: no ad, so no reward.</summary>
     public void ShowRewardBasedVideo()
     {
-        if (PlayAd()) ShopPopup.Instance.ConfirmFree();
+        Debug.Log("AdsManager: no ad");
     }
 
     public void ShowVideoReward(Action onRewarded, Action onFailed)
     {
-        if (PlayAd()) onRewarded?.Invoke();
-        else onFailed?.Invoke();
+        Debug.Log("AdsManager: no ad");
+        onFailed?.Invoke();
     }
 }

@@ -71,7 +71,7 @@ public class XGameClient : MonoBehaviour
 
     /// <summary>
     /// Posts a registered user's score; the board is created by its first score. A user has one
-    /// score per board: the best (highest) one, or the latest when replace is true. The answer's
+    /// score per board: the best (highest) one. The answer's
     /// data is the user's XLeaderboardItem with its world rank.
     /// </summary>
     public void PostScore(string userId, string leaderboardId, double score, string location, bool replace, Action<XClientResponse> callback)
@@ -81,27 +81,23 @@ public class XGameClient : MonoBehaviour
         if (!boards.TryGetValue(leaderboardId, out var board)) boards[leaderboardId] = board = new List<Entry>();
         var entry = board.FirstOrDefault(e => e.userId == userId);
         if (entry == null) board.Add(entry = new Entry { userId = userId, score = score });
-        else if (replace || score > entry.score) entry.score = score;
+        else if (score > entry.score) entry.score = score;
         entry.location = location ?? "";
         entry.posted = ++posts;
-        var world = Ranked(leaderboardId, board, "", false, userId, Order.LARGER);
+        var world = Ranked(leaderboardId, board, "", userId);
         Answer(callback, "Score posted", world.me);
     }
 
     /// <summary>
     /// The board's scores sorted by order (LARGER: highest first, ties by earlier post), ranked from
     /// 1. An empty location or "world" takes every score, another location only the scores posted
-    /// with it; social keeps the user's friends, and with no sign-in the user has none, so only the
-    /// user's own score. limit &gt; 0 keeps the first limit items; count is the total and me the
-    /// asking user's item (null without a score).
+    /// with it; count is the total and me the asking user's item (null without a score).
     /// </summary>
     public void GetLeaderboard(string userId, string leaderboardId, string location, bool social, Order order, int limit, Action<XClientResponse> callback)
     {
         if (!Known(userId, callback)) return;
         if (leaderboardId == null || !boards.TryGetValue(leaderboardId, out var board)) { Fail(callback, "Unknown leaderboard: " + leaderboardId); return; }
-        var data = Ranked(leaderboardId, board, location, social, userId, order);
-        if (limit > 0 && data.items.Count > limit) data.items = data.items.Take(limit).ToList();
-        Answer(callback, "OK", data);
+        Answer(callback, "OK", Ranked(leaderboardId, board, location, userId));
     }
 
     /// <summary>Stores a file (a room shot) with the user's profile, under its file name.</summary>
@@ -114,11 +110,10 @@ public class XGameClient : MonoBehaviour
         Answer(callback, "Profile file stored", fileName);
     }
 
-    static XLeaderboardData Ranked(string leaderboardId, List<Entry> board, string location, bool social, string userId, Order order)
+    static XLeaderboardData Ranked(string leaderboardId, List<Entry> board, string location, string userId)
     {
         IEnumerable<Entry> entries = board;
         if (!string.IsNullOrEmpty(location) && location != "world") entries = entries.Where(e => e.location == location);
-        if (social) entries = entries.Where(e => e.userId == userId);
         // LARGER is the only order: highest first.
         var sorted = entries.OrderByDescending(e => e.score).ThenBy(e => e.posted);
         var data = new XLeaderboardData();

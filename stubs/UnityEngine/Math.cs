@@ -116,7 +116,6 @@ namespace UnityEngine
     public struct Vector4
     {
         public float x, y, z, w;
-        internal Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
     }
 
     [Serializable]
@@ -225,6 +224,5 @@ namespace UnityEngine
         public Vector3 extents;
         internal Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
         public Vector3 size => extents * 2f;
-        internal bool Contains2D(Vector2 p) => Math.Abs(p.x - center.x) <= extents.x && Math.Abs(p.y - center.y) <= extents.y;
     }
 }

@@ -160,15 +160,6 @@ namespace UnityEngine
             Collect(this, list, includeInactive);
             return list.ToArray();
         }
-        internal T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
 
         static void Collect<T>(GameObject go, List<T> list, bool includeInactive)
         {
@@ -192,7 +183,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>(false);
-        internal T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
