@@ -158,6 +158,7 @@ public class MetaTests : GameTest
         {
             pd.activeAchievement = true;
             pd.gold.value = 100;
+            pd.material.materials[0] = 50;   // enough for the first random order
             pd.achievements.Single(a => a.id == "ProduceMaterial1").count = 98;
         });
         Assert.False(UI.achievementNotice.activeSelf);
@@ -168,16 +169,21 @@ public class MetaTests : GameTest
         Loop.Run(2.2f);
         Tap(Machine(1).resultImage);
         Assert.Equal(101, PD.achievements.Single(a => a.id == "ProduceMaterial1").count);
+        Press(UI.taskContent.GetChild(0));
+        Loop.Run(0.35f);
+        Press(UI.materialPopup.transform.Find("ClaimButton"));
+        Assert.Equal(1, PD.achievements.Single(a => a.id == "FulfillNormalOrder").count);
 
         Tap(UI.achievementButton.transform);
         var content = AchievementPopup.Instance.achievementContent;
-        Assert.Equal(new[] { "BuyMachine", "UpgradeMachine1", "ProduceMaterial1", "UpgradeGarden1" }, Names(content));
+        string[] claimed = { "BuyMachine", "UpgradeMachine1", "ProduceMaterial1", "FulfillNormalOrder" };
+        Assert.Equal(Enum.GetNames(typeof(Achievement.AchievementType)).Take(24), Names(content));   // each type the scripts count, in order
         Assert.Equal(new[] { "1/1", "x5" }, new[] { "Progress", "Reward" }.Select(c => TextOf(Row(content, "BuyMachine"), c)));
-        foreach (var name in new[] { "BuyMachine", "UpgradeMachine1", "ProduceMaterial1" }) Press(Row(content, name));
+        foreach (var name in claimed) Press(Row(content, name));
 
-        Assert.Equal(5, PD.gem.value);
+        Assert.Equal(15, PD.gem.value);
         Assert.Equal(new[] { "Booster_1.1" }, PD.haveBoosters.Select(b => b.id));
-        Assert.Equal(new[] { 1, 0, 1 }, new[] { "BuyMachine", "UpgradeMachine1", "ProduceMaterial1" }.Select(id => PD.achievements.Single(a => a.id == id).rewarded));
+        Assert.Equal(new[] { 1, 0, 1, 1 }, claimed.Select(id => PD.achievements.Single(a => a.id == id).rewarded));
         Assert.False(UI.achievementNotice.activeSelf);
         Assert.False(Row(content, "BuyMachine").GetComponent<Button>().interactable);
     }
