@@ -1,6 +1,7 @@
 // FactoryScene, the first scene: the persistent managers, the factory (8 machines, 4 garden
 // upgrades), FactorySceneUI with its HUD and popups. Other parts of the scene are built in the
 // other FactoryScene.*.cs files; the partial hooks at the end are for parts not built yet.
+using System.Linq;
 using DG.Tweening;
 using Spine.Unity;
 using UnityEngine;
@@ -113,9 +114,11 @@ public static partial class FactoryScene
         for (int i = 0; i < 4; i++)
         {
             var image = Image("Garden" + (i + 1), factory.transform, 150 + i * 260, 1350);
-            image.sprite = Asset<Sprite>("Garden/Garden" + (i + 1));
-            factory.factoryUpgrades[i] = image.gameObject.AddComponent<FactoryUpgrade>();
-            factory.factoryUpgrades[i].upgradeID = i + 1;
+            var garden = factory.factoryUpgrades[i] = image.gameObject.AddComponent<FactoryUpgrade>();
+            garden.upgradeID = i + 1;
+            // Its look at levels 1, 5 and 10; the scene shows the first.
+            garden.upgradeSprites = new[] { 1, 5, 10 }.Select(level => new MachineUnlockSprite { levelUnlock = level, sprite = Asset<Sprite>($"Garden/Garden{garden.upgradeID}_{level}") }).ToArray();
+            image.sprite = garden.upgradeSprites[0].sprite;
         }
     }
 

@@ -113,9 +113,16 @@ public class FactoryTests : GameTest
         Assert.Equal(21 + 26 + 31 + 36 + 22, PD.houseValue.value);
         var garden = FactoryManager.Instance.factoryUpgrades[0].GetComponent<Image>();
         Assert.True(garden.enabled);
-        Assert.Same(garden.sprite, popup.upgrade1Image.sprite);
         Assert.False(popup.buyUpgrade1Button.gameObject.activeSelf);
         Assert.Equal("-3.6%", popup.upgrade1ValueText.text);
+
+        var first = garden.sprite;
+        Tap(popup.upgrade1Button);
+        Tap(popup.upgrade1Button);
+        Assert.Same(first, garden.sprite);   // level 4
+        Tap(popup.upgrade1Button);
+        Assert.NotSame(first, garden.sprite);   // level 5: the garden's next look
+        Assert.Same(garden.sprite, popup.upgrade1Image.sprite);
     }
 
     [Fact]
