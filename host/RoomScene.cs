@@ -1,6 +1,8 @@
 // RoomScene, loaded when an order ships: the cameras, RoomSceneUI on its canvas (the order panel on
 // the right, the decor list at the bottom, the receipt, the shipping truck), the screenshot canvas,
-// edit mode, TutorialSupporter and the scene's EventSystem. The room itself (RoomManager and its
+// edit mode, TutorialSupporter and the scene's EventSystem. The canvas is drawn
+// by the UI camera at 100 pixels per world unit, as the scripts measure it (DecorUIDrag, ShippingPopup):
+// a position on it is in pixels from the screen's centre. The room itself (RoomManager and its
 // items) is the prefab "Prefabs/Room/<roomName>" that RoomSceneUI instantiates: RoomScene.Room.cs.
 using Spine.Unity;
 using UnityEngine;
@@ -20,12 +22,15 @@ public static partial class RoomScene
         Loop.AssetBuilders["Prefabs/Room/Room1"] = Room1;
         var canvas = Canvas("Canvas");
         canvas.GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
+        canvas.transform.localScale = Vector3.one * 0.01f;
         var ui = canvas.gameObject.AddComponent<RoomSceneUI>();
         ui.template = Asset<TemplateList>("Data/TemplateList");
         ui.customerDataScriptable = Asset<CustomerDataScriptable>("Data/CustomerDataScriptable");
         ui.decorMaterialScriptable = Asset<DecorMaterialScriptable>("Data/DecorMaterialScriptable");
         ui.boosterScriptable = Asset<BoosterScriptable>("Data/BoosterScriptable");
         Cameras(ui);
+        canvas.renderMode = RenderMode.ScreenSpaceCamera;
+        canvas.worldCamera = ui.uiCamera;
         OrderPanel(canvas.transform, ui);
         DecorList(canvas.transform, ui);
         Effects(canvas.transform, ui);
@@ -38,7 +43,7 @@ public static partial class RoomScene
         Add("EventSystem").AddComponent<EventSystem>();
     }
 
-    /// <summary>The room's camera (pan and zoom on), the UI and tutorial cameras, and the screenshot camera (off until a shot).</summary>
+    /// <summary>The room's camera (pan and zoom on), the UI camera over the screen at 100 pixels per world unit, the tutorial camera, and the screenshot camera (off until a shot).</summary>
     static void Cameras(RoomSceneUI ui)
     {
         var main = Cam("Main Camera");
@@ -47,6 +52,7 @@ public static partial class RoomScene
         var controller = main.gameObject.AddComponent<CameraController>();
         controller.turnOnMove = controller.turnOnZoom = true;
         ui.uiCamera = Cam("UICamera");
+        ui.uiCamera.orthographicSize = Screen.height / 200f;
         ui.tutorialCamera = Cam("TutorialCamera");
         var shot = Cam("ScreenshotCamera");
         shot.tag = "ScreenshotCamera";
@@ -64,7 +70,7 @@ public static partial class RoomScene
     /// <summary>The right-hand panel: the player's HUD, the order (customer, payout, a slot per decor task and per bonus trash, the bonus bars) and its claim button.</summary>
     static void OrderPanel(Transform canvas, RoomSceneUI ui)
     {
-        var panel = ui.rightTransform = UI("OrderPanel", canvas, Screen.width - PanelWidth / 2, Screen.height / 2f);
+        var panel = ui.rightTransform = UI("OrderPanel", canvas, (Screen.width - PanelWidth) / 2, 0);
         panel.sizeDelta = new Vector2(PanelWidth, Screen.height);
         ui.playerAvatarImage = Image("Avatar", panel, -90, 900);
         ui.playerNameText = Text("Name", panel, 40, 900);
@@ -130,7 +136,7 @@ public static partial class RoomScene
     /// <summary>The bottom panel: the decor, flower and piece tabs and their lists (the decor list gets an icon per decor task).</summary>
     static void DecorList(Transform canvas, RoomSceneUI ui)
     {
-        var panel = ui.bottomTransform = ui.decorPanel = UI("DecorPanel", canvas, (Screen.width - PanelWidth) / 2, ListHeight / 2);
+        var panel = ui.bottomTransform = ui.decorPanel = UI("DecorPanel", canvas, -PanelWidth / 2, (ListHeight - Screen.height) / 2);
         panel.sizeDelta = new Vector2(Screen.width - PanelWidth, ListHeight);
         ui.decorView = UI("DecorView", panel);
         ui.decorContent = UI("Content", ui.decorView, 200, 0);
@@ -164,8 +170,8 @@ public static partial class RoomScene
         ui.orderPositionCheck = Hidden(Bar<PowerBar2>("PositionCheck", canvas, 0, 0));
         ui.orderPositionCheckSafe = Hidden(Image("PositionSafe", ui.orderPositionCheck.transform)).gameObject;
         ui.uiDragOutline = Hidden(UI<SpriteRenderer>("DragOutline", canvas));
-        ui.shopButtonNotice = Hidden(Image("ShopNotice", canvas, 940, 1800)).gameObject;
-        ui.coinLimitAlert = Hidden(Text("CoinLimitAlert", canvas, 400, 960)).gameObject;
+        ui.shopButtonNotice = Hidden(Image("ShopNotice", canvas, 400, 840)).gameObject;
+        ui.coinLimitAlert = Hidden(Text("CoinLimitAlert", canvas, -140, 0)).gameObject;
         ui.bonusRateFx = Hidden(UI("BonusRateFx", canvas)).gameObject;
         Text("Text", ui.bonusRateFx.transform).raycastTarget = false;
         ui.buyItemFx = Hidden(UI<ParticleSystem>("BuyItemFx", canvas)).gameObject;
@@ -179,35 +185,35 @@ public static partial class RoomScene
     {
         var receipt = UI<ReceiptPopup>("ReceiptPopup", canvas, 0, -Screen.height);
         var r = receipt.transform;
-        receipt.ongoingText = Text("Ongoing", r, 540, 1500).gameObject;
-        receipt.completedText = Text("Completed", r, 540, 1500).gameObject;
-        receipt.amountCoinText = Text("AmountCoin", r, 340, 1400);
-        receipt.amountGemText = Text("AmountGem", r, 740, 1400);
-        receipt.bonusCoinText = Text("BonusCoin", r, 340, 1350);
-        receipt.bonusGemText = Text("BonusGem", r, 740, 1350);
-        receipt.sumCoinText = Text("SumCoin", r, 340, 1300);
-        receipt.sumGemText = Text("SumGem", r, 740, 1300);
+        receipt.ongoingText = Text("Ongoing", r, 0, 540).gameObject;
+        receipt.completedText = Text("Completed", r, 0, 540).gameObject;
+        receipt.amountCoinText = Text("AmountCoin", r, -200, 440);
+        receipt.amountGemText = Text("AmountGem", r, 200, 440);
+        receipt.bonusCoinText = Text("BonusCoin", r, -200, 390);
+        receipt.bonusGemText = Text("BonusGem", r, 200, 390);
+        receipt.sumCoinText = Text("SumCoin", r, -200, 340);
+        receipt.sumGemText = Text("SumGem", r, 200, 340);
         receipt.decorTasks = new Transform[TaskSlots];
         receipt.orderPositionCheckSafes = new GameObject[TaskSlots];
         receipt.orderBonusChecks = new Text[TaskSlots];
         for (int i = 0; i < TaskSlots; i++)
         {
-            var slot = receipt.decorTasks[i] = Slot("Task" + (i + 1), r, 210 + i % 4 * 220, 1150 - i / 4 * 150, true);
+            var slot = receipt.decorTasks[i] = Slot("Task" + (i + 1), r, -330 + i % 4 * 220, 190 - i / 4 * 150, true);
             receipt.orderPositionCheckSafes[i] = Safe(slot);
             receipt.orderBonusChecks[i] = Bonus(slot);
         }
         receipt.trashTasks = new Transform[TrashSlots];
-        for (int i = 0; i < TrashSlots; i++) receipt.trashTasks[i] = Slot("Trash" + (i + 1), r, 300 + i * 240, 820, false);
-        receipt.pieceBonusBar = Bar<PowerBar>("DecorBonusBar", r, 540, 700);
-        receipt.trashBonusBar = Bar<PowerBar>("TrashBonusBar", r, 540, 620);
-        receipt.lily = UI<SkeletonGraphic>("Lily", r, 150, 450);
+        for (int i = 0; i < TrashSlots; i++) receipt.trashTasks[i] = Slot("Trash" + (i + 1), r, -240 + i * 240, -140, false);
+        receipt.pieceBonusBar = Bar<PowerBar>("DecorBonusBar", r, 0, -260);
+        receipt.trashBonusBar = Bar<PowerBar>("TrashBonusBar", r, 0, -340);
+        receipt.lily = UI<SkeletonGraphic>("Lily", r, -390, -510);
         receipt.targetCoin = ui.goldText.transform;
         receipt.targetGem = UI("GemTarget", ui.rightTransform, 40, 860);
         receipt.fxCoinFly = Effect(Image("CoinFly", r)).gameObject;
         receipt.fxGemFly = Effect(Image("GemFly", r)).gameObject;
-        receipt.backButton = Button("Back", r, 340, 250);
+        receipt.backButton = Button("Back", r, -200, -710);
         receipt.backButton.onClick.AddListener(receipt.ClosePopup);
-        receipt.getPaidButton = Button("GetPaid", r, 740, 250);
+        receipt.getPaidButton = Button("GetPaid", r, 200, -710);
         receipt.getPaidButton.onClick.AddListener(receipt.ClaimOrder);
     }
 
@@ -215,7 +221,7 @@ public static partial class RoomScene
     static void Shipping(Transform canvas, RoomSceneUI ui)
     {
         var shipping = ui.shippingPopup = Hidden(UI<ShippingPopup>("ShippingPopup", canvas));
-        shipping.mainMove = UI("Truck", shipping.transform, 400, 1100);
+        shipping.mainMove = UI("Truck", shipping.transform, -140, 140);
         shipping.dropFx = UI<ParticleSystem>("DropFx", shipping.transform);
         shipping.tasks = new Image[TaskSlots];
         for (int i = 0; i < TaskSlots; i++)

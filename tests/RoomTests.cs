@@ -46,24 +46,32 @@ public class RoomTests : GameTest
     static Item Decor(int n) => Room<Item>("Decor_1." + n);
     static Vector2 OnScreen(Vector3 world) => Main.WorldToScreenPoint(world);
 
-    /// <summary>A tap on the object (on an overlay canvas at its position, else where the room's camera shows it), and the frame after.</summary>
+    /// <summary>Where the player sees an object: through its canvas's camera (an overlay canvas is in screen pixels), else the room's camera.</summary>
+    static Vector2 Seen(Component c)
+    {
+        var canvas = c.transform.root.GetComponent<Canvas>();
+        var camera = canvas ? canvas.worldCamera : Main;
+        return camera ? (Vector2)camera.WorldToScreenPoint(c.transform.position) : (Vector2)c.transform.position;
+    }
+
+    /// <summary>A tap on the object where it is seen, and the frame after.</summary>
     static void Tap(Component c)
     {
-        Loop.Click(c.transform.root.GetComponent<Canvas>() ? (Vector2)c.transform.position : OnScreen(c.transform.position));
+        Loop.Click(Seen(c));
         Loop.Tick(Frame);
     }
 
     /// <summary>A click on a button that others cover (lists have no layout here): its click handler.</summary>
     static void Press(Transform button) => ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 
-    /// <summary>Where a decor icon is let go to drop the item on its spot (the drop lands 100 px left of and above the finger).</summary>
-    static Vector2 Spot(int n) => OnScreen(Decor(n).GetOriginPosition()) + new Vector2(100, -100);
+    /// <summary>Where a decor icon is let go to drop the item on its spot, or this far below it (the drop lands 100 px left of and above the finger).</summary>
+    static Vector2 Spot(int n, float below = 0) => OnScreen(Decor(n).GetOriginPosition() + Vector3.down * below) + new Vector2(100, -100);
 
     /// <summary>Drags a decor task's list icon to a screen point and lets go.</summary>
     static void DropIcon(int n, Vector2 to)
     {
         var icon = Decor(n).decorUIDrag.gameObject;
-        Vector2 from = icon.transform.position;
+        var from = Seen(icon.transform);
         var data = new PointerEventData(EventSystem.current) { position = from };
         ExecuteEvents.Execute(icon, data, ExecuteEvents.beginDragHandler);
         for (int i = 1; i <= 5; i++)
@@ -132,8 +140,9 @@ public class RoomTests : GameTest
         StartRoom(1);
         var item = Decor(1);
         var trash = RoomManager.Instance.GetComponentsInChildren<TrashItem>();
-        DropIcon(1, Spot(1) + new Vector2(0, -80));
+        DropIcon(1, Spot(1, 1.5f));
         Assert.NotEqual(item.GetOriginPosition(), item.transform.position);
+        Assert.False(Receipt.orderPositionCheckSafes[0].activeSelf);
 
         var to = item.GetOriginPosition() + new Vector3(1, -0.7f);
         Loop.Drag(OnScreen(item.transform.position), OnScreen(to), 10);

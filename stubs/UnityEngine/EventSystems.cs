@@ -69,7 +69,7 @@ namespace UnityEngine.EventSystems
         /// <summary>
         /// Every Canvas draws its Graphics in hierarchy order, later ones on top; overlay canvases are
         /// above the others, then a higher sortingOrder is on top. An overlay canvas is in screen pixels;
-        /// any other is seen through the main camera.
+        /// any other is seen through its own camera (worldCamera), else the main camera.
         /// </summary>
         internal static List<GameObject> Raycast(Vector2 position)
         {
@@ -85,7 +85,8 @@ namespace UnityEngine.EventSystems
                 if (canvases.Count == 0 || canvases.Any(c => !c.enabled)) continue;
                 var canvas = canvases[canvases.Count - 1];
                 bool overlay = canvas.renderMode == RenderMode.ScreenSpaceOverlay;
-                if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, position, overlay ? null : Camera.main)) continue;
+                var camera = overlay ? null : canvas.worldCamera != null ? canvas.worldCamera : Camera.main;
+                if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, position, camera)) continue;
                 hits.Add((g.gameObject, overlay, canvas.sortingOrder, index));
             }
             return hits.OrderByDescending(h => h.overlay).ThenByDescending(h => h.order).ThenByDescending(h => h.index)

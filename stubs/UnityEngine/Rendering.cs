@@ -111,6 +111,8 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
+        /// <summary>The camera that draws a ScreenSpaceCamera canvas (and takes its events).</summary>
+        public Camera worldCamera { get; set; }
         public static void ForceUpdateCanvases() { }
     }
 
