@@ -1,6 +1,7 @@
 // The room prefab "Prefabs/Room/Room1", as RoomSceneUI instantiates it: RoomManager on its root,
 // the floor and the two walls the items stand on, eight decor items (Decor_1.1 … Decor_1.8, four
-// styles each, a billboard and a shop block), a piece, three trash items and the trash bin.
+// styles each, a billboard and the shop block that opens it), a piece (the same), three trash items
+// and the trash bin.
 // Art is blank: a sprite is 1 × 1 unit.
 using System.Linq;
 using UnityEngine;
@@ -33,7 +34,6 @@ public static partial class RoomScene
         {
             var decor = Thing<DecorItem>("Decor_1." + n, room, DecorSpots[n - 1], 0);
             decor.baseType = n <= 4 ? Base.BaseType.FLOOR : n <= 6 ? Base.BaseType.LEFTWALL : Base.BaseType.RIGHTWALL;
-            Add("ShopBlock", decor.transform).AddComponent<ShopBlockButton>();
             Billboard(decor, stylePref);
         }
         var piece = Thing<PieceItem>("Piece_1.1", room, new Vector2(4, -1.5f), 0);
@@ -77,10 +77,18 @@ public static partial class RoomScene
         return item;
     }
 
-    /// <summary>An item's style picker (world space, switched off): the style list first, then its buttons.</summary>
+    /// <summary>
+    /// An item's style picker (world space, switched off): the style list first, then its buttons; and
+    /// above the item its shop block, a world-space button that edit mode shows and that opens the picker.
+    /// </summary>
     static void Billboard(Item item, GameObject stylePref)
     {
+        var block = Button("ShopBlock", item.transform, 0, 0.8f);
+        block.gameObject.AddComponent<ShopBlockButton>();
+        block.gameObject.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
+        block.transform.localScale = Vector3.one * 0.005f;
         var board = Hidden(UI<BillboardVisible>("Billboard", item.transform));
+        block.onClick.AddListener(() => board.gameObject.SetActive(true));
         board.gameObject.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
         board.itemPref = stylePref;
         var styles = UI<ScrollRect>("Styles", board.transform, 0, 150);

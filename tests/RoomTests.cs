@@ -86,12 +86,13 @@ public class RoomTests : GameTest
 
     static GameObject Check(GameObject task) => task.transform.Find("bg/FinishCheck").gameObject;
 
+    /// <summary>Opens the item's billboard as a player does: in edit mode, a tap on the item's shop block.</summary>
     static BillboardVisible OpenBillboard(Item item)
     {
-        var board = item.gameObject.GetComponentsInChildren<BillboardVisible>(true).Single();
-        board.gameObject.SetActive(true);
+        if (!Object.FindObjectOfType<RoomEditMode>().GetIsEditMode()) Tap(UI.rightTransform.Find("EditMode"));
+        Tap(item.transform.Find("ShopBlock"));
         Loop.Run(0.4f);
-        return board;
+        return item.GetComponentInChildren<BillboardVisible>();
     }
 
     [Fact]

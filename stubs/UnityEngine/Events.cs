@@ -1,9 +1,12 @@
 // Stand-in for UnityEngine.Events. Listeners added while the host builds a scene or a prefab
 // stand for the Inspector's persistent listeners: they count in GetPersistentEventCount, survive
-// RemoveAllListeners and are copied by Instantiate.
+// RemoveAllListeners and are copied by Instantiate (a lambda, the Inspector's call with a static
+// argument, is copied with the objects it names mapped as its target is).
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Events
 {
@@ -27,9 +30,19 @@ namespace UnityEngine.Events
             persistent.Clear();
             foreach (var d in from.persistent)
             {
-                var target = map(d.Target);
-                persistent.Add(target != d.Target && target is Object ? Delegate.CreateDelegate(d.GetType(), target, d.Method) : d);
+                var target = d.Target is Object ? map(d.Target) : Closure(d.Target, map);
+                persistent.Add(target != d.Target ? Delegate.CreateDelegate(d.GetType(), target, d.Method) : d);
             }
+        }
+
+        /// <summary>A lambda's captured values with each object mapped, or the target itself.</summary>
+        static object Closure(object target, Func<object, object> map)
+        {
+            if (target == null || !target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false)) return target;
+            var copy = RuntimeHelpers.GetUninitializedObject(target.GetType());
+            foreach (var f in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                f.SetValue(copy, f.GetValue(target) is Object o ? map(o) : f.GetValue(target));
+            return copy;
         }
     }
 
