@@ -1,6 +1,6 @@
 // RoomScene, loaded when an order ships: the cameras, RoomSceneUI on its canvas (the order panel on
-// the right, the decor list at the bottom, the receipt, the shipping truck), the screenshot canvas,
-// edit mode, TutorialSupporter and the scene's EventSystem. The canvas is drawn
+// the right with the invite buttons, the decor list at the bottom, the receipt, the shipping truck),
+// the screenshot canvas, edit mode, TutorialSupporter and the scene's EventSystem. The canvas is drawn
 // by the UI camera at 100 pixels per world unit, as the scripts measure it (DecorUIDrag, ShippingPopup):
 // a position on it is in pixels from the screen's centre. The room itself (RoomManager and its
 // items) is the prefab "Prefabs/Room/<roomName>" that RoomSceneUI instantiates: RoomScene.Room.cs.
@@ -67,7 +67,7 @@ public static partial class RoomScene
         return camera;
     }
 
-    /// <summary>The right-hand panel: the player's HUD, the order (customer, payout, a slot per decor task and per bonus trash, the bonus bars) and its claim button.</summary>
+    /// <summary>The right-hand panel: the player's HUD, the order (customer, payout, a slot per decor task and per bonus trash, the bonus bars), its claim and back buttons and the four invite buttons.</summary>
     static void OrderPanel(Transform canvas, RoomSceneUI ui)
     {
         var panel = ui.rightTransform = UI("OrderPanel", canvas, (Screen.width - PanelWidth) / 2, 0);
@@ -107,6 +107,13 @@ public static partial class RoomScene
         var back = Button("Back", panel, 0, -600);
         back.onClick.AddListener(ui.GotoMap);
         ui.backButton = back.transform;
+        UnityAction[] invites = { ui.InviteFriend, ui.InviteFriend2, ui.InviteFriend3, ui.InviteFriend4 };
+        for (int i = 0; i < invites.Length; i++)
+        {
+            var invite = Button("Invite" + (i + 1), panel, -105 + i * 70, -700);
+            invite.GetComponent<RectTransform>().sizeDelta = new Vector2(60, 60);
+            invite.onClick.AddListener(invites[i]);
+        }
     }
 
     /// <summary>A task slot: "bg" with the task's "Image" and, for a decor task, its "FinishCheck"; a trash task's "BonusCheck" with its text.</summary>

@@ -342,7 +342,7 @@ public class RoomTests : GameTest
     public void FacebookInvitesFromTheRoomAreAnsweredCancelled()
     {
         StartRoom(1);
-        string log = Logged(() => { UI.InviteFriend2(); UI.InviteFriend3(); UI.InviteFriend4(); });
+        string log = Logged(() => { for (int i = 2; i <= 4; i++) Tap(UI.rightTransform.Find("Invite" + i)); });
         Assert.Equal(3, log.Split('\n').Count(l => l.Contains("FacebookGameRequest") && l.Contains("cancelled")));
     }
 
