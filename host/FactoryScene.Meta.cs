@@ -228,10 +228,12 @@ public static partial class FactoryScene
         for (int i = 0; i < calls.Length; i++) Wired(calls[i].Item1, t, 250, 400 - i * 120, calls[i].Item2);
     }
 
-    /// <summary>The cross-promotion canvas, kept across scenes: a game's title, text and picture, close and play.</summary>
+    /// <summary>The cross-promotion canvas, kept across scenes and shown on the house map only (UIByScene): a game's title, text and picture, close and play.</summary>
     static void CrossPromote()
     {
         var promote = Canvas("XCrossPromote", 20);
+        promote.tag = "HouseMapOnly";
+        promote.gameObject.AddComponent<UIByScene>();
         promote.gameObject.AddComponent<CanvasScaler>();
         var p = promote.gameObject.AddComponent<XCrossPromote>();
         Text("Title", p.transform, 0, 300);

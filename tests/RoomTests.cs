@@ -311,9 +311,7 @@ public class RoomTests : GameTest
         PD.tutorialStep = 1;
         PD.factoryOrderDatas.Add(Order(OrderId, new[] { 1, 2 }));
         Restart();
-        var mapOnly = new GameObject("MapOnly") { tag = "HouseMapOnly" };
-        mapOnly.transform.SetParent(PopupManager.Instance.transform);
-        mapOnly.AddComponent<UIByScene>();
+        var mapOnly = Object.FindObjectOfType<UIByScene>().gameObject;
         var cover = PopupManager.Instance.loadingCover.GetComponent<Image>();
         Loop.Tick(Frame);
 
