@@ -43,7 +43,7 @@ public static partial class RoomScene
         Add("EventSystem").AddComponent<EventSystem>();
     }
 
-    /// <summary>The room's camera (pan and zoom on), the UI camera over the screen at 100 pixels per world unit, the tutorial camera, and the screenshot camera (off until a shot).</summary>
+    /// <summary>The room's camera (pan and zoom on), also the tutorial's; the UI camera over the screen at 100 pixels per world unit; the screenshot camera (off until a shot).</summary>
     static void Cameras(RoomSceneUI ui)
     {
         var main = Cam("Main Camera");
@@ -51,9 +51,9 @@ public static partial class RoomScene
         ui.mainCamera = main;
         var controller = main.gameObject.AddComponent<CameraController>();
         controller.turnOnMove = controller.turnOnZoom = true;
+        ui.tutorialCamera = main;
         ui.uiCamera = Cam("UICamera");
         ui.uiCamera.orthographicSize = Screen.height / 200f;
-        ui.tutorialCamera = Cam("TutorialCamera");
         var shot = Cam("ScreenshotCamera");
         shot.tag = "ScreenshotCamera";
         shot.enabled = false;
@@ -158,7 +158,7 @@ public static partial class RoomScene
         ui.listDecorItemPref = Prefab("Prefabs/UI/DecorListItem", () =>
         {
             var item = Button("DecorListItem", null).transform;
-            Image("Image", item);
+            Image("Image", item).raycastTarget = false;   // the item takes the drag
             return item;
         });
     }

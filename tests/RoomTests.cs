@@ -18,7 +18,7 @@ public class RoomTests : GameTest
     static string Scene => SceneManager.GetActiveScene().name;
 
     /// <summary>A shipped order of Room1 as the map hands it on: its decor tasks crafted, its payout.</summary>
-    static FactoryOrderData Order(int id, int[] decor) => new FactoryOrderData
+    internal static FactoryOrderData Order(int id, int[] decor) => new FactoryOrderData
     {
         id = id, roomName = "Room1", customerId = 3, coin = 510, gem = 10, houseValue = 50, booster = "Booster_1.1", shipping = true,
         factoryOrderTaskDatas = decor.Select(n => new FactoryOrderTaskData { itemId = "Decor_1." + n + "(0)", itemRealId = "Decor_1." + n, finished = true }).ToList(),
@@ -35,7 +35,7 @@ public class RoomTests : GameTest
     }
 
     /// <summary>As shipping does: the order selected, then RoomScene behind the loading cover.</summary>
-    static void GoToRoom(int orderId)
+    internal static void GoToRoom(int orderId)
     {
         PD.currentSelectOrder = orderId;
         PopupManager.Instance.ShowLoadingCover("RoomScene");

@@ -145,6 +145,22 @@ public class TutorialTests : GameTest
         Assert.Equal(3, PD.tutorialStep);
     }
 
+    /// <summary>In the room the mask's hole is where the room's camera shows the step's target, so a tap there goes through.</summary>
+    [Fact]
+    public void InTheRoomTheMaskLetsATapThroughWhereItsTargetIsDrawn()
+    {
+        Func<Step[]> steps = () => new[] { NewStep(1, set: s => { s.nameToFind = "Trash1"; s.isNotUI = true; }), NewStep(2) };
+        Loop.SceneBuilders["RoomScene"] = () => { RoomScene.Build(); Object.FindObjectOfType<TutorialSupporter>().steps = steps(); };
+        StartAt(1, steps, pd => pd.factoryOrderDatas.Add(RoomTests.Order(1001, new[] { 1 })));
+        RoomTests.GoToRoom(1001);
+        Loop.Run(0.2f);
+        var trash = RoomManager.Instance.transform.Find("Trash1");
+        Assert.Same(trash, Mask.transformToFollow);
+
+        Loop.Click(RoomSceneUI.Instance.mainCamera.WorldToScreenPoint(trash.position));
+        Assert.Equal(2, PD.tutorialStep);
+    }
+
     [Fact]
     public void TargetsThatAppearLaterAreBoundByTheirNames()
     {
