@@ -18,7 +18,7 @@ public class RoomTests : GameTest
     static string Scene => SceneManager.GetActiveScene().name;
 
     /// <summary>A shipped order of Room1 as the map hands it on: its decor tasks crafted, its payout.</summary>
-    static FactoryOrderData Order(int id, int[] decor) => new FactoryOrderData
+    internal static FactoryOrderData Order(int id, int[] decor) => new FactoryOrderData
     {
         id = id, roomName = "Room1", customerId = 3, coin = 510, gem = 10, houseValue = 50, booster = "Booster_1.1", shipping = true,
         factoryOrderTaskDatas = decor.Select(n => new FactoryOrderTaskData { itemId = "Decor_1." + n + "(0)", itemRealId = "Decor_1." + n, finished = true }).ToList(),
@@ -35,7 +35,7 @@ public class RoomTests : GameTest
     }
 
     /// <summary>As shipping does: the order selected, then RoomScene behind the loading cover.</summary>
-    static void GoToRoom(int orderId)
+    internal static void GoToRoom(int orderId)
     {
         PD.currentSelectOrder = orderId;
         PopupManager.Instance.ShowLoadingCover("RoomScene");
@@ -46,24 +46,32 @@ public class RoomTests : GameTest
     static Item Decor(int n) => Room<Item>("Decor_1." + n);
     static Vector2 OnScreen(Vector3 world) => Main.WorldToScreenPoint(world);
 
-    /// <summary>A tap on the object (on an overlay canvas at its position, else where the room's camera shows it), and the frame after.</summary>
+    /// <summary>Where the player sees an object: through its canvas's camera (an overlay canvas is in screen pixels), else the room's camera.</summary>
+    static Vector2 Seen(Component c)
+    {
+        var canvas = c.transform.root.GetComponent<Canvas>();
+        var camera = canvas ? canvas.worldCamera : Main;
+        return camera ? (Vector2)camera.WorldToScreenPoint(c.transform.position) : (Vector2)c.transform.position;
+    }
+
+    /// <summary>A tap on the object where it is seen, and the frame after.</summary>
     static void Tap(Component c)
     {
-        Loop.Click(c.transform.root.GetComponent<Canvas>() ? (Vector2)c.transform.position : OnScreen(c.transform.position));
+        Loop.Click(Seen(c));
         Loop.Tick(Frame);
     }
 
     /// <summary>A click on a button that others cover (lists have no layout here): its click handler.</summary>
     static void Press(Transform button) => ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 
-    /// <summary>Where a decor icon is let go to drop the item on its spot (the drop lands 100 px left of and above the finger).</summary>
-    static Vector2 Spot(int n) => OnScreen(Decor(n).GetOriginPosition()) + new Vector2(100, -100);
+    /// <summary>Where a decor icon is let go to drop the item on its spot, or this far below it (the drop lands 100 px left of and above the finger).</summary>
+    static Vector2 Spot(int n, float below = 0) => OnScreen(Decor(n).GetOriginPosition() + Vector3.down * below) + new Vector2(100, -100);
 
     /// <summary>Drags a decor task's list icon to a screen point and lets go.</summary>
     static void DropIcon(int n, Vector2 to)
     {
         var icon = Decor(n).decorUIDrag.gameObject;
-        Vector2 from = icon.transform.position;
+        var from = Seen(icon.transform);
         var data = new PointerEventData(EventSystem.current) { position = from };
         ExecuteEvents.Execute(icon, data, ExecuteEvents.beginDragHandler);
         for (int i = 1; i <= 5; i++)
@@ -78,12 +86,13 @@ public class RoomTests : GameTest
 
     static GameObject Check(GameObject task) => task.transform.Find("bg/FinishCheck").gameObject;
 
+    /// <summary>Opens the item's billboard as a player does: in edit mode, a tap on the item's shop block.</summary>
     static BillboardVisible OpenBillboard(Item item)
     {
-        var board = item.gameObject.GetComponentsInChildren<BillboardVisible>(true).Single();
-        board.gameObject.SetActive(true);
+        if (!Object.FindObjectOfType<RoomEditMode>().GetIsEditMode()) Tap(UI.rightTransform.Find("EditMode"));
+        Tap(item.transform.Find("ShopBlock"));
         Loop.Run(0.4f);
-        return board;
+        return item.GetComponentInChildren<BillboardVisible>();
     }
 
     [Fact]
@@ -132,8 +141,9 @@ public class RoomTests : GameTest
         StartRoom(1);
         var item = Decor(1);
         var trash = RoomManager.Instance.GetComponentsInChildren<TrashItem>();
-        DropIcon(1, Spot(1) + new Vector2(0, -80));
+        DropIcon(1, Spot(1, 1.5f));
         Assert.NotEqual(item.GetOriginPosition(), item.transform.position);
+        Assert.False(Receipt.orderPositionCheckSafes[0].activeSelf);
 
         var to = item.GetOriginPosition() + new Vector3(1, -0.7f);
         Loop.Drag(OnScreen(item.transform.position), OnScreen(to), 10);
@@ -302,9 +312,7 @@ public class RoomTests : GameTest
         PD.tutorialStep = 1;
         PD.factoryOrderDatas.Add(Order(OrderId, new[] { 1, 2 }));
         Restart();
-        var mapOnly = new GameObject("MapOnly") { tag = "HouseMapOnly" };
-        mapOnly.transform.SetParent(PopupManager.Instance.transform);
-        mapOnly.AddComponent<UIByScene>();
+        var mapOnly = Object.FindObjectOfType<UIByScene>().gameObject;
         var cover = PopupManager.Instance.loadingCover.GetComponent<Image>();
         Loop.Tick(Frame);
 
@@ -333,7 +341,7 @@ public class RoomTests : GameTest
     public void FacebookInvitesFromTheRoomAreAnsweredCancelled()
     {
         StartRoom(1);
-        string log = Logged(() => { UI.InviteFriend2(); UI.InviteFriend3(); UI.InviteFriend4(); });
+        string log = Logged(() => { for (int i = 2; i <= 4; i++) Tap(UI.rightTransform.Find("Invite" + i)); });
         Assert.Equal(3, log.Split('\n').Count(l => l.Contains("FacebookGameRequest") && l.Contains("cancelled")));
     }
 
