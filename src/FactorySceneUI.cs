@@ -2004,7 +2004,7 @@ public class FactorySceneUI : MonoBehaviour
 
 				gridItem.Find("Image").GetComponent<Image>().sprite = materialSprites[i];
 				gridItem.Find("Need").GetComponentInChildren<Text>().text = templateList.ParseToString(need);
-				gridItem.Find("Have").GetComponentInChildren<Text>(true).text = templateList.ParseToString(have);
+				gridItem.Find("Have").GetComponentInChildren<Text>().text = templateList.ParseToString(have);
 
 				if (need <= have || factoryOrderTaskData.finished) {
 					gridItem.Find("Finish").gameObject.SetActive(true);

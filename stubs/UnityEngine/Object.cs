@@ -153,7 +153,12 @@ namespace UnityEngine
         internal Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
-        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
+        /// <summary>Its own component first, active or not, as the engine does; then the active children's.</summary>
+        public T GetComponentInChildren<T>()
+        {
+            var own = GetComponent<T>();
+            return own != null ? own : GetComponentsInChildren<T>(false).FirstOrDefault();
+        }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
@@ -190,7 +195,6 @@ namespace UnityEngine
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>(false);
         internal T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
     }
