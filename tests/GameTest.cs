@@ -37,12 +37,10 @@ public abstract class GameTest : IDisposable
         Start();
     }
 
-    /// <summary>Starts on a save past the tutorial (orders on), changed as given.</summary>
+    /// <summary>Starts on the default save (past the tutorial, orders on), changed as given.</summary>
     protected void StartWith(Action<PlayerData> change)
     {
         Start();
-        PD.tutorialStep = 1;
-        PD.canGenerateOrder = true;
         change(PD);
         Restart();
     }

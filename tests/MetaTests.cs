@@ -156,7 +156,6 @@ public class MetaTests : GameTest
     {
         StartWith(pd =>
         {
-            pd.activeAchievement = true;
             pd.gold.value = 100;
             pd.achievements.Single(a => a.id == "ProduceMaterial1").count = 98;
         });

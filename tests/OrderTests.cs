@@ -34,15 +34,6 @@ public class OrderTests : GameTest
 
     static string[] PreviewPictures => Preview.taskImages.Where(i => i.gameObject.activeSelf).Select(i => i.sprite.name).ToArray();
 
-    /// <summary>Starts on a save past the tutorial, changed as given.</summary>
-    void StartWith(Action<PlayerData> change)
-    {
-        Start();
-        PD.tutorialStep = 1;
-        change(PD);
-        Restart();
-    }
-
     /// <summary>A save at house level 5 (the map is open) with plenty of every material.</summary>
     void StartAtMap(Action<PlayerData> change = null) => StartWith(pd =>
     {
@@ -67,9 +58,21 @@ public class OrderTests : GameTest
     }
 
     [Fact]
-    public void RandomOrdersComeEveryTenSecondsUpToSixOnceTheTutorialAllowsThem()
+    public void AFreshStartGetsRandomOrdersAndMachinesToBuy()
     {
         Start();
+        Assert.True(FactoryManager.Instance.factoryMachines[1].buyButton.gameObject.activeSelf);
+        Assert.True(UI.achievementButton.activeSelf);
+        Assert.Equal(new[] { 0 }, ActiveSlots);
+        Loop.Run(10.5f, 0.5f);
+        Assert.Equal(new[] { 0, 1 }, ActiveSlots);
+    }
+
+    [Fact]
+    public void RandomOrdersComeEveryTenSecondsUpToSixOnceTheTutorialAllowsThem()
+    {
+        // A save at the tutorial's start, before it turns random orders on.
+        StartWith(pd => { pd.tutorialStep = 0; pd.canGenerateOrder = false; pd.randOrderDatas.Clear(); pd.prevRandOrderId = 0; });
         Loop.Run(10.5f, 0.5f);
         Assert.Empty(PD.randOrderDatas);
 
@@ -91,7 +94,7 @@ public class OrderTests : GameTest
     [Fact]
     public void ClaimingARandomOrderSpendsItsMaterialsAndPaysItsCoin()
     {
-        StartWith(pd => { pd.canGenerateOrder = true; pd.material.materials[0] = 50; });
+        StartWith(pd => pd.material.materials[0] = 50);
         Assert.Equal(new[] { 0 }, ActiveSlots);
 
         Tap(Task(0));
@@ -234,7 +237,7 @@ public class OrderTests : GameTest
     [Fact]
     public void NeitherClaimNorFinishIsOfferedWhileAMaterialIsShort()
     {
-        StartAtMap(pd => { pd.canGenerateOrder = true; pd.material.materials[0] = 6; });
+        StartAtMap(pd => pd.material.materials[0] = 6);
         Tap(Task(0));
         Loop.Run(0.35f);
         Assert.False(Popup("ClaimButton").gameObject.activeSelf);
