@@ -22,7 +22,7 @@ public static partial class FactoryScene
         var panel = UI("OrderPanel", canvas, 540, 1600);
         ui.nonOrderImage = Button("NonOrder", panel, -400, 0).GetComponent<Image>();
         ui.orderInfoAvatar = Button("OrderAvatar", panel, -250, 0).GetComponent<Image>();
-        Button("Info", ui.orderInfoAvatar.transform, -40, -40).onClick.AddListener(ui.ShowOrderPreview);
+        Button("Info", ui.orderInfoAvatar.transform, -70, -70).onClick.AddListener(ui.ShowOrderPreview);   // beside the avatar, whose tap switches the view
         ui.getNewOrder = Button("GetNewOrder", panel, -250, 0);
         ui.getNewOrder.onClick.AddListener(ui.GetNewOrder);
         ui.openMapButton.GetComponent<Button>().onClick.AddListener(ui.GetNewOrder);

@@ -166,7 +166,8 @@ public static partial class FactoryScene
         ui.houseValueText = Text("HouseValue", hud, 650, 0);
         ui.housevalueBar = UI<PowerBar>("HouseValueBar", hud, 650, -60);
         ui.housevalueBar.bar = Image("Bar", ui.housevalueBar.transform);
-        ui.storageText = Text("Number", Button("Storage", hud, 930, 0).transform);
+        ui.storageText = Text("Number", Wired("Storage", hud, 930, 0, ui.ShowStoragePopup).transform);
+        Wired("Setting", hud, 930, -340, ui.ShowSettingPopup);
         ui.openMapButton = Button("OpenMap", hud, 130, -170).gameObject;
         ui.gardenUpgradeButton = Button("GardenUpgrade", hud, 330, -170).gameObject;
         ui.factoryUpgradeArrow = Image("Arrow", ui.gardenUpgradeButton.transform, 30, 30).gameObject;
@@ -189,7 +190,7 @@ public static partial class FactoryScene
         ui.newMachineNameText = Text("Name", panel, 0, 80);
         ui.newMachineConfirmButton = Button("Confirm", panel, -150, -200);
         ui.newMachineCostText = Text("Cost", ui.newMachineConfirmButton.transform);
-        ui.newMachineCloseButton = Button("Close", panel, 150, -200);
+        ui.newMachineCloseButton = Wired("Close", panel, 150, -200, () => popup.gameObject.SetActive(false));
     }
 
     static void UpgradeMachinePopup(Transform canvas, FactorySceneUI ui)
@@ -217,7 +218,7 @@ public static partial class FactoryScene
         ui.upgradeMachineNewSkinFx = UI<ParticleSystem>("NewSkinFx", panel, 0, 250);
         ui.upgradeMachineConfirmButton = Button("Confirm", panel, -150, -300);
         ui.upgradeMachineCostText = Text("Cost", ui.upgradeMachineConfirmButton.transform);
-        ui.upgradeMachineCloseButton = Button("Close", panel, 150, -300);
+        ui.upgradeMachineCloseButton = Wired("Close", panel, 150, -300, () => popup.gameObject.SetActive(false));
     }
 
     /// <summary>The garden upgrades' popup: a row per upgrade, its buy button over its upgrade button.</summary>
@@ -249,6 +250,7 @@ public static partial class FactoryScene
     {
         ui.storagePopup = Hidden(UI<StoragePopup>("StoragePopup", canvas, 540, 960));
         ui.storagePopup.materialTexts = MaterialTexts(ui.storagePopup.transform);
+        Wired("Close", ui.storagePopup.transform, 400, 300, ui.storagePopup.ClosePopup);
     }
 
     /// <summary>A text per material, in material order.</summary>
@@ -264,6 +266,7 @@ public static partial class FactoryScene
         ui.levelUpPopup = Hidden(UI<LevelUpPopup>("LevelUpPopup", canvas, 540, 960));
         ui.levelUpPopup.levelText = Text("Level", ui.levelUpPopup.transform, 0, 100);
         ui.levelUpPopup.gemText = Text("Gem", ui.levelUpPopup.transform, 0, 0);
+        Wired("Close", ui.levelUpPopup.transform, 0, -200, ui.levelUpPopup.ClosePopup);
     }
 
     /// <summary>CheckingGoldOffline on a live object, its popup switched off under it.</summary>
@@ -291,11 +294,16 @@ public static partial class FactoryScene
         var popup = Hidden(UI("SettingPopup", canvas, 540, 960));
         var panel = UI("Panel", popup);
         ui.settingPopup = popup.gameObject;
-        ui.soundOnButton = Button("SoundOn", panel, -150, 200).gameObject;
-        ui.soundOffButton = Button("SoundOff", panel, -150, 200).gameObject;
-        ui.musicOnButton = Button("MusicOn", panel, 150, 200).gameObject;
-        ui.musicOffButton = Button("MusicOff", panel, 150, 200).gameObject;
-        ui.facebookLoginButton = Button("FacebookLogin", panel, 0, -200);
+        // Each on/off pair shares a place: the one showing the state switches it.
+        ui.soundOnButton = Wired("SoundOn", panel, -150, 200, ui.SoundOff).gameObject;
+        ui.soundOffButton = Wired("SoundOff", panel, -150, 200, ui.SoundOn).gameObject;
+        ui.musicOnButton = Wired("MusicOn", panel, 150, 200, ui.MusicOff).gameObject;
+        ui.musicOffButton = Wired("MusicOff", panel, 150, 200, ui.MusicOn).gameObject;
+        Wired("Rate", panel, -250, 0, ui.Rate);
+        Wired("Fanpage", panel, 0, 0, ui.Fanpage);
+        Wired("Instagram", panel, 250, 0, ui.Instagram);
+        ui.facebookLoginButton = Wired("FacebookLogin", panel, 0, -200, ui.LoginFB);
+        Wired("Close", panel, 400, 350, ui.CloseSettingPopup);
     }
 
     /// <summary>The panel shown when a machine after the first is bought: a picture per material and a text.</summary>
@@ -306,6 +314,7 @@ public static partial class FactoryScene
         ui.materialUnlockPanel = popup.gameObject;
         for (int i = 1; i <= 8; i++) Image("Material" + i, panel, 0, 150);
         Text("Text", panel, 0, -100);
+        Wired("Close", panel, 400, 300, ui.CloseNewMaterialUnlockPopup);
     }
 
     /// <summary>The cloud save choice (restore or start new).</summary>

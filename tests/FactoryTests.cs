@@ -23,6 +23,8 @@ public class FactoryTests : GameTest
         return UpgradeFactoryPopup.Instance;
     }
 
+    static Transform Hud(string button) => UI.transform.Find("Hud/" + button);
+
     [Fact]
     public void AnUnlockedMachineProducesEveryCycleAndACollectBoosterMultipliesIt()
     {
@@ -69,7 +71,10 @@ public class FactoryTests : GameTest
         Tap(Machine(2).buyButton);
         Assert.Equal("Buy PaintMixer?", UI.newMachineNameText.text);
         Assert.Equal("100", UI.newMachineCostText.text);
+        Tap(UI.newMachineCloseButton);
+        Assert.False(UI.newMachinePopup.activeSelf);
 
+        Tap(Machine(2).buyButton);
         Tap(UI.newMachineConfirmButton);
 
         Assert.False(UI.newMachinePopup.activeSelf);
@@ -235,6 +240,7 @@ public class FactoryTests : GameTest
     public void TheLevelUpPopupGivesTenGemsPerPendingLevel()
     {
         StartWith(pd => { pd.gold.value = 100; pd.houseValue.value = 595; });
+        Loop.Run(4.1f);   // the HUD's count-up from the start is over
         Tap(Machine(1).upgradeButton);
         Tap(UI.upgradeMachineConfirmButton);
         Tap(UI.upgradeMachineCloseButton);
@@ -244,8 +250,10 @@ public class FactoryTests : GameTest
         Assert.Equal(new[] { "3", "20" }, new[] { popup.levelText.text, popup.gemText.text });
         Assert.Equal(20, PD.gem.value);
         Assert.Equal(3, PD.level);
-        popup.ClosePopup();
+        Tap(popup.transform.Find("Close"));
         Assert.False(popup.gameObject.activeSelf);
+        Loop.Run(4.1f);
+        Assert.Equal("20", UI.gemText.text);
     }
 
     [Fact]
@@ -255,11 +263,11 @@ public class FactoryTests : GameTest
         PD.material.materials[0] = 1500;
         PD.material.materials[7] = 2;
 
-        UI.ShowStoragePopup();
+        Tap(Hud("Storage"));
 
         Assert.True(UI.storagePopup.IsShowing());
         Assert.Equal(new[] { "1.5K", "0", "2" }, new[] { 0, 1, 7 }.Select(i => UI.storagePopup.materialTexts[i].text));
-        UI.storagePopup.ClosePopup();
+        Tap(UI.storagePopup.transform.Find("Close"));
         Assert.False(UI.storagePopup.IsShowing());
     }
 
@@ -275,7 +283,7 @@ public class FactoryTests : GameTest
         Assert.True(UI.materialUnlockPanel.activeSelf);
         Assert.Equal(new[] { "Material8" }, panel.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name.StartsWith("Material")).Select(t => t.name));
         Assert.Contains("unlocked Flower.", panel.Find("Text").GetComponent<Text>().text);
-        UI.CloseNewMaterialUnlockPopup();
+        Tap(panel.Find("Close"));
         Assert.False(UI.materialUnlockPanel.activeSelf);
     }
 
@@ -283,25 +291,28 @@ public class FactoryTests : GameTest
     public void SettingsMuteSoundAndMusicOpenLinksAndOfferTheFacebookLogin()
     {
         Start();
-        UI.SoundOff();
-        UI.MusicOff();
-        UI.ShowSettingPopup();
+        Tap(Hud("Setting"));
+        var panel = UI.settingPopup.transform.GetChild(0);
+        Tap(UI.soundOnButton.transform);   // sound is on: its button mutes it
+        Tap(UI.musicOnButton.transform);
 
         Assert.True(SoundManager.Instance.soundAudioSource.mute);
         Assert.True(SoundManager.Instance.musicAudioSource.mute);
         Assert.Equal(new[] { false, true, false, true }, new[] { UI.soundOnButton, UI.soundOffButton, UI.musicOnButton, UI.musicOffButton }.Select(b => b.activeSelf));
         Assert.True(UI.facebookLoginButton.interactable);
 
-        UI.SoundOn();
-        UI.MusicOn();
+        Tap(UI.soundOffButton.transform);
+        Tap(UI.musicOffButton.transform);
         Assert.False(SoundManager.Instance.soundAudioSource.mute || SoundManager.Instance.musicAudioSource.mute);
 
-        string log = Logged(() => { UI.Rate(); UI.Fanpage(); UI.LoginFB(); });
+        string log = Logged(() => { foreach (var button in new[] { "Rate", "Fanpage", "Instagram", "FacebookLogin" }) Tap(panel.Find(button)); });
         Assert.Contains("Application.OpenURL: https://play.google.com/store/apps/details?id=com.example.craftory", log);
-        Assert.Contains("Application.OpenURL: https://www.facebook.com/example-craftory-page/", log);
+        Assert.Equal(2, log.Split("Application.OpenURL: https://www.facebook.com/example-craftory-page/").Length - 1);   // Fanpage and Instagram
         Assert.Contains("FBManager.Login: not logged in", log);
+        Tap(panel.Find("Close"));
+        Assert.False(UI.settingPopup.activeSelf);
         PlayerPrefs.SetString("PLAYERFBID", "42");
-        UI.ShowSettingPopup();
+        Tap(Hud("Setting"));
         Assert.False(UI.facebookLoginButton.interactable);
     }
 }

@@ -170,7 +170,7 @@ public class OrderTests : GameTest
     [Fact]
     public void ThePanelsPreviewShowsTheOrderInProgressAfterDeliveries()
     {
-        StartAtMap(pd => pd.currentMapOrder = 2);
+        StartWith(pd => { pd.houseValue.value = 3600; pd.currentMapOrder = 2; });   // no materials: the avatar shows no notice
         OpenMap();
         var order = Accept(1);
 
@@ -180,6 +180,12 @@ public class OrderTests : GameTest
 
         Assert.Equal(order.id, PD.factoryOrderDatas.Single().id);
         Assert.Equal(1, PD.currentInListOrder);
+
+        Tap(UI.nonOrderImage);
+        Loop.Run(0.6f);
+        Assert.False(PD.isViewOrder);
+        Tap(UI.orderInfoAvatar);   // the tap reaches the avatar, not its Info button
+        Assert.True(PD.isViewOrder);
     }
 
     /// <summary>Crafts the task in slot i: its material popup's finish button, then the materials dragged onto the craft machine.</summary>
