@@ -46,6 +46,14 @@ public static partial class FactoryScene
         return button;
     }
 
+    /// <summary>A list's content: the rows a script adds are stacked by its layout group, the spacing apart.</summary>
+    static RectTransform List(string name, Transform parent, float x, float y, float spacing)
+    {
+        var content = UI(name, parent, x, y);
+        content.gameObject.AddComponent<VerticalLayoutGroup>().spacing = spacing;
+        return content;
+    }
+
     /// <summary>A booster's picture and its "x" text with its outline, as the booster rows show them.</summary>
     static RectTransform BoosterFace(string name)
     {
@@ -56,15 +64,15 @@ public static partial class FactoryScene
         return item;
     }
 
-    /// <summary>Owned boosters (a fixed first child, then a row per id) over the running ones.</summary>
+    /// <summary>Running boosters in a column beside the owned ones (a fixed first child, then a row per id).</summary>
     static BoosterPopup BoosterPopup(Transform canvas, BoosterScriptable boosters)
     {
         var popup = Hidden(UI<BoosterPopup>("BoosterPopup", canvas, 540, 960));
         var p = popup.transform;
         popup.boosterScriptable = boosters;
-        popup.usingBoosterContent = UI("Using", p, 0, 500);
-        popup.noBoosterText = Text("NoBooster", p, 0, 500);
-        popup.haveBoosterContent = UI("Have", p, 0, 0);
+        popup.usingBoosterContent = List("Using", p, -300, 600, 150);
+        popup.noBoosterText = Text("NoBooster", p, -300, 600);
+        popup.haveBoosterContent = List("Have", p, 200, 600, 150);
         Text("Title", popup.haveBoosterContent);
         popup.usingBoosterItemPref = Prefab("Prefabs/UsingBoosterItem", () =>
         {
@@ -91,7 +99,8 @@ public static partial class FactoryScene
 
     /// <summary>
     /// The shop, awake from the start (billing and ads confirm through ShopPopup.Instance) and hidden
-    /// after its first frame. Its upgrade tab is the garden upgrades' popup.
+    /// after its first frame. Its upgrade tab is the garden upgrades' popup, moved under it. The tabs
+    /// are a toggle group.
     /// </summary>
     static ShopPopup ShopPopup(Transform canvas, BoosterScriptable boosters, Purchaser purchaser)
     {
@@ -99,6 +108,7 @@ public static partial class FactoryScene
         shop.gameObject.AddComponent<StartDeactive>();
         var s = shop.transform;
         shop.boosterScriptable = boosters;
+        shop.gameObject.AddComponent<ToggleGroup>();
         (shop.bankToggle, shop.bankToggleLabel) = Tab("BankTab", s, -300, 800);
         (shop.boosterToggle, shop.boosterToggleLabel) = Tab("BoosterTab", s, 0, 800);
         (shop.upgradeToggle, shop.upgradeToggleLabel) = Tab("UpgradeTab", s, 300, 800);
@@ -126,7 +136,7 @@ public static partial class FactoryScene
         Wired("RestorePurchases", shop.bankContent, 0, -700, purchaser.RestorePurchases);
 
         // The booster tab switches the scroll view two levels above its content.
-        shop.boosterContent = UI("Content", UI("Viewport", UI("Boosters", s)));
+        shop.boosterContent = List("Content", UI("Viewport", UI("Boosters", s)), 0, 600, 150);
         shop.boosterItemPref = Prefab("Prefabs/ShopBoosterItem", () =>
         {
             var item = BoosterFace("ShopBoosterItem");
@@ -136,13 +146,15 @@ public static partial class FactoryScene
             return item;
         });
         shop.upgradeContent = canvas.Find("UpgradeFactoryPopup");
+        shop.upgradeContent.SetParent(s);
         return shop;
     }
 
-    /// <summary>A tab: a toggle drawn by an image, with its label.</summary>
+    /// <summary>A tab: a toggle drawn by an image, with its label, in its parent's toggle group.</summary>
     static (Toggle, Text) Tab(string name, Transform parent, float x, float y)
     {
         var toggle = Image(name, parent, x, y).gameObject.AddComponent<Toggle>();
+        toggle.group = parent.GetComponent<ToggleGroup>();
         return (toggle, Text("Label", toggle.transform));
     }
 
@@ -162,7 +174,7 @@ public static partial class FactoryScene
         var popup = Hidden(UI<AchievementPopup>("AchievementPopup", canvas, 540, 960));
         popup.boosterScriptable = boosters;
         popup.gemSprite = Asset<Sprite>("Gem");
-        popup.achievementContent = UI("Content", popup.transform);
+        popup.achievementContent = List("Content", popup.transform, 0, 600, 60);
         popup.achievementItemPref = Prefab("Prefabs/AchievementItem", () =>
         {
             var row = Button("AchievementItem", null).transform;
@@ -177,22 +189,26 @@ public static partial class FactoryScene
         return popup;
     }
 
-    /// <summary>The leaderboard: a tab per board, each with its scroll view; it asks the server when first shown.</summary>
+    /// <summary>The leaderboard: a tab per board, each showing its scroll view (the first board's at first); it asks the server when first shown.</summary>
     static GameObject LeaderBoard(Transform canvas)
     {
         var board = Hidden(UI<LeaderBoard>("LeaderBoard", canvas, 540, 960));
         var tabbar = board.tabbar = UI<Tabbar>("Tabbar", board.transform, 0, 800);
+        tabbar.gameObject.AddComponent<ToggleGroup>();
         string[] boards = { "World", "Friends" };
         for (int i = 0; i < boards.Length; i++)
         {
             var (tab, _) = Tab(boards[i], tabbar.transform, -150 + i * 300, 0);
+            tab.isOn = i == 0;   // as the scene holds it, so before its listeners
             tab.onValueChanged.AddListener(_ => tabbar.TabbarHasChanged());
             tabbar.tabs.Add(tab);
             tabbar.tabsItem.Add(tab.transform);
             var view = UI<ScrollRect>(boards[i] + "View", board.transform);
             view.viewport = UI("Viewport", view.transform);
-            view.content = UI("Content", view.viewport);
+            view.content = List("Content", view.viewport, 0, 600, 20);
             tabbar.scrollView.Add(view);
+            tab.onValueChanged.AddListener(view.gameObject.SetActive);
+            view.gameObject.SetActive(i == 0);
         }
         board.itemPLayer = LeaderboardRow("Player", board.transform);
         board.itemPLayer.transform.localPosition = new Vector3(0, -700, 0);

@@ -15,11 +15,10 @@ public class FactoryTests : GameTest
     /// <summary>A tap on the object's screen position.</summary>
     static void Tap(Component c) => Loop.Click(c.transform.position);
 
-    /// <summary>Opens the garden upgrades as the garden button does.</summary>
+    /// <summary>Opens the garden upgrades, the shop's upgrade tab, as the garden button does.</summary>
     static UpgradeFactoryPopup OpenGarden()
     {
-        UpgradeFactoryPopup.Instance.gameObject.SetActive(true);
-        UpgradeFactoryPopup.Instance.ShowPopup();
+        ShopPopup.Instance.ShowPopup(1);
         return UpgradeFactoryPopup.Instance;
     }
 
@@ -121,6 +120,8 @@ public class FactoryTests : GameTest
         Assert.Same(garden.sprite, popup.upgrade1Image.sprite);
         Assert.False(popup.buyUpgrade1Button.gameObject.activeSelf);
         Assert.Equal("-3.6%", popup.upgrade1ValueText.text);
+        Tap(ShopPopup.Instance.transform.Find("Close"));
+        Assert.False(popup.gameObject.activeInHierarchy);
     }
 
     [Fact]

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
@@ -19,11 +18,11 @@ public class MetaTests : GameTest
     /// <summary>A tap on the object's screen position.</summary>
     static void Tap(Component c) => Loop.Click(c.transform.position);
 
-    /// <summary>A frame on, a click on a row the scripts made at run time (rows lie on one another without a layout).</summary>
+    /// <summary>A frame on (the layout places the rows the scripts made at run time), a tap on a row's button.</summary>
     static void Press(Component c)
     {
         Loop.Tick(1f / 30f);
-        ExecuteEvents.Execute(c.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Tap(c);
     }
 
     static Transform Hud(string button) => UI.transform.Find("Hud/" + button);
@@ -94,8 +93,8 @@ public class MetaTests : GameTest
         Assert.DoesNotContain("UnityPurchasing: bought", log);
         Assert.Equal(25, PD.gem.value);
 
-        shop.ShowPopup(2);
-        Assert.True(shop.boosterContent.parent.parent.gameObject.activeSelf);
+        Tap(shop.boosterToggle);
+        Assert.Equal(new[] { false, true }, new[] { shop.bankContent, shop.boosterContent.parent.parent }.Select(t => t.gameObject.activeSelf));
         Press(Row(shop.boosterContent, "Booster_1.1").Find("BuyButton"));
 
         Assert.Equal(15, PD.gem.value);
@@ -194,11 +193,15 @@ public class MetaTests : GameTest
 
         Tap(Hud("Leaderboard"));
         Loop.Tick(0.02f);
-
         var tabbar = UnityEngine.Object.FindObjectOfType<LeaderBoard>().tabbar;   // tabs World, Friends
+        Tap(tabbar.tabs[1]);
+        Loop.Tick(0.02f);
+
         var rows = tabbar.scrollView[1].content.GetComponentsInChildren<TabbarItem>();
         Assert.Equal(new[] { "1", "2", "3" }, rows.Select(r => r.idText.text));
         Assert.Equal(new[] { "300", "200", "100" }, rows.Select(r => r.houseValueText.text));
+        Assert.Equal(3, rows.Select(r => r.transform.position).Distinct().Count());
+        Assert.False(tabbar.scrollView[0].gameObject.activeSelf);
         Assert.Equal(0, tabbar.scrollView[0].content.childCount);
     }
 

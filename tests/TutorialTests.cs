@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -224,11 +225,11 @@ public class TutorialTests : GameTest
     {
         StartAt(1, () =>
         {
-            var popup = PlainAchievementPopup();
+            var button = Object.FindObjectOfType<FactorySceneUI>().achievementButton.GetComponent<Button>();
             var s = Object.FindObjectOfType<TutorialSupporter>();
             return new[]
             {
-                Action(1, () => { popup.ShowPopup(); s.RefindAchievementCheckPoint(2); }),
+                Action(1, () => { button.onClick.Invoke(); s.RefindAchievementCheckPoint(2); }),
                 Check(2, Step.CheckType.ANY),
                 NewStep(3, Machine(1)),
             };
@@ -237,23 +238,6 @@ public class TutorialTests : GameTest
         Tap(AchievementPopup.Instance.GetAchievementTransform("ProduceMaterial1"));
         Assert.Equal(3, PD.tutorialStep);
         Assert.Equal("Booster_1.1", PD.haveBoosters.Single().id);
-    }
-
-    /// <summary>A plain AchievementPopup (the scene's own comes with the meta popups); its rows are made mid-screen.</summary>
-    static AchievementPopup PlainAchievementPopup()
-    {
-        Loop.AssetBuilders["AchievementRow"] = () =>
-        {
-            var row = Scenes.Button("AchievementRow", null, 540, 960);
-            foreach (var text in new[] { "Name", "Description", "Progress", "Reward" }) Scenes.Text(text, row.transform);
-            Scenes.Image("RewardImage", row.transform);
-            return row.gameObject;
-        };
-        var popup = Scenes.UI<AchievementPopup>("AchievementPopup", Object.FindObjectOfType<FactorySceneUI>().transform);
-        popup.achievementContent = Scenes.UI("Content", popup.transform);
-        popup.achievementItemPref = Resources.Load<GameObject>("AchievementRow");
-        popup.boosterScriptable = Resources.Load<BoosterScriptable>("Data/BoosterScriptable");
-        return popup;
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.UI: components as plain state. Clicks, toggles and drags reach them
 // through the EventSystem stand-in (EventSystems.cs).
+using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -83,18 +84,43 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
         [SerializeField] ToggleEvent toggleOnValueChanged = new ToggleEvent();
         [SerializeField] bool toggleIsOn;
+        ToggleGroup toggleGroup;
         public ToggleEvent onValueChanged { get => toggleOnValueChanged; set => toggleOnValueChanged = value; }
-        /// <summary>Setting a new value raises onValueChanged, as in Unity.</summary>
+
+        /// <summary>The group it belongs to: one toggle of a group is on at a time.</summary>
+        public ToggleGroup group
+        {
+            get => toggleGroup;
+            set
+            {
+                toggleGroup?.toggles.Remove(this);
+                toggleGroup = value;
+                toggleGroup?.toggles.Add(this);
+            }
+        }
+
+        /// <summary>
+        /// Setting a new value raises onValueChanged, as in Unity. In a group, switching one on
+        /// switches the others off first, and the one that is on stays on.
+        /// </summary>
         public bool isOn
         {
             get => toggleIsOn;
             set
             {
+                if (!value && toggleGroup != null && !toggleGroup.toggles.Exists(t => t != this && t.isOn)) return;
                 if (toggleIsOn == value) return;
                 toggleIsOn = value;
+                if (value && toggleGroup != null) foreach (var other in toggleGroup.toggles.ToArray()) if (other != this) other.isOn = false;
                 toggleOnValueChanged.Invoke(value);
             }
         }
+    }
+
+    /// <summary>Keeps one of its toggles on at a time (allowSwitchOff stays false, as the scene leaves it).</summary>
+    public class ToggleGroup : UIBehaviour
+    {
+        internal readonly List<Toggle> toggles = new List<Toggle>();
     }
 
     public class InputField : Selectable
@@ -111,6 +137,28 @@ namespace UnityEngine.UI
         public RectTransform content { get => scrollContent; set => scrollContent = value; }
         public RectTransform viewport { get => scrollViewport; set => scrollViewport = value; }
         public Vector2 normalizedPosition { get => scrollNormalizedPosition; set => scrollNormalizedPosition = value; }
+    }
+
+    /// <summary>
+    /// Stacks its active children downwards, the first at its own origin, each its rect's height
+    /// and the spacing below the one before; the layout is rebuilt at the end of each frame, before
+    /// it is drawn.
+    /// </summary>
+    public class VerticalLayoutGroup : UIBehaviour, IRequiresRectTransform
+    {
+        [SerializeField] float layoutSpacing;
+        public float spacing { get => layoutSpacing; set => layoutSpacing = value; }
+
+        void LateUpdate()
+        {
+            float y = 0;
+            foreach (Transform child in transform)
+            {
+                if (!child.gameObject.activeSelf) continue;
+                child.localPosition = new Vector3(0, y, 0);
+                y -= ((RectTransform)child).rect.height + layoutSpacing;
+            }
+        }
     }
 
     public class Shadow : UIBehaviour
