@@ -1,6 +1,7 @@
 // FactoryScene, the first scene: the persistent managers, the factory (8 machines, 4 garden
 // upgrades), FactorySceneUI with its HUD and popups. Other parts of the scene are built in the
 // other FactoryScene.*.cs files; the partial hooks at the end are for parts not built yet.
+using System.Linq;
 using DG.Tweening;
 using Spine.Unity;
 using UnityEngine;
@@ -13,6 +14,9 @@ public static partial class FactoryScene
 {
     /// <summary>Machine names, in material order (the analytics events spell them so).</summary>
     static readonly string[] MachineNames = { "Sawmill", "PaintMixer", "Loom", "BlackSmith", "CottonMaking", "Glassworks", "BambooBend", "GreenHouse" };
+
+    /// <summary>The levels at which a machine takes its next skin ("1", "2", "3").</summary>
+    static readonly int[] SkinTiers = { 1, 3, 5 };
 
     public static void Build()
     {
@@ -127,6 +131,13 @@ public static partial class FactoryScene
         machine.materialID = id;
         machine.machineName = MachineNames[id - 1];
         machine.templateList = ui.templateList;
+        // Machine 1 is bought again with the 20 gold a prestige leaves.
+        if (id == 1) machine.costUnlock = 20;
+        machine.machineUnlockSprites = SkinTiers.Select((level, i) => new MachineUnlockSprite
+        {
+            levelUnlock = level, revFactor = 1, skin = "" + (i + 1), sprite = Asset<Sprite>("Machines/Machine" + id + "_" + (i + 1)),
+        }).ToArray();
+        Image("Image", m).raycastTarget = false;   // first child: the tier's picture
         UI<SkeletonGraphic>("skeleton", m);
         var result = Button("Result", m, 0, 100);
         foreach (var tween in new[] { "FullResult", "NewResult", "CollectResult" })

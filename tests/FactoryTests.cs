@@ -102,6 +102,14 @@ public class FactoryTests : GameTest
         Assert.Equal(14, PD.houseValue.value);
         Assert.Equal("Lv. 2", UI.machineLevelText.text);
         Assert.Equal("56", UI.upgradeMachineCostText.text);   // 30 × 1.9f, a hair under 57
+        Assert.Equal(0.5, UI.machineLevelBar.bar.fillAmount, 3);   // halfway from skin 1 (level 1) to skin 2 (level 3)
+
+        Tap(UI.upgradeMachineConfirmButton);
+        Assert.Equal("2", UI.upgradeMachineSkeletons[0].Skeleton.Skin.name);
+        Tap(UI.upgradeMachineCloseButton);
+        Loop.Run(0.4f);
+        Assert.False(UI.upgradeMachinePopup.activeSelf);
+        Assert.Equal("2", Machine(1).skeletonGraphic.Skeleton.Skin.name);
     }
 
     [Fact]

@@ -148,6 +148,10 @@ public class MetaTests : GameTest
         Assert.Equal((prestigeX, 1, 20.0, 0, 0.0, false),
             (PD.prestigeX, PD.prestigeCount, PD.gold.value, PD.factoryUpgrade1Level.value, PD.material.materials[0], PD.machineStorage.unlocked[0]));
         Assert.Equal(1, JsonConvert.DeserializeObject<PlayerData>(File.ReadAllText(SavePath)).prestigeCount);
+
+        Tap(Machine(1).buyButton);   // the gold left buys machine 1 again
+        Tap(UI.newMachineConfirmButton);
+        Assert.Equal((0.0, 1), (PD.gold.value, PD.machineStorage.level[0]));
     }
 
     [Fact]
