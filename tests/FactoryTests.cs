@@ -15,13 +15,14 @@ public class FactoryTests : GameTest
     /// <summary>A tap on the object's screen position.</summary>
     static void Tap(Component c) => Loop.Click(c.transform.position);
 
-    /// <summary>Opens the garden upgrades as the garden button does.</summary>
+    /// <summary>Opens the garden upgrades, the shop's upgrade tab, as the garden button does.</summary>
     static UpgradeFactoryPopup OpenGarden()
     {
-        UpgradeFactoryPopup.Instance.gameObject.SetActive(true);
-        UpgradeFactoryPopup.Instance.ShowPopup();
+        ShopPopup.Instance.ShowPopup(1);
         return UpgradeFactoryPopup.Instance;
     }
+
+    static Transform Hud(string button) => UI.transform.Find("Hud/" + button);
 
     [Fact]
     public void AnUnlockedMachineProducesEveryCycleAndACollectBoosterMultipliesIt()
@@ -69,7 +70,10 @@ public class FactoryTests : GameTest
         Tap(Machine(2).buyButton);
         Assert.Equal("Buy PaintMixer?", UI.newMachineNameText.text);
         Assert.Equal("100", UI.newMachineCostText.text);
+        Tap(UI.newMachineCloseButton);
+        Assert.False(UI.newMachinePopup.activeSelf);
 
+        Tap(Machine(2).buyButton);
         Tap(UI.newMachineConfirmButton);
 
         Assert.False(UI.newMachinePopup.activeSelf);
@@ -98,6 +102,14 @@ public class FactoryTests : GameTest
         Assert.Equal(14, PD.houseValue.value);
         Assert.Equal("Lv. 2", UI.machineLevelText.text);
         Assert.Equal("56", UI.upgradeMachineCostText.text);   // 30 × 1.9f, a hair under 57
+        Assert.Equal(0.5, UI.machineLevelBar.bar.fillAmount, 3);   // halfway from skin 1 (level 1) to skin 2 (level 3)
+
+        Tap(UI.upgradeMachineConfirmButton);
+        Assert.Equal("2", UI.upgradeMachineSkeletons[0].Skeleton.Skin.name);
+        Tap(UI.upgradeMachineCloseButton);
+        Loop.Run(0.4f);
+        Assert.False(UI.upgradeMachinePopup.activeSelf);
+        Assert.Equal("2", Machine(1).skeletonGraphic.Skeleton.Skin.name);
     }
 
     [Fact]
@@ -123,6 +135,8 @@ public class FactoryTests : GameTest
         Tap(popup.upgrade1Button);
         Assert.NotSame(first, garden.sprite);   // level 5: the garden's next look
         Assert.Same(garden.sprite, popup.upgrade1Image.sprite);
+        Tap(ShopPopup.Instance.transform.Find("Close"));
+        Assert.False(popup.gameObject.activeInHierarchy);
     }
 
     [Fact]
@@ -242,6 +256,7 @@ public class FactoryTests : GameTest
     public void TheLevelUpPopupGivesTenGemsPerPendingLevel()
     {
         StartWith(pd => { pd.gold.value = 100; pd.houseValue.value = 595; });
+        Loop.Run(4.1f);   // the HUD's count-up from the start is over
         Tap(Machine(1).upgradeButton);
         Tap(UI.upgradeMachineConfirmButton);
         Tap(UI.upgradeMachineCloseButton);
@@ -251,8 +266,10 @@ public class FactoryTests : GameTest
         Assert.Equal(new[] { "3", "20" }, new[] { popup.levelText.text, popup.gemText.text });
         Assert.Equal(20, PD.gem.value);
         Assert.Equal(3, PD.level);
-        popup.ClosePopup();
+        Tap(popup.transform.Find("Close"));
         Assert.False(popup.gameObject.activeSelf);
+        Loop.Run(4.1f);
+        Assert.Equal("20", UI.gemText.text);
     }
 
     [Fact]
@@ -262,11 +279,11 @@ public class FactoryTests : GameTest
         PD.material.materials[0] = 1500;
         PD.material.materials[7] = 2;
 
-        UI.ShowStoragePopup();
+        Tap(Hud("Storage"));
 
         Assert.True(UI.storagePopup.IsShowing());
         Assert.Equal(new[] { "1.5K", "0", "2" }, new[] { 0, 1, 7 }.Select(i => UI.storagePopup.materialTexts[i].text));
-        UI.storagePopup.ClosePopup();
+        Tap(UI.storagePopup.transform.Find("Close"));
         Assert.False(UI.storagePopup.IsShowing());
     }
 
@@ -282,7 +299,7 @@ public class FactoryTests : GameTest
         Assert.True(UI.materialUnlockPanel.activeSelf);
         Assert.Equal(new[] { "Material8" }, panel.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name.StartsWith("Material")).Select(t => t.name));
         Assert.Contains("unlocked Flower.", panel.Find("Text").GetComponent<Text>().text);
-        UI.CloseNewMaterialUnlockPopup();
+        Tap(panel.Find("Close"));
         Assert.False(UI.materialUnlockPanel.activeSelf);
     }
 
@@ -290,25 +307,28 @@ public class FactoryTests : GameTest
     public void SettingsMuteSoundAndMusicOpenLinksAndOfferTheFacebookLogin()
     {
         Start();
-        UI.SoundOff();
-        UI.MusicOff();
-        UI.ShowSettingPopup();
+        Tap(Hud("Setting"));
+        var panel = UI.settingPopup.transform.GetChild(0);
+        Tap(UI.soundOnButton.transform);   // sound is on: its button mutes it
+        Tap(UI.musicOnButton.transform);
 
         Assert.True(SoundManager.Instance.soundAudioSource.mute);
         Assert.True(SoundManager.Instance.musicAudioSource.mute);
         Assert.Equal(new[] { false, true, false, true }, new[] { UI.soundOnButton, UI.soundOffButton, UI.musicOnButton, UI.musicOffButton }.Select(b => b.activeSelf));
         Assert.True(UI.facebookLoginButton.interactable);
 
-        UI.SoundOn();
-        UI.MusicOn();
+        Tap(UI.soundOffButton.transform);
+        Tap(UI.musicOffButton.transform);
         Assert.False(SoundManager.Instance.soundAudioSource.mute || SoundManager.Instance.musicAudioSource.mute);
 
-        string log = Logged(() => { UI.Rate(); UI.Fanpage(); UI.LoginFB(); });
+        string log = Logged(() => { foreach (var button in new[] { "Rate", "Fanpage", "Instagram", "FacebookLogin" }) Tap(panel.Find(button)); });
         Assert.Contains("Application.OpenURL: https://play.google.com/store/apps/details?id=com.example.craftory", log);
-        Assert.Contains("Application.OpenURL: https://www.facebook.com/example-craftory-page/", log);
+        Assert.Equal(2, log.Split("Application.OpenURL: https://www.facebook.com/example-craftory-page/").Length - 1);   // Fanpage and Instagram
         Assert.Contains("FBManager.Login: not logged in", log);
+        Tap(panel.Find("Close"));
+        Assert.False(UI.settingPopup.activeSelf);
         PlayerPrefs.SetString("PLAYERFBID", "42");
-        UI.ShowSettingPopup();
+        Tap(Hud("Setting"));
         Assert.False(UI.facebookLoginButton.interactable);
     }
 }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
@@ -19,11 +18,11 @@ public class MetaTests : GameTest
     /// <summary>A tap on the object's screen position.</summary>
     static void Tap(Component c) => Loop.Click(c.transform.position);
 
-    /// <summary>A frame on, a click on a row the scripts made at run time (rows lie on one another without a layout).</summary>
+    /// <summary>A frame on (the layout places the rows the scripts made at run time), a tap on a row's button.</summary>
     static void Press(Component c)
     {
         Loop.Tick(1f / 30f);
-        ExecuteEvents.Execute(c.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Tap(c);
     }
 
     static Transform Hud(string button) => UI.transform.Find("Hud/" + button);
@@ -94,8 +93,8 @@ public class MetaTests : GameTest
         Assert.DoesNotContain("UnityPurchasing: bought", log);
         Assert.Equal(25, PD.gem.value);
 
-        shop.ShowPopup(2);
-        Assert.True(shop.boosterContent.parent.parent.gameObject.activeSelf);
+        Tap(shop.boosterToggle);
+        Assert.Equal(new[] { false, true }, new[] { shop.bankContent, shop.boosterContent.parent.parent }.Select(t => t.gameObject.activeSelf));
         Press(Row(shop.boosterContent, "Booster_1.1").Find("BuyButton"));
 
         Assert.Equal(15, PD.gem.value);
@@ -149,6 +148,10 @@ public class MetaTests : GameTest
         Assert.Equal((prestigeX, 1, 20.0, 0, 0.0, false),
             (PD.prestigeX, PD.prestigeCount, PD.gold.value, PD.factoryUpgrade1Level.value, PD.material.materials[0], PD.machineStorage.unlocked[0]));
         Assert.Equal(1, JsonConvert.DeserializeObject<PlayerData>(File.ReadAllText(SavePath)).prestigeCount);
+
+        Tap(Machine(1).buyButton);   // the gold left buys machine 1 again
+        Tap(UI.newMachineConfirmButton);
+        Assert.Equal((0.0, 1), (PD.gold.value, PD.machineStorage.level[0]));
     }
 
     [Fact]
@@ -156,7 +159,6 @@ public class MetaTests : GameTest
     {
         StartWith(pd =>
         {
-            pd.activeAchievement = true;
             pd.gold.value = 100;
             pd.material.materials[0] = 50;   // enough for the first random order
             pd.achievements.Single(a => a.id == "ProduceMaterial1").count = 98;
@@ -201,11 +203,15 @@ public class MetaTests : GameTest
 
         Tap(Hud("Leaderboard"));
         Loop.Tick(0.02f);
-
         var tabbar = UnityEngine.Object.FindObjectOfType<LeaderBoard>().tabbar;   // tabs World, Friends
+        Tap(tabbar.tabs[1]);
+        Loop.Tick(0.02f);
+
         var rows = tabbar.scrollView[1].content.GetComponentsInChildren<TabbarItem>();
         Assert.Equal(new[] { "1", "2", "3" }, rows.Select(r => r.idText.text));
         Assert.Equal(new[] { "300", "200", "100" }, rows.Select(r => r.houseValueText.text));
+        Assert.Equal(3, rows.Select(r => r.transform.position).Distinct().Count());
+        Assert.False(tabbar.scrollView[0].gameObject.activeSelf);
         Assert.Equal(0, tabbar.scrollView[0].content.childCount);
     }
 
