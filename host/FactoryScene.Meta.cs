@@ -174,7 +174,7 @@ public static partial class FactoryScene
         var popup = Hidden(UI<AchievementPopup>("AchievementPopup", canvas, 540, 960));
         popup.boosterScriptable = boosters;
         popup.gemSprite = Asset<Sprite>("Gem");
-        popup.achievementContent = List("Content", popup.transform, 0, 600, 60);
+        popup.achievementContent = List("Content", popup.transform, 0, 600, 20);
         popup.achievementItemPref = Prefab("Prefabs/AchievementItem", () =>
         {
             var row = Button("AchievementItem", null).transform;
