@@ -215,7 +215,7 @@ public class FactoryTests : GameTest
     [Fact]
     public void TheHudFollowsCurrenciesHouseValueAndAffordability()
     {
-        StartWith(pd => { });
+        Start();
         Assert.False(Machine(1).upgradeAvailableImage.gameObject.activeSelf);
         Assert.False(Machine(2).buyMachineButton.fxObject.activeSelf);
         Assert.False(UI.openMapButton.activeSelf);

@@ -24,13 +24,10 @@ public class RoomTests : GameTest
         factoryOrderTaskDatas = decor.Select(n => new FactoryOrderTaskData { itemId = "Decor_1." + n + "(0)", itemRealId = "Decor_1." + n, finished = true }).ToList(),
     };
 
-    /// <summary>Starts on a save past the tutorial holding the shipped order, then goes to its room.</summary>
+    /// <summary>Starts on a save holding the shipped order, then goes to its room.</summary>
     void StartRoom(params int[] decor)
     {
-        Start();
-        PD.tutorialStep = 1;
-        PD.factoryOrderDatas.Add(Order(OrderId, decor));
-        Restart();
+        StartWith(pd => pd.factoryOrderDatas.Add(Order(OrderId, decor)));
         GoToRoom(OrderId);
     }
 
@@ -308,10 +305,7 @@ public class RoomTests : GameTest
     [Fact]
     public void TheLoadingCoverHidesEachSceneSwitchAndUIBySceneFollowsTheScene()
     {
-        Start();
-        PD.tutorialStep = 1;
-        PD.factoryOrderDatas.Add(Order(OrderId, new[] { 1, 2 }));
-        Restart();
+        StartWith(pd => pd.factoryOrderDatas.Add(Order(OrderId, new[] { 1, 2 })));
         var mapOnly = Object.FindObjectOfType<UIByScene>().gameObject;
         var cover = PopupManager.Instance.loadingCover.GetComponent<Image>();
         Loop.Tick(Frame);
@@ -348,10 +342,7 @@ public class RoomTests : GameTest
     /// <summary>From the factory at house level 5: the map's first order accepted, its decor crafted and a coin reward (as a save holds them), shipped.</summary>
     FactoryOrderData ShipAMapOrder()
     {
-        Start();
-        PD.tutorialStep = 1;
-        PD.houseValue.value = 3600;
-        Restart();
+        StartWith(pd => pd.houseValue.value = 3600);
         Tap(FactorySceneUI.Instance.getNewOrder);
         Loop.Run(0.7f);
         Tap(MapPopup.Instance.order1Transform);
