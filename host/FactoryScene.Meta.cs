@@ -174,15 +174,17 @@ public static partial class FactoryScene
         var popup = Hidden(UI<AchievementPopup>("AchievementPopup", canvas, 540, 960));
         popup.boosterScriptable = boosters;
         popup.gemSprite = Asset<Sprite>("Gem");
-        popup.achievementContent = List("Content", popup.transform, 0, 600, 20);
+        popup.achievementContent = List("Content", popup.transform, 0, 600, 6);
         popup.achievementItemPref = Prefab("Prefabs/AchievementItem", () =>
         {
-            var row = Button("AchievementItem", null).transform;
-            Text("Name", row, -200, 30);
-            Text("Description", row, -200, -30);
+            // 56 px high, 6 apart: all 24 rows lie on the screen, the last at y 134.
+            var row = (RectTransform)Button("AchievementItem", null).transform;
+            row.sizeDelta = new Vector2(900, 56);
+            Text("Name", row, -200, 14);
+            Text("Description", row, -200, -14);
             Text("Progress", row, 100, 0);
-            Text("Reward", row, 300, -30);
-            Image("RewardImage", row, 300, 30);
+            Text("Reward", row, 300, -14);
+            Image("RewardImage", row, 300, 14);
             return row;
         });
         Wired("Close", popup.transform, 400, 800, popup.ClosePopup);

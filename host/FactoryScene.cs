@@ -208,7 +208,8 @@ public static partial class FactoryScene
 
     static void UpgradeMachinePopup(Transform canvas, FactorySceneUI ui)
     {
-        var popup = UI("UpgradeMachinePopup", canvas, 540, 960);
+        // FactorySceneUI.Start puts the popup at zero, its anchor: the screen's centre.
+        var popup = UI("UpgradeMachinePopup", UI("UpgradeMachineAnchor", canvas, 540, 960));
         var panel = UI("Panel", popup);
         ui.upgradeMachinePopup = popup.gameObject;
         ui.upgradeMachineSkeletons = new SkeletonGraphic[8];

@@ -162,6 +162,8 @@ namespace UnityEngine.EventSystems
 
         internal static void Drag(Vector2 from, Vector2 to, int steps)
         {
+            // As on a device: a pointer that starts off the screen reaches nothing.
+            if (from.x < 0 || from.x > Screen.width || from.y < 0 || from.y > Screen.height) return;
             Input.Set(from, false);
             var hit = TopHit(from);
             if (hit == null)

@@ -89,7 +89,8 @@ namespace UnityEngine
         // ---- input, as a player's hand or a device would give it ----
 
         /// <summary>A tap: on the top-most UI object under the point (pointer down, a frame, click on the first
-        /// IPointerClickHandler up its parents), or, where no UI is hit, a mouse press and release (OnMouse*).</summary>
+        /// IPointerClickHandler up its parents), or, where no UI is hit, a mouse press and release (OnMouse*).
+        /// A tap or drag that starts off the screen reaches nothing.</summary>
         public static void Click(Vector2 screenPoint) => EventSystems.PointerInput.Click(screenPoint);
 
         /// <summary>A drag from one screen point to another in the given number of frames: on the UI object hit
