@@ -11,6 +11,7 @@ public class ButtonEnableChild : MonoBehaviour {
 
     private Button myButton;
     private bool prevInteractable;
+    private bool prevHasText;
 
 	// Use this for initialization
 	void Start () {
@@ -32,8 +33,9 @@ public class ButtonEnableChild : MonoBehaviour {
 
     // Update is called once per frame
     void Update () {
-        // Only re-applies when interactability changed since the last Check.
-        if (myButton && childs != null && prevInteractable != myButton.IsInteractable())
+        // Only re-applies when interactability or the tracked text's emptiness changed since the last Check.
+        if (myButton && childs != null && (prevInteractable != myButton.IsInteractable()
+            || (textLengthCheck != null && prevHasText != textLengthCheck.text.Length > 0)))
         {
             Check();
         }
@@ -63,5 +65,6 @@ public class ButtonEnableChild : MonoBehaviour {
         }
 
         prevInteractable = myButton.IsInteractable();
+        prevHasText = textLengthCheck != null && textLengthCheck.text.Length > 0;
     }
 }

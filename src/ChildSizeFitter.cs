@@ -25,6 +25,7 @@ public class ChildSizeFitter : MonoBehaviour {
 
 	private Vector2 vVel = Vector2.zero;
 	private float fScale;
+	private Vector2 vMaxSize;
 	void Start () {
 		rectTransform = GetComponent<RectTransform>();
 		if(transform.childCount > 0)
@@ -42,17 +43,18 @@ public class ChildSizeFitter : MonoBehaviour {
 			childRectTransform = null;
 		}
 
-		// fScale is 0.01 divided by the root's x scale. With useCanvasScaler, maxSize is
-		// multiplied by it once, at start. A root scale of 0.005 doubles maxSize.
+		// fScale is 0.01 divided by the root's x scale. With useCanvasScaler, the clamp uses maxSize
+		// multiplied by it; the serialized maxSize stays as set. A root scale of 0.005 doubles it.
 		fScale = 0.01f / transform.root.localScale.x;
+		vMaxSize = maxSize;
 		if(useCanvasScaler)
 		{
-			maxSize *= fScale;
+			vMaxSize *= fScale;
 		}
 	}
 	
 	void Update () {
-		// Looks again each frame until a child exists.
+		// Looks again each frame until a child exists, and keeps the size until then.
 		if(null == childRectTransform)
 		{
 			if(transform.childCount > 0)
@@ -66,6 +68,10 @@ public class ChildSizeFitter : MonoBehaviour {
 				}
 			}else{
 				childRectTransform = null;
+			}
+			if(null == childRectTransform)
+			{
+				return;
 			}
 		}
 		float width = rectTransform.sizeDelta.x;
@@ -91,11 +97,11 @@ public class ChildSizeFitter : MonoBehaviour {
 				width = minSize.x - offset.x;
 			}
 			// A maxSize not above minSize disables the upper clamp, for example 0.
-			if(maxSize.x > minSize.x)
+			if(vMaxSize.x > minSize.x)
 			{
-				if(width + offset.x > maxSize.x)
+				if(width + offset.x > vMaxSize.x)
 				{
-					width = maxSize.x - offset.x;
+					width = vMaxSize.x - offset.x;
 				}
 			}
 		}
@@ -108,11 +114,11 @@ public class ChildSizeFitter : MonoBehaviour {
 			{
 				height = minSize.y - offset.y;
 			}
-			if(maxSize.y > minSize.y)
+			if(vMaxSize.y > minSize.y)
 			{
-				if(height + offset.y > maxSize.y)
+				if(height + offset.y > vMaxSize.y)
 				{
-					height = maxSize.y - offset.y;
+					height = vMaxSize.y - offset.y;
 				}
 			}
 		}

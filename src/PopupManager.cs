@@ -96,14 +96,14 @@ public class PopupManager : MonoBehaviour
 
     public void ShowFx(GameObject target)
     {
-        target.SetActive(true);
-
         // target must have at least one child; GetChild(0) throws otherwise. That child is the
         // panel that scales.
         var panel = target.transform.GetChild(0);
         panel.localScale = Vector3.zero;
 
         panel.DOKill();
+        // Activated after the kill: killing a running HideFx deactivates target.
+        target.SetActive(true);
         // Pops in from zero over 0.5 s. If the tween is killed, OnKill snaps the panel to full
         // size so it is never left part-scaled.
         panel.DOScale(1f, 0.5f).SetEase(Ease.OutBack).OnKill(() =>

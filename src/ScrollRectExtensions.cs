@@ -17,6 +17,6 @@ public static class ScrollRectExtensions
 
     public static void ScrollToLeft(this ScrollRect scrollRect)
     {
-        scrollRect.normalizedPosition = new Vector2(0, 0);
+        scrollRect.normalizedPosition = new Vector2(0, scrollRect.normalizedPosition.y);
     }
 }

@@ -7,8 +7,8 @@ public class SizeByCamera : MonoBehaviour
 
     private float defaultCameraSize;
 
-    private float defaultMaxCameraSize;
-    private float defaultMinCameraSize;
+    [SerializeField] private float defaultMaxCameraSize;
+    [SerializeField] private float defaultMinCameraSize;
     
     private Vector2 defaultSize;
     private Vector2 targetSize;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -25,9 +26,9 @@ public class SpriteNumberText : MonoBehaviour
         {
             int temp = 0;
 
-            // Text that is not an integer is put back to the last shown value, so it is not parsed
-            // again every frame.
-            if(!int.TryParse(text, out temp))
+            // Text that is not an integer of digits alone (no sign or spaces) is put back to the last
+            // shown value, so it is not parsed again every frame.
+            if(!int.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out temp))
             {
                 text = prevText;
                 return;

@@ -30,6 +30,10 @@ public class HelperTests : GameTest
         Assert.Equal("40", gems.text);
         Assert.Equal(Vector3.one, gold.transform.localScale);
 
+        gold.SetText(0, 2345.67, 5f, Suffixes());
+        Loop.Run(4.5f);
+        Assert.Equal("2.3K", gold.text);
+
         gems.SetText(0, 100, 3f);
         Loop.Run(0.2f);
         gems.SetText(0, 7, 1f);

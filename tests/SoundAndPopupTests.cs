@@ -54,6 +54,16 @@ public class SoundAndPopupTests : GameTest
         Loop.Run(0.3f);
         Assert.False(target.activeSelf);
 
+        // Shown again while it still shrinks, it stays shown.
+        popups.ShowFx(target);
+        Loop.Run(0.6f);
+        popups.HideFx(target);
+        Loop.Run(0.3f);
+        popups.ShowFx(target);
+        Loop.Run(0.6f);
+        Assert.True(target.activeSelf);
+        Assert.Equal(Vector3.one, panel.localScale);
+
         popups.ShowTutorialBackground();
         popups.ShowTutorialTapText();
         popups.ShowTutorialBackground2();

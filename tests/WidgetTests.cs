@@ -116,9 +116,10 @@ public class WidgetTests : GameTest
             Set(fitter, "offset", new Vector2(20, 10));
             Set(fitter, "minSize", new Vector2(100, 0));
             Set(fitter, "maxSize", new Vector2(250, 0));
-            // The first child's first child is the one measured.
-            label = Rect("Label", Rect("Frame", box, 999, 999), 300, 80);
         });
+        Loop.Tick(Frame);   // no label yet
+        // The first child's first child is the one measured.
+        label = Rect("Label", Rect("Frame", box, 999, 999), 300, 80);
         Loop.Run(1);
         Near(new Vector2(250, 90), box.sizeDelta);
 
@@ -150,6 +151,11 @@ public class WidgetTests : GameTest
         Loop.Tick(Frame);
         Assert.Equal("52", number.text);
         Assert.Equal("52", Shown());
+
+        number.text = "-5";
+        Loop.Tick(Frame);
+        Assert.Equal("52", number.text);
+        Assert.Equal("52", Shown());
     }
 
     [Fact]
@@ -175,6 +181,33 @@ public class WidgetTests : GameTest
         Assert.Equal(5f, SizeOn(2560, 1080, less: true), 3);
         Assert.Equal(5f, SizeOn(1024, 768, less: false), 3);
         Assert.Equal(3.75f, SizeOn(2560, 1080, less: false), 3);
+    }
+
+    [Fact]
+    public void SizeByCameraSizesByTheCamerasZoomBetweenItsSizes()
+    {
+        var prefab = Scenes.Prefab("Prefabs/ZoomLabel", () =>
+        {
+            var size = Rect("ZoomLabel", null, 200, 100).gameObject.AddComponent<SizeByCamera>();
+            Set(size, "defaultMinCameraSize", 2f);
+            Set(size, "defaultMaxCameraSize", 8f);
+            return size;
+        });
+        Camera camera = null;
+        RectTransform label = null;
+        Loop.Build(() =>
+        {
+            camera = Scenes.Add("Main Camera").AddComponent<Camera>();
+            label = UnityEngine.Object.Instantiate(prefab).GetComponent<RectTransform>();
+            label.GetComponent<SizeByCamera>().camera = camera;
+        });
+        camera.orthographicSize = 8;
+        Loop.Tick(Frame);
+        Near(new Vector2(200, 100), label.sizeDelta);
+
+        camera.orthographicSize = 2;
+        Loop.Tick(Frame);
+        Near(new Vector2(100, 50), label.sizeDelta);
     }
 
     [Fact]
@@ -223,6 +256,10 @@ public class WidgetTests : GameTest
         button.interactable = true;
         Loop.Tick(Frame);
         Assert.Equal((false, false), Shown());
+
+        count.text = "5";
+        Loop.Tick(Frame);
+        Assert.Equal((true, false), Shown());
     }
 
     [Fact]

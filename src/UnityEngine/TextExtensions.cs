@@ -44,7 +44,7 @@ namespace UnityEngine
                 process += Time.deltaTime;
                 // Lerps from the last shown value, not the start value, so the count eases toward
                 // target.
-                current = Lerp(current, target, process);
+                current = Lerp(current, target, Mathf.Clamp01(process));
                 if (uiText)
                     uiText.text = templateList.ParseToString(current);
             }).SetId(identity);
