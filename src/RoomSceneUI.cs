@@ -1054,9 +1054,10 @@ public class RoomSceneUI : MonoBehaviour
         for (int i = 0; i < factoryOrderData.factoryOrderTaskDatas.Count; i++)
         {
             var orderTask = factoryOrderData.factoryOrderTaskDatas[i];
-            // A task counts as done when it is the item just dropped or its FinishCheck is already
-            // showing. The claim button is enabled only once every task counts.
-            if (orderTask.itemRealId == item.name)
+            // A task counts as done when it is the task of the item just dropped (its list icon
+            // holds that task's markers) or its FinishCheck is already showing. The claim button is
+            // enabled only once every task counts.
+            if (orderTask.itemRealId == item.name && item.decorUIDrag.orderPositionCheck == orderPositionChecks[i])
             {
                 var bg = orderTasks[i].transform.Find("bg");
                 bg.Find("FinishCheck").gameObject.SetActive(true);
@@ -1087,8 +1088,7 @@ public class RoomSceneUI : MonoBehaviour
             // measured where they now stand.
             for (int i = 0; i < itemToDos.Count; i++)
             {
-                var itemName = itemToDos[i].name;
-                if (itemName == item.name)
+                if (itemToDos[i] == item)
                 {
                     if (isPerfect)
                         doneTask++;

@@ -62,12 +62,16 @@ public class RoomTests : GameTest
     static void Press(Transform button) => ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 
     /// <summary>Where a decor icon is let go to drop the item on its spot, or this far below it (the drop lands 100 px left of and above the finger).</summary>
-    static Vector2 Spot(int n, float below = 0) => OnScreen(Decor(n).GetOriginPosition() + Vector3.down * below) + new Vector2(100, -100);
+    static Vector2 Spot(int n, float below = 0) => Spot(Decor(n), below);
+
+    static Vector2 Spot(Item item, float below = 0) => OnScreen(item.GetOriginPosition() + Vector3.down * below) + new Vector2(100, -100);
 
     /// <summary>Drags a decor task's list icon to a screen point and lets go.</summary>
-    static void DropIcon(int n, Vector2 to)
+    static void DropIcon(int n, Vector2 to) => DropIcon(Decor(n), to);
+
+    static void DropIcon(Item item, Vector2 to)
     {
-        var icon = Decor(n).decorUIDrag.gameObject;
+        var icon = item.decorUIDrag.gameObject;
         var from = Seen(icon.transform);
         var data = new PointerEventData(EventSystem.current) { position = from };
         ExecuteEvents.Execute(icon, data, ExecuteEvents.beginDragHandler);
@@ -130,6 +134,27 @@ public class RoomTests : GameTest
         DropIcon(1, Spot(1));
         DropIcon(2, Spot(2));
         Assert.True(UI.orderClaimButton.interactable);
+    }
+
+    /// <summary>A room holding two alike items (the prefab's Decor_1.2 renamed Decor_1.1) and an order for both: each drop does its own task.</summary>
+    [Fact]
+    public void TwoTasksOfTheSameItemAreEachDoneOnlyByTheirOwnItem()
+    {
+        StartRoom(1);
+        Tap(UI.backButton);
+        Loop.Run(3.7f);
+        Resources.Load<GameObject>("Prefabs/Room/Room1").transform.Find("Decor_1.2").name = "Decor_1.1";
+        PD.factoryOrderDatas.Add(Order(OrderId + 1, new[] { 1, 1 }));
+        GoToRoom(OrderId + 1);
+        var items = RoomManager.Instance.transform.Cast<Transform>().Where(t => t.name == "Decor_1.1").Select(t => t.GetComponent<Item>()).ToArray();
+
+        DropIcon(items[1], Spot(items[1], 1.5f));
+        Assert.Equal(new[] { false, true }, UI.orderTasks.Take(2).Select(t => Check(t).activeSelf));
+        Assert.False(UI.orderClaimButton.interactable);
+
+        DropIcon(items[0], Spot(items[0]));
+        Assert.True(UI.orderClaimButton.interactable);
+        Assert.False(UI.bonusCheck.activeSelf);
     }
 
     [Fact]
