@@ -27,6 +27,7 @@ public class TrashItem : Item
 
     private Animator _animator;
     private bool deletedTrash;
+    private bool clearing;
 
     private TrashBinItem trashBinItem;
 
@@ -77,12 +78,13 @@ public class TrashItem : Item
     {
         base.OnTap();
 
-        // MOVEABLE_ALL items are not cleared by a tap.
-        if(moveType == MoveType.MOVEABLE_ALL)
+        // MOVEABLE_ALL items are not cleared by a tap, and a trash already fading is cleared once.
+        if(moveType == MoveType.MOVEABLE_ALL || clearing)
         {
             return;
         }
 
+        clearing = true;
         StartCoroutine(ClearTrash(timeToClear));
 
         // Reported right away, before the fade ends and the object is destroyed.

@@ -190,7 +190,10 @@ public class RoomTests : GameTest
         StartRoom(1);
         var tapped = Room<TrashItem>("Trash1");
         Tap(tapped);
-        Loop.Run(1.5f);
+        Tap(tapped);
+        Loop.Run(0.5f);
+        Assert.InRange(tapped.GetSpriteRenderer().color.a, 0.3f, 0.7f);
+        Loop.Run(1f);
 
         Assert.True(tapped == null);
         var task = UI.trashTasks[tapped.indexInList].transform.Find("BonusCheck");
