@@ -110,7 +110,7 @@ public class CameraController : MonoBehaviour
     void Update()
     {
         // H raises the size (zooms out) and J lowers it. At orthoZoomSpeed 0.5 one frame's step is
-        // 0.2 * 0.5 * 100 = 10 units.
+        // 0.2 * 0.5 = 0.1 units.
         if (Input.GetKey(KeyCode.H) || Input.GetKey(KeyCode.J))
         {
             float fValue = 0;
@@ -127,14 +127,14 @@ public class CameraController : MonoBehaviour
             // different screen point.
             touchesZoom = true;
 
-            float orthographicSizeCurrent = _camera.orthographicSize + fValue * orthoZoomSpeed*100;
+            float orthographicSizeCurrent = _camera.orthographicSize + fValue * orthoZoomSpeed;
             if(orthographicSizeCurrent < orthographicSizeLimitMin || orthographicSizeCurrent > orthographicSizeLimitMax)
             {
                 // A step that would leave the limits skips the rest of Update for this frame,
                 // including pinch and drag handling.
                 return;
             }
-            _camera.orthographicSize = _camera.orthographicSize + fValue * orthoZoomSpeed*100;
+            _camera.orthographicSize = _camera.orthographicSize + fValue * orthoZoomSpeed;
 
             UpdateTwoObjectDetectLimit(1);
         }

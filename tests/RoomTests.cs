@@ -292,6 +292,22 @@ public class RoomTests : GameTest
             controller.sizeRoomLimitMin, controller.sizeRoomLimitMin + 0.5f);
         Pinch(-0.25f);
         Assert.InRange(Main.orthographicSize, size - 0.25f, size);
+
+        // Held keys zoom too: J in, H out, 0.1 a frame.
+        size = Main.orthographicSize;
+        Hold(KeyCode.J, 5);
+        Assert.Equal(size - 0.5f, Main.orthographicSize, 3);
+        Hold(KeyCode.H, 3);
+        Assert.Equal(size - 0.2f, Main.orthographicSize, 3);
+    }
+
+    /// <summary>A key held for the frames given, then let go.</summary>
+    static void Hold(KeyCode key, int frames)
+    {
+        Loop.SetKey(key, true);
+        for (int i = 0; i < frames; i++) Loop.Tick(Frame);
+        Loop.SetKey(key, false);
+        Loop.Tick(Frame);
     }
 
     /// <summary>Two fingers on the room moving apart (or together) by the step each frame, for a hundred frames.</summary>
