@@ -117,7 +117,9 @@ public class ScreenshotCamera : MonoBehaviour
         // Copies the main camera's size and position so the shot frames the current view.
         shotCamera.orthographicSize = Camera.main.orthographicSize;
         shotCamera.transform.position = Camera.main.transform.position;
-        return TakeScreenShot();
+        byte[] byteShotTexture = TakeScreenShot();
+        File.WriteAllBytes(filePath, byteShotTexture);
+        return byteShotTexture;
     }
 }
 

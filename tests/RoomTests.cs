@@ -332,6 +332,7 @@ public class RoomTests : GameTest
         Tap(shot.screenShotBtn);
         Assert.True(shot.screenShotCapturePopup.activeSelf);
         Assert.Equal((480, 270), (shot.imageCapture.texture.width, shot.imageCapture.texture.height));
+        Assert.True(File.Exists(Path.Combine(dataPath, "HouseMap_shot_0.png")));
         Assert.False(shot.screenShotBtn.gameObject.activeSelf);
         Assert.Equal(Main.orthographicSize, ScreenshotCamera.Instance.shotCamera.orthographicSize);
 
