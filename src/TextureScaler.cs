@@ -3,8 +3,8 @@ using UnityEngine;
 public class TextureScaler
 {
     /// <summary>
-    /// ReadPixels copies from the active render target, so _gpu_scale must run first. src's filter
-    /// mode is changed as a side effect.
+    /// ReadPixels copies from the active render target, so _gpu_scale must run first; that target is
+    /// destroyed and unbound after the read. src's filter mode is changed as a side effect.
     /// </summary>
     public static Texture2D scaled(Texture2D src, int width, int height, FilterMode mode = FilterMode.Trilinear)
     {
@@ -15,6 +15,9 @@ public class TextureScaler
         result.Resize(width, height);
 
         result.ReadPixels(texR, 0, 0, true);
+        result.Apply(true);
+        Object.Destroy(RenderTexture.active);
+        RenderTexture.active = null;
         return result;
     }
 
@@ -25,6 +28,8 @@ public class TextureScaler
         tex.Resize(width, height);
         tex.ReadPixels(texR, 0, 0, true);
         tex.Apply(true);
+        Object.Destroy(RenderTexture.active);
+        RenderTexture.active = null;
     }
 
     private static void _gpu_scale(Texture2D src, int width, int height, FilterMode fmode)

@@ -100,9 +100,11 @@ public class HelperTests : GameTest
         var thumb = TextureScaler.scaled(photo, 160, 120);
         Assert.Equal((160, 120), (thumb.width, thumb.height));
         Assert.Equal((640, 480), (photo.width, photo.height));
+        Assert.Null(RenderTexture.active);
 
         TextureScaler.scale(photo, 320, 240);
         Assert.Equal((320, 240), (photo.width, photo.height));
+        Assert.Null(RenderTexture.active);
     }
 
     [Fact]

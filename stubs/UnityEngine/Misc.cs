@@ -71,7 +71,8 @@ namespace UnityEngine
     public static class Graphics
     {
         public static void DrawTexture(Rect screenRect, Texture texture) { }
-        public static void SetRenderTarget(RenderTexture rt) { }
+        /// <summary>As the engine: the target becomes RenderTexture.active.</summary>
+        public static void SetRenderTarget(RenderTexture rt) { RenderTexture.active = rt; }
     }
 
     public static class ScreenCapture
