@@ -42,13 +42,14 @@ public class RoomScreenShot : MonoBehaviour
         // Only the first Canvas found is hidden, which leaves that UI out of the capture.
         FindObjectOfType<Canvas>().enabled = false;
         yield return new WaitForEndOfFrame();
-        // The screenshot file appears later than this call, so the file is polled every 0.05 s.
+        // The screenshot file appears later than this call, so the file is polled every 0.05 s,
+        // and the canvas comes back only once the capture is written.
         ScreenCapture.CaptureScreenshot(SCREENSHOT_NAME);
-        FindObjectOfType<Canvas>().enabled = true;
         while (!File.Exists(dataPath))
         {
             yield return new WaitForSeconds(0.05f);
         }
+        FindObjectOfType<Canvas>().enabled = true;
         byte[] parrShotFile = File.ReadAllBytes(dataPath);
         // LoadImage replaces these dimensions with the PNG's own size.
         Texture2D spShotTexture = new Texture2D(Screen.width, Screen.height, TextureFormat.RGBA32, false);
