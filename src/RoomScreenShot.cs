@@ -54,6 +54,7 @@ public class RoomScreenShot : MonoBehaviour
         // LoadImage replaces these dimensions with the PNG's own size.
         Texture2D spShotTexture = new Texture2D(Screen.width, Screen.height, TextureFormat.RGBA32, false);
         spShotTexture.LoadImage(parrShotFile);
+        Destroy(imageCapture.texture);
         imageCapture.texture = spShotTexture;
         screenShotCapturePopup.SetActive(true);
         NativeShare share = new NativeShare();
@@ -78,6 +79,7 @@ public class RoomScreenShot : MonoBehaviour
         contentPopup.SetActive(false);
         screenShotCapturePopup.SetActive(false);
         screenShotBtn.gameObject.SetActive(true);
+        Destroy(imageCapture.texture);
         imageCapture.texture = null;
         SetActiveScreenShotPopup(false);
         ScreenshotCamera.Instance.shotCamera.enabled = false;

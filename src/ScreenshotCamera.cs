@@ -45,6 +45,12 @@ public class ScreenshotCamera : MonoBehaviour
         shotCamera.targetTexture = renderTexture;
     }
 
+    private void OnDisable()
+    {
+        // The next enable creates its own target.
+        Destroy(renderTexture);
+    }
+
     private void OnDestroy()
 	{
 		if (bSkipDestroy) return;
@@ -83,6 +89,8 @@ public class ScreenshotCamera : MonoBehaviour
 
     public byte[] TakeScreenShot()
     {
+        // TakeScreenShotAndSave unhooks the target, so it is set again before rendering.
+        shotCamera.targetTexture = renderTexture;
         RenderTexture activeRenderTexture = RenderTexture.active;
         RenderTexture.active = renderTexture;
 
