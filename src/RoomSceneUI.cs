@@ -652,6 +652,7 @@ public class RoomSceneUI : MonoBehaviour
                 playerAvatarImage.sprite = Sprite.Create(www.texture, new Rect(0.0f, 0.0f, www.texture.width, www.texture.height),
                     new Vector2(0.5f, 0.5f));
             }
+            www.Dispose();
         }
     }
 
@@ -699,7 +700,9 @@ public class RoomSceneUI : MonoBehaviour
             false, XGameClient.Order.LARGER, 0,
             delegate(XClientResponse response)
             {
-                Debug.Log(((XLeaderboardData) response.data).items[5].score);
+                // A board of fewer than six rows (or none) has no sixth score to log.
+                if ((response.data as XLeaderboardData)?.items.Count > 5)
+                    Debug.Log(((XLeaderboardData) response.data).items[5].score);
             });
     }
 

@@ -115,6 +115,8 @@ namespace UnityEngine
                 return tex;
             }
         }
+
+        public void Dispose() { }
     }
 
     /// <summary>Nothing reaches the server: the settings stay empty and no request ever completes, so the events are never raised.</summary>
