@@ -231,12 +231,12 @@ public class BillboardVisible : MonoBehaviour
                 }
             }
 
-            // Styles up to the last free one (price 0) are moved to the end of the list by
-            // reparenting their parent in order, so paid styles show first. The loop runs only
-            // when a free style exists, because noPriceIndex stays -1 otherwise.
+            // Styles up to the last free one (price 0) are moved to the end of the list in order,
+            // so paid styles show first. The loop runs only when a free style exists, because
+            // noPriceIndex stays -1 otherwise.
             for (int i = 0; i <= noPriceIndex; i++)
             {
-                itemButtons[i].transform.parent.SetAsLastSibling();
+                itemButtons[i].transform.SetAsLastSibling();
             }
 
             if(!item.isAvailable)
@@ -618,10 +618,11 @@ public class BillboardVisible : MonoBehaviour
                 }
 
                 // The panel is moved off the item before the item shrinks, so it is not scaled
-                // down with it or destroyed along with it.
+                // down with it; both go when the shrink ends.
                 base.transform.parent = item.transform.parent;
                 item.transform.DOScale(Vector3.zero, 0.3f).OnComplete(()=>{
                     Destroy(item.gameObject);
+                    Destroy(gameObject);
                 });
             }
             else if(item.itemType == Item.ItemType.PIECE)
