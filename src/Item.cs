@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
@@ -283,8 +284,10 @@ public class Item : MonoBehaviour,  IPointerClickHandler, IBeginDragHandler, IDr
             if (bDrag)
             {
                 // The item is drawn one unit left of and one unit above the touch point, so the
-                // finger does not cover it while dragging.
-                transform.position = new Vector3(vTouch.x + -1f, vTouch.y + 1f, transform.position.z);
+                // finger does not cover it while dragging, and kept within its move range around
+                // its origin.
+                transform.position = new Vector3(Mathf.Clamp(vTouch.x + -1f, vOrg.x + moveRangeMin.x, vOrg.x + moveRangeMax.x),
+                    Mathf.Clamp(vTouch.y + 1f, vOrg.y + moveRangeMin.y, vOrg.y + moveRangeMax.y), transform.position.z);
 
                 Vector3 pos = transform.position;
 
@@ -980,9 +983,8 @@ public class Item : MonoBehaviour,  IPointerClickHandler, IBeginDragHandler, IDr
                     transform.position = jo.position;
                     spriteRenderer.flipX = jo.flipX;
 
-                    // This needs at least as many saved prices as level sprites. Fewer throws
-                    // inside the try, and fields already assigned above stay assigned.
-                    for (int i = 0; i < itemLevelSprites.Length; i++)
+                    // Levels with no saved price keep the price they have.
+                    for (int i = 0; i < itemLevelSprites.Length && i < jo.prices.Count; i++)
                     {
                         itemLevelSprites[i].price = jo.prices[i];
                     }
@@ -1070,11 +1072,11 @@ public class Item : MonoBehaviour,  IPointerClickHandler, IBeginDragHandler, IDr
     protected Vector3 GetVector3(string rString)
     {
         // The string is expected as "(x,y,z)": the first and last characters are dropped, then the
-        // rest is split on commas. float.Parse uses the current culture.
+        // rest is split on commas. The numbers are read in the invariant culture.
         string[] temp = rString.Substring(1, rString.Length -2).Split(',');
-        float x = float.Parse(temp[0]);
-        float y = float.Parse(temp[1]);
-        float z = float.Parse(temp[2]);
+        float x = float.Parse(temp[0], CultureInfo.InvariantCulture);
+        float y = float.Parse(temp[1], CultureInfo.InvariantCulture);
+        float z = float.Parse(temp[2], CultureInfo.InvariantCulture);
         Vector3 rValue = new Vector3(x, y, z);
         return rValue;
     }

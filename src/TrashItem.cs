@@ -1,6 +1,7 @@
 using DG.Tweening;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -241,12 +242,18 @@ public class TrashItem : Item
         // Falls back to the current position when nothing is saved under itemID + "_Position".
         transform.position = GetVector3(PlayerPrefs.GetString(
             itemID + "_Position",
-            transform.position.ToString()));
+            PositionString()));
     }
 
     public override void SaveData()
     {
-        PlayerPrefs.SetString(itemID + "_Position", transform.position.ToString());
+        PlayerPrefs.SetString(itemID + "_Position", PositionString());
+    }
+
+    // "(x,y,z)" as GetVector3 reads it: the invariant culture, each number in full.
+    private string PositionString()
+    {
+        return string.Format(CultureInfo.InvariantCulture, "({0:R},{1:R},{2:R})", transform.position.x, transform.position.y, transform.position.z);
     }
 
     public override void RemoveData()
