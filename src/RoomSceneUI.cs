@@ -652,6 +652,7 @@ public class RoomSceneUI : MonoBehaviour
                 playerAvatarImage.sprite = Sprite.Create(www.texture, new Rect(0.0f, 0.0f, www.texture.width, www.texture.height),
                     new Vector2(0.5f, 0.5f));
             }
+            www.Dispose();
         }
     }
 
@@ -699,7 +700,9 @@ public class RoomSceneUI : MonoBehaviour
             false, XGameClient.Order.LARGER, 0,
             delegate(XClientResponse response)
             {
-                Debug.Log(((XLeaderboardData) response.data).items[5].score);
+                // A board of fewer than six rows (or none) has no sixth score to log.
+                if ((response.data as XLeaderboardData)?.items.Count > 5)
+                    Debug.Log(((XLeaderboardData) response.data).items[5].score);
             });
     }
 
@@ -1054,9 +1057,10 @@ public class RoomSceneUI : MonoBehaviour
         for (int i = 0; i < factoryOrderData.factoryOrderTaskDatas.Count; i++)
         {
             var orderTask = factoryOrderData.factoryOrderTaskDatas[i];
-            // A task counts as done when it is the item just dropped or its FinishCheck is already
-            // showing. The claim button is enabled only once every task counts.
-            if (orderTask.itemRealId == item.name)
+            // A task counts as done when it is the task of the item just dropped (its list icon
+            // holds that task's markers) or its FinishCheck is already showing. The claim button is
+            // enabled only once every task counts.
+            if (orderTask.itemRealId == item.name && item.decorUIDrag.orderPositionCheck == orderPositionChecks[i])
             {
                 var bg = orderTasks[i].transform.Find("bg");
                 bg.Find("FinishCheck").gameObject.SetActive(true);
@@ -1087,8 +1091,7 @@ public class RoomSceneUI : MonoBehaviour
             // measured where they now stand.
             for (int i = 0; i < itemToDos.Count; i++)
             {
-                var itemName = itemToDos[i].name;
-                if (itemName == item.name)
+                if (itemToDos[i] == item)
                 {
                     if (isPerfect)
                         doneTask++;

@@ -1,6 +1,7 @@
 using DG.Tweening;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -27,6 +28,7 @@ public class TrashItem : Item
 
     private Animator _animator;
     private bool deletedTrash;
+    private bool clearing;
 
     private TrashBinItem trashBinItem;
 
@@ -77,12 +79,13 @@ public class TrashItem : Item
     {
         base.OnTap();
 
-        // MOVEABLE_ALL items are not cleared by a tap.
-        if(moveType == MoveType.MOVEABLE_ALL)
+        // MOVEABLE_ALL items are not cleared by a tap, and a trash already fading is cleared once.
+        if(moveType == MoveType.MOVEABLE_ALL || clearing)
         {
             return;
         }
 
+        clearing = true;
         StartCoroutine(ClearTrash(timeToClear));
 
         // Reported right away, before the fade ends and the object is destroyed.
@@ -239,12 +242,18 @@ public class TrashItem : Item
         // Falls back to the current position when nothing is saved under itemID + "_Position".
         transform.position = GetVector3(PlayerPrefs.GetString(
             itemID + "_Position",
-            transform.position.ToString()));
+            PositionString()));
     }
 
     public override void SaveData()
     {
-        PlayerPrefs.SetString(itemID + "_Position", transform.position.ToString());
+        PlayerPrefs.SetString(itemID + "_Position", PositionString());
+    }
+
+    // "(x,y,z)" as GetVector3 reads it: the invariant culture, each number in full.
+    private string PositionString()
+    {
+        return string.Format(CultureInfo.InvariantCulture, "({0:R},{1:R},{2:R})", transform.position.x, transform.position.y, transform.position.z);
     }
 
     public override void RemoveData()

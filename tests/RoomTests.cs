@@ -62,12 +62,16 @@ public class RoomTests : GameTest
     static void Press(Transform button) => ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 
     /// <summary>Where a decor icon is let go to drop the item on its spot, or this far below it (the drop lands 100 px left of and above the finger).</summary>
-    static Vector2 Spot(int n, float below = 0) => OnScreen(Decor(n).GetOriginPosition() + Vector3.down * below) + new Vector2(100, -100);
+    static Vector2 Spot(int n, float below = 0) => Spot(Decor(n), below);
+
+    static Vector2 Spot(Item item, float below = 0) => OnScreen(item.GetOriginPosition() + Vector3.down * below) + new Vector2(100, -100);
 
     /// <summary>Drags a decor task's list icon to a screen point and lets go.</summary>
-    static void DropIcon(int n, Vector2 to)
+    static void DropIcon(int n, Vector2 to) => DropIcon(Decor(n), to);
+
+    static void DropIcon(Item item, Vector2 to)
     {
-        var icon = Decor(n).decorUIDrag.gameObject;
+        var icon = item.decorUIDrag.gameObject;
         var from = Seen(icon.transform);
         var data = new PointerEventData(EventSystem.current) { position = from };
         ExecuteEvents.Execute(icon, data, ExecuteEvents.beginDragHandler);
@@ -132,6 +136,27 @@ public class RoomTests : GameTest
         Assert.True(UI.orderClaimButton.interactable);
     }
 
+    /// <summary>A room holding two alike items (the prefab's Decor_1.2 renamed Decor_1.1) and an order for both: each drop does its own task.</summary>
+    [Fact]
+    public void TwoTasksOfTheSameItemAreEachDoneOnlyByTheirOwnItem()
+    {
+        StartRoom(1);
+        Tap(UI.backButton);
+        Loop.Run(3.7f);
+        Resources.Load<GameObject>("Prefabs/Room/Room1").transform.Find("Decor_1.2").name = "Decor_1.1";
+        PD.factoryOrderDatas.Add(Order(OrderId + 1, new[] { 1, 1 }));
+        GoToRoom(OrderId + 1);
+        var items = RoomManager.Instance.transform.Cast<Transform>().Where(t => t.name == "Decor_1.1").Select(t => t.GetComponent<Item>()).ToArray();
+
+        DropIcon(items[1], Spot(items[1], 1.5f));
+        Assert.Equal(new[] { false, true }, UI.orderTasks.Take(2).Select(t => Check(t).activeSelf));
+        Assert.False(UI.orderClaimButton.interactable);
+
+        DropIcon(items[0], Spot(items[0]));
+        Assert.True(UI.orderClaimButton.interactable);
+        Assert.False(UI.bonusCheck.activeSelf);
+    }
+
     [Fact]
     public void AMovedItemComesToTheFrontGoesToTheBackAndSnapsHomeOnItsSpot()
     {
@@ -165,7 +190,10 @@ public class RoomTests : GameTest
         StartRoom(1);
         var tapped = Room<TrashItem>("Trash1");
         Tap(tapped);
-        Loop.Run(1.5f);
+        Tap(tapped);
+        Loop.Run(0.5f);
+        Assert.InRange(tapped.GetSpriteRenderer().color.a, 0.3f, 0.7f);
+        Loop.Run(1f);
 
         Assert.True(tapped == null);
         var task = UI.trashTasks[tapped.indexInList].transform.Find("BonusCheck");
@@ -264,6 +292,22 @@ public class RoomTests : GameTest
             controller.sizeRoomLimitMin, controller.sizeRoomLimitMin + 0.5f);
         Pinch(-0.25f);
         Assert.InRange(Main.orthographicSize, size - 0.25f, size);
+
+        // Held keys zoom too: J in, H out, 0.1 a frame.
+        size = Main.orthographicSize;
+        Hold(KeyCode.J, 5);
+        Assert.Equal(size - 0.5f, Main.orthographicSize, 3);
+        Hold(KeyCode.H, 3);
+        Assert.Equal(size - 0.2f, Main.orthographicSize, 3);
+    }
+
+    /// <summary>A key held for the frames given, then let go.</summary>
+    static void Hold(KeyCode key, int frames)
+    {
+        Loop.SetKey(key, true);
+        for (int i = 0; i < frames; i++) Loop.Tick(Frame);
+        Loop.SetKey(key, false);
+        Loop.Tick(Frame);
     }
 
     /// <summary>Two fingers on the room moving apart (or together) by the step each frame, for a hundred frames.</summary>
@@ -288,6 +332,7 @@ public class RoomTests : GameTest
         Tap(shot.screenShotBtn);
         Assert.True(shot.screenShotCapturePopup.activeSelf);
         Assert.Equal((480, 270), (shot.imageCapture.texture.width, shot.imageCapture.texture.height));
+        Assert.True(File.Exists(Path.Combine(dataPath, "HouseMap_shot_0.png")));
         Assert.False(shot.screenShotBtn.gameObject.activeSelf);
         Assert.Equal(Main.orthographicSize, ScreenshotCamera.Instance.shotCamera.orthographicSize);
 
