@@ -345,6 +345,7 @@ public class RoomTests : GameTest
         string log = Logged(() => { Tap(shot.screenShotCapturePopup.transform.Find("Share")); Loop.Run(0.2f); });
         Assert.Contains("NativeShare.Share: subject \"See my room!\", files: " + Path.Combine(dataPath, "room_screen.png"), log);
         Assert.Equal((Screen.width, Screen.height), (shot.imageCapture.texture.width, shot.imageCapture.texture.height));
+        Assert.All(Object.FindObjectsOfType<Canvas>(), canvas => Assert.True(canvas.enabled));
     }
 
     [Fact]

@@ -60,7 +60,7 @@ namespace UnityEngine
                 if (!go.activeInHierarchy) continue;
                 if (typeof(T) == typeof(GameObject)) { list.Add(go as T); continue; }
                 foreach (var c in go.components)
-                    if (c is T t && (!(c is Behaviour b) || b.enabled)) list.Add(t);
+                    if (c is T t) list.Add(t);   // a disabled component of an active object too, as the engine
             }
             return list.ToArray();
         }
