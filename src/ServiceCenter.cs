@@ -152,8 +152,10 @@ public class ServiceCenter : MonoBehaviour
         double pref = double.Parse(PlayerPrefs.GetString("OnscreenTimer", "0"));
         if (playerData.onscreenTimer < pref)
         {
-            // A bad or empty backup string is logged and ignored, and the normally loaded data is
-            // kept. The timer string read just above sits outside this guard.
+            // A bad or empty backup string, or a backup that fails partway through the restore, is
+            // logged and ignored, and the normally loaded data is kept (put back from its copy).
+            // The timer string read just above sits outside this guard.
+            string loadedData = JsonConvert.SerializeObject(playerData);
             try
             {
                 Debug.Log("Try to parse plan B data json. This is safe work.");
@@ -168,6 +170,7 @@ public class ServiceCenter : MonoBehaviour
             }
             catch
             {
+                JsonConvert.PopulateObject(loadedData, playerData, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
                 Debug.Log("Can't restore plan B data.");
             }
         }

@@ -44,14 +44,12 @@ public class SaveTests : GameTest
         Assert.True(double.Parse(PlayerPrefs.GetString("OnscreenTimer")) >= 5);
     }
 
-    [Fact]
-    public void AFresherBackupIsRestoredOntoTheLoadedSave()
+    /// <summary>Quits with a fresher backup of the save as it is, changed as given, then starts again.</summary>
+    void RestartWithAFresherBackup(System.Action<PlayerData> change)
     {
-        Start();
         var backup = JsonConvert.DeserializeObject<PlayerData>(JsonConvert.SerializeObject(PD));
-        backup.gold.value = 999;
         backup.onscreenTimer = PD.onscreenTimer + 100;
-        backup.factoryOrderDatas.Add(new FactoryOrderData { id = 1005, customerId = 1, coin = 40 });
+        change(backup);
         Loop.Quit();
         PlayerPrefs.SetString("SAVE_PLANB", JsonConvert.SerializeObject(backup));
         PlayerPrefs.SetString("OnscreenTimer", backup.onscreenTimer.ToString());
@@ -59,9 +57,36 @@ public class SaveTests : GameTest
 
         Loop.Init(dataPath);
         Start();
+    }
+
+    [Fact]
+    public void AFresherBackupIsRestoredOntoTheLoadedSave()
+    {
+        Start();
+        RestartWithAFresherBackup(backup =>
+        {
+            backup.gold.value = 999;
+            backup.factoryOrderDatas.Add(new FactoryOrderData { id = 1005, customerId = 1, coin = 40 });
+        });
 
         Assert.Equal(999, PD.gold.value);
         Assert.Equal(1005, PD.factoryOrderDatas.Single().id);
+    }
+
+    [Fact]
+    public void ABackupThatCannotBeRestoredWholeLeavesTheLoadedSaveAsItWas()
+    {
+        Start();
+        PD.factoryOrderDatas.Add(new FactoryOrderData { id = 1001, customerId = 1, coin = 40 });
+        RestartWithAFresherBackup(backup =>
+        {
+            backup.gold.value = 999;
+            var task = new FactoryOrderTaskData { materials = new double[] { 1, 2, 3 } };   // shorter than the 8 materials
+            backup.factoryOrderDatas.Insert(0, new FactoryOrderData { id = 1005, factoryOrderTaskDatas = { task } });
+        });
+
+        Assert.Equal(20, PD.gold.value);
+        Assert.Equal(1001, PD.factoryOrderDatas.Single().id);
     }
 
     [Fact]
