@@ -86,8 +86,12 @@ public class ServiceCenter : MonoBehaviour
         // Snapshot of currency at enable time. It is not updated here afterwards.
         tempGold = playerData.gold.value;
         tempGem = playerData.gem.value;
-        // The scene-change handler is added on every enable.
+        // The scene-change handler is added on every enable and removed on disable.
         UnityEngine.SceneManagement.SceneManager.activeSceneChanged += SceneManager_activeSceneChanged;
+    }
+    private void OnDisable()
+    {
+        UnityEngine.SceneManagement.SceneManager.activeSceneChanged -= SceneManager_activeSceneChanged;
     }
 
     /// <summary>

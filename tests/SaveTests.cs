@@ -132,6 +132,19 @@ public class SaveTests : GameTest
     }
 
     [Fact]
+    public void AServiceCenterEnabledAgainSavesOncePerSceneSwitch()
+    {
+        Start();
+        var center = ServiceCenter.Instance.gameObject;
+        center.SetActive(false);
+        center.SetActive(true);
+
+        string log = Logged(() => SceneManagerLoad("FactoryScene"));
+
+        Assert.Single(Lines(log), "Save on switch scene");
+    }
+
+    [Fact]
     public void LevelsFollowExpAndHouseValue()
     {
         Start();
