@@ -58,7 +58,7 @@ public class LeaderBoard : MonoBehaviour
         {
             for (int i = 0; i < xLeaderboardData.items.Count; i++)
             {
-                int rank = 1;
+                int rank = xLeaderboardData.items[i].rank;
                 Sprite sprite = null;
                 if (rank == 1)
                 {
@@ -128,7 +128,7 @@ public class LeaderBoard : MonoBehaviour
         {
             itemData.idText.text = orderNumber.ToString();
 
-            if (orderNumber > 3)
+            if (orderNumber <= 3)
             {
                 itemData.idBg.sprite = orderSprite;
             }

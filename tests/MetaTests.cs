@@ -202,14 +202,18 @@ public class MetaTests : GameTest
         PlayerPrefs.SetString("PLAYERFBID", "me");
 
         Tap(Hud("Leaderboard"));
+        var board = UnityEngine.Object.FindObjectOfType<LeaderBoard>();
+        var medals = Enumerable.Range(0, 3).Select(_ => Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+        (board.firstPlaceSprite, board.secondPlaceSprite, board.thirdPlaceSprite) = (medals[0], medals[1], medals[2]);   // the scene's art
         Loop.Tick(0.02f);
-        var tabbar = UnityEngine.Object.FindObjectOfType<LeaderBoard>().tabbar;   // tabs World, Friends
+        var tabbar = board.tabbar;   // tabs World, Friends
         Tap(tabbar.tabs[1]);
         Loop.Tick(0.02f);
 
         var rows = tabbar.scrollView[1].content.GetComponentsInChildren<TabbarItem>();
         Assert.Equal(new[] { "1", "2", "3" }, rows.Select(r => r.idText.text));
         Assert.Equal(new[] { "300", "200", "100" }, rows.Select(r => r.houseValueText.text));
+        Assert.Equal(medals, rows.Select(r => r.idBg.sprite));
         Assert.Equal(3, rows.Select(r => r.transform.position).Distinct().Count());
         Assert.False(tabbar.scrollView[0].gameObject.activeSelf);
         Assert.Equal(0, tabbar.scrollView[0].content.childCount);
