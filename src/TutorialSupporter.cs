@@ -67,7 +67,8 @@ public class TutorialSupporter : MonoBehaviour
     private void OnDestroy()
     {
         
-        _instance = null;
+        if (_instance == this)
+            _instance = null;
     }
      
 

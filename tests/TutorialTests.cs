@@ -205,6 +205,17 @@ public class TutorialTests : GameTest
     }
 
     [Fact]
+    public void ADuplicateSupporterGoesAndTheLivingOneStaysTheInstance()
+    {
+        Start();
+        var supporter = TutorialSupporter.Instance;
+        Scenes.Add("TutorialSupporter").AddComponent<TutorialSupporter>();
+        Loop.Tick(0.02f);
+
+        Assert.Same(supporter, TutorialSupporter.Instance);
+    }
+
+    [Fact]
     public void TheFindActionsMakeEachDialogTheCheckpointOfItsStep()
     {
         string[] names = { "TutorialCustomerSayGood", "TutorialMaxSayNewOrder", "TutorialMaxSayBooster", "TutorialLilySayUseGem" };
