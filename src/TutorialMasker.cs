@@ -530,8 +530,9 @@ public class TutorialMasker : MonoBehaviour, IPointerClickHandler, IBeginDragHan
         }
         else if (capsuleLength > 0f && capsuleRadius > 0f) {
             // Lakukan rotasi di posisi
-            currentPosition = Quaternion.Euler(0f, 0f, -capsuleAngle) * (currentPosition - maskPosition);
-            currentPosition += maskPosition;
+            // The turned position is kept apart, so the second spot is tested at the pointer itself.
+            Vector2 turnedPosition = Quaternion.Euler(0f, 0f, -capsuleAngle) * (currentPosition - maskPosition);
+            turnedPosition += maskPosition;
 
             // For example, a length of 300 and a radius of 50 give a 200-long middle section with
             // circle centres at ±100. The rectangle then has its corner at (-100,-50) and measures
@@ -539,13 +540,13 @@ public class TutorialMasker : MonoBehaviour, IPointerClickHandler, IBeginDragHan
             float rectLength = capsuleLength - 2 * capsuleRadius;
             var circlePos1 = maskPosition + new Vector2(-rectLength * .5f, 0);
             var circlePos2 = maskPosition + new Vector2(rectLength * .5f, 0);
-            if ((currentPosition - circlePos1).magnitude < capsuleRadius || (currentPosition - circlePos2).magnitude < capsuleRadius) {
+            if ((turnedPosition - circlePos1).magnitude < capsuleRadius || (turnedPosition - circlePos2).magnitude < capsuleRadius) {
                 Cast(eventData, isClick);
             }
             else {
                 var rectBottomRight = maskPosition + new Vector2(-rectLength * .5f, -capsuleRadius);
                 var rect = new Rect(rectBottomRight, new Vector2(rectLength, 2 * capsuleRadius));
-                if (rect.Contains(currentPosition)) {
+                if (rect.Contains(turnedPosition)) {
                     Cast(eventData, isClick);
                 }
             }

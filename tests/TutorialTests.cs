@@ -146,6 +146,25 @@ public class TutorialTests : GameTest
         Assert.Equal(3, PD.tutorialStep);
     }
 
+    /// <summary>Under the cover, the first spot a capsule turned as the scene sets it: a tap reaches the step's second spot, its allowed-move target.</summary>
+    [Fact]
+    public void UnderATurnedCapsuleATapReachesTheSecondSpot()
+    {
+        Button move = null;
+        StartAt(1, () =>
+        {
+            move = Scenes.Button("Move", Object.FindObjectOfType<FactorySceneUI>().transform, 240, 1400);
+            return new[] { NewStep(1, set: s => s.transformAllowMove = move.transform), NewStep(2, Machine(1)) };
+        });
+        (Mask.capsuleLength, Mask.capsuleRadius, Mask.capsuleAngle) = (300, 50, 90);
+        int taps = 0;
+        move.onClick.AddListener(() => taps++);
+        Loop.Run(0.1f);
+
+        Tap(move);
+        Assert.Equal(1, taps);
+    }
+
     /// <summary>In the room the mask's hole is where the room's camera shows the step's target, so a tap there goes through.</summary>
     [Fact]
     public void InTheRoomTheMaskLetsATapThroughWhereItsTargetIsDrawn()
