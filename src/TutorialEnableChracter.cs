@@ -24,13 +24,13 @@ public class TutorialEnableChracter : MonoBehaviour
             character.transform.localPosition = vStart;
         }
         
-        // During firstDelay the literal "idle" animation plays, not idleAnimation. DelayStart then
-        // plays startAnimation and hands over to DelayIdle.
+        // During firstDelay idleAnimation plays. DelayStart then plays startAnimation and hands
+        // over to DelayIdle.
         if(firstDelay>0f)
         {
             if(character)
             {
-                character.AnimationState.SetAnimation(0, "idle", true);
+                character.AnimationState.SetAnimation(0, idleAnimation, true);
             }
             StartCoroutine(DelayStart());
 

@@ -332,4 +332,16 @@ public class TutorialTests : GameTest
         dialog.SetActive(false);
         Assert.False(character.gameObject.activeSelf);
     }
+
+    [Fact]
+    public void ACharacterWithAFirstDelayWaitsInItsOwnIdle()
+    {
+        Start();
+        var dialog = Dialog("TutorialMaxSayBooster").gameObject;
+        var enable = dialog.GetComponent<TutorialEnableChracter>();
+        (enable.idleAnimation, enable.firstDelay) = ("rest", 1f);   // as the scene may set them
+        dialog.SetActive(true);
+
+        Assert.Equal("rest", enable.character.AnimationState.ToString());
+    }
 }
