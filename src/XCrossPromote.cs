@@ -55,7 +55,7 @@ public class XCrossPromote : MonoBehaviour
         crossPromoteGameId = RemoteSettings.GetString("CrossPromote", DefaultCrossPromoteGameId);
         crossPromoteGameDatas.Clear();
         // With no cached settings there is nothing to read yet, so loading waits for the Updated
-        // event and Ready stays false.
+        // event and Ready stays false until it comes.
         if (RemoteSettings.GetCount() == 0)
         {
             // Listen to future updates from the server.
@@ -146,6 +146,7 @@ public class XCrossPromote : MonoBehaviour
                 }
             }
         }
+        Ready = true;
     }
 
     void HandleCompleteRemoteSettings(bool wasUpdatedFromServer, bool settingsChanged, int serverResponse)
@@ -241,11 +242,13 @@ public class XCrossPromote : MonoBehaviour
         {
             gameData.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
         }
+        www.Dispose();
     }
 
     void ResizeImage()
     {
-        if(mainImage)
+        // With no image yet (downloading, failed, or a store link only) the image stays blank.
+        if(mainImage && showingGameData.sprite)
         {
             mainImage.SetNativeSize();
 

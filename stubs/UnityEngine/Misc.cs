@@ -114,6 +114,9 @@ namespace UnityEngine
                 return tex;
             }
         }
+
+        /// <summary>Holds nothing native: nothing to release.</summary>
+        public void Dispose() { }
     }
 
     /// <summary>Nothing reaches the server: the settings stay empty and no request ever completes, so the events are never raised.</summary>
