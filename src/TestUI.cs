@@ -157,8 +157,15 @@ public class TestUI : MonoBehaviour
         if (www.texture)
         {
             // Uploads the raw file bytes, not the decoded texture, under a fixed profile id and
-            // file name. The response is ignored.
-            XGameClient.Instance.AddUserProfile("123456787", www.bytes, "Room1_shot.png", (XClientResponse response) => { });
+            // file name.
+            XGameClient.Instance.AddUserProfile("123456787", www.bytes, "Room1_shot.png", (XClientResponse response) =>
+            {
+                if (response.error)
+                {
+                    Debug.Log(response.message);
+                }
+            });
         }
+        www.Dispose();
     }
 }

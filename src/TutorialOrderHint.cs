@@ -21,6 +21,16 @@ public class TutorialOrderHint : MonoBehaviour
         prevViewOrder = ServiceCenter.Instance.playerData.isViewOrder;
     }
 
+    /// <summary>
+    /// Adds back the material tracking that OnDisable removed. On the first enable Start has not
+    /// run yet, and Start adds it.
+    /// </summary>
+    private void OnEnable()
+    {
+        if (trackingService != null)
+            trackingService.AddTracking(ServiceCenter.Instance.playerData.material, OnMaterialChanged);
+    }
+
     // Update is called once per frame
     void Update()
     {
