@@ -86,8 +86,12 @@ public class ServiceCenter : MonoBehaviour
         // Snapshot of currency at enable time. It is not updated here afterwards.
         tempGold = playerData.gold.value;
         tempGem = playerData.gem.value;
-        // The scene-change handler is added on every enable.
+        // The scene-change handler is added on every enable and removed on disable.
         UnityEngine.SceneManagement.SceneManager.activeSceneChanged += SceneManager_activeSceneChanged;
+    }
+    private void OnDisable()
+    {
+        UnityEngine.SceneManagement.SceneManager.activeSceneChanged -= SceneManager_activeSceneChanged;
     }
 
     /// <summary>
@@ -152,8 +156,10 @@ public class ServiceCenter : MonoBehaviour
         double pref = double.Parse(PlayerPrefs.GetString("OnscreenTimer", "0"));
         if (playerData.onscreenTimer < pref)
         {
-            // A bad or empty backup string is logged and ignored, and the normally loaded data is
-            // kept. The timer string read just above sits outside this guard.
+            // A bad or empty backup string, or a backup that fails partway through the restore, is
+            // logged and ignored, and the normally loaded data is kept (put back from its copy).
+            // The timer string read just above sits outside this guard.
+            string loadedData = JsonConvert.SerializeObject(playerData);
             try
             {
                 Debug.Log("Try to parse plan B data json. This is safe work.");
@@ -168,6 +174,7 @@ public class ServiceCenter : MonoBehaviour
             }
             catch
             {
+                JsonConvert.PopulateObject(loadedData, playerData, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
                 Debug.Log("Can't restore plan B data.");
             }
         }

@@ -116,6 +116,7 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Holds nothing native: nothing to release.</summary>
         public void Dispose() { }
     }
 
