@@ -78,11 +78,11 @@ public class BoosterPopup : MonoBehaviour
                     }
                 }
 
-                // Gives the next copy of the same id its plain name so it starts counting down on
-                // a later frame.
+                // Gives the next copy of the same id (named id+++n) its plain name so it starts
+                // counting down on a later frame.
                 for (int j = i + 1; j < usingBoosterContent.childCount; j++)
                 {
-                    if (usingBoosterContent.GetChild(j).name.StartsWith(boosterId))
+                    if (usingBoosterContent.GetChild(j).name.StartsWith(boosterId + "+++"))
                     {
                         usingBoosterContent.GetChild(j).name = boosterId;
                         break;

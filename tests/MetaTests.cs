@@ -73,6 +73,18 @@ public class MetaTests : GameTest
     }
 
     [Fact]
+    public void AnExpiredBoosterLeavesTheRowOfARunningBoosterWithALongerIdAsItIs()
+    {
+        StartWith(pd => { pd.houseValue.value = 3600; pd.houseValue.level = 5; });
+        PD.usingBoosters.Add(new BoosterData { id = "Booster_1.1", x = 2, timeRemaining = DateTime.Now.AddSeconds(-1).ToString() });
+        PD.usingBoosters.Add(new BoosterData { id = "Booster_1.12", x = 2, timeRemaining = DateTime.Now.AddSeconds(300).ToString() });
+
+        Tap(UI.showBoosterButton);
+        Loop.Tick(1f / 30f);
+        Assert.Equal(new[] { "Booster_1.12" }, Names(BoosterPopup.Instance.usingBoosterContent));
+    }
+
+    [Fact]
     public void TheShopSellsBoostersForGemsWhileNoAdAndNoUnpaidPackGrantsAnything()
     {
         StartWith(pd => pd.gem.value = 25);
