@@ -259,7 +259,7 @@ public class ShopPopup : MonoBehaviour
                 boosterData.directUse = booster.directUse;
                 boosterData.id = booster.id;
 
-                DateTime nextTimer = currentTime.AddSeconds(booster.time);
+                DateTime nextTimer = DateTime.Now.AddSeconds(booster.time);
         
                 boosterData.timeRemaining = nextTimer.ToString();
                 boosterData.dRemainingSeconds = booster.time;

@@ -107,10 +107,12 @@ public class MetaTests : GameTest
 
         Tap(shop.boosterToggle);
         Assert.Equal(new[] { false, true }, new[] { shop.bankContent, shop.boosterContent.parent.parent }.Select(t => t.gameObject.activeSelf));
+        System.Threading.Thread.Sleep(2100);   // the shop's rows were built at the start
         Press(Row(shop.boosterContent, "Booster_1.1").Find("BuyButton"));
 
         Assert.Equal(15, PD.gem.value);
         Assert.Equal(("Booster_1.1", 2, 300.0), PD.haveBoosters.Select(b => (b.id, b.x, b.dRemainingSeconds)).Single());
+        Assert.InRange((DateTime.Parse(PD.haveBoosters[0].timeRemaining) - DateTime.Now).TotalSeconds, 298, 300);   // from the purchase
         Assert.False(Row(shop.boosterContent, "Booster_2.1").Find("BuyButton").GetComponent<Button>().interactable);
     }
 
