@@ -137,10 +137,19 @@ public class MapPopup : MonoBehaviour
 
 			RefreshPopup ();
 
-			// Reopens an open preview so it shows the replaced order for the same slot.
+			// Reopens an open preview so it shows the replaced order for the same slot, or closes it
+			// when the refresh left that slot empty.
 			if (OrderPreviewPopup.Instance && OrderPreviewPopup.Instance.IsShowing ())
 			{
-				OrderPreviewPopup.Instance.ShowPopup (OrderPreviewPopup.Instance.orderID);
+				var slot = OrderPreviewPopup.Instance.orderID;
+				if ((slot == 2 && ServiceCenter.Instance.playerData.mapOrderData.order2Data == null) || (slot == 3 && ServiceCenter.Instance.playerData.mapOrderData.order3Data == null))
+				{
+					OrderPreviewPopup.Instance.ClosePopup ();
+				}
+				else
+				{
+					OrderPreviewPopup.Instance.ShowPopup (OrderPreviewPopup.Instance.orderID);
+				}
 			}
 
 			refreshPanel.gameObject.SetActive (false);
@@ -637,12 +646,14 @@ public class MapPopup : MonoBehaviour
 		if (listNumber.Count > 0)
 		{
 			// Each drawn id is removed from the list, so the three orders never share an id. Slots
-			// 2 and 3 are filled only while ids remain.
+			// 2 and 3 are filled only while ids remain, and are emptied otherwise.
 			var index = Random.Range (0, listNumber.Count);
 			var orderId = listNumber [index];
 			listNumber.RemoveAt (index);
 			ServiceCenter.Instance.playerData.mapOrderData.order1Data = CreateOrderDataFromID (orderId);
 			ServiceCenter.Instance.playerData.mapOrderData.vOrder1Position = GetPosition (out ServiceCenter.Instance.playerData.mapOrderData.order1Data.map);
+			ServiceCenter.Instance.playerData.mapOrderData.order2Data = null;
+			ServiceCenter.Instance.playerData.mapOrderData.order3Data = null;
 
 			if (listNumber.Count > 0)
 			{

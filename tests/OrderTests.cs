@@ -138,6 +138,23 @@ public class OrderTests : GameTest
     }
 
     [Fact]
+    public void ARefreshNearTheEndOfTheRowOffersOnlyTheOrdersLeftInIt()
+    {
+        StartAtMap(pd => { pd.gem.value = 5; pd.currentMapOrder = 8; });
+        OpenMap();
+        Assert.Equal(new[] { "Order 17", "Order 18", "Order 19" }, Offered.Select(o => o.description).OrderBy(d => d));
+
+        PD.currentMapOrder = 9;   // one more delivered: the window holds order 19 alone
+        Tap(Map.gemRefreshButton);
+        Tap(Map.confirmRefreshButton);
+        Assert.Equal("Order 19", MapOrders.order1Data.description);
+        Assert.Null(MapOrders.order2Data);
+        Assert.Null(MapOrders.order3Data);
+        Assert.False(Marker(2).gameObject.activeSelf);
+        Assert.False(Marker(3).gameObject.activeSelf);
+    }
+
+    [Fact]
     public void AMapOrderIsCancelledOrAcceptedInItsPreview()
     {
         StartAtMap();
