@@ -13,6 +13,8 @@ public class ShippingPopup : MonoBehaviour
     public ParticleSystem dropFx;
 
     Transform[] taskTransforms;
+    Transform[] taskParents;
+    Vector3[] vTaskOrgs;
     Vector3 vOrg;
     Vector3[] vVels;
 
@@ -33,12 +35,16 @@ public class ShippingPopup : MonoBehaviour
         }
 
         taskTransforms = new Transform[tasks.Length];
+        taskParents = new Transform[tasks.Length];
+        vTaskOrgs = new Vector3[tasks.Length];
         vVels = new Vector3[tasks.Length];
         for (int i = 0; i < tasks.Length; i++)
         {
             // The moved object is each image's parent, so the image and its siblings travel
-            // together.
+            // together. Its own parent and place are kept so a release can load it again.
             taskTransforms[i] = tasks[i].transform.parent;
+            taskParents[i] = taskTransforms[i].parent;
+            vTaskOrgs[i] = taskTransforms[i].localPosition;
         }
         // Resting position of the vehicle; every run reuses its y and z.
         vOrg = mainMove.position;
@@ -162,6 +168,9 @@ public class ShippingPopup : MonoBehaviour
         for (int i = 0; i < count; i++)
         {
             taskTransforms[i].gameObject.SetActive(true);
+            // An earlier release left the item on the popup at its target; it rides the vehicle again.
+            taskTransforms[i].SetParent(taskParents[i]);
+            taskTransforms[i].localPosition = vTaskOrgs[i];
             tasks[i].sprite = sprites[i];
             tasks[i].GetComponent<NativeSizeScale>().SetNativeSize();
         }

@@ -114,6 +114,20 @@ public class RoomTests : GameTest
     }
 
     [Fact]
+    public void AnotherReleaseLoadsTheShippedItemsOnTheTruckAgain()
+    {
+        StartRoom(1, 2, 3);
+        Loop.Run(5);   // the first release has dropped the items onto the list
+        var shipping = UI.shippingPopup;
+        var slot = shipping.tasks[0].transform.parent;
+
+        UI.StartCoroutine(UI.MoveInUI());
+        Loop.Run(0.2f);
+        Assert.Same(shipping.mainMove, slot.parent);
+        Assert.Equal(Vector3.zero, slot.localPosition);   // its place on the truck
+    }
+
+    [Fact]
     public void ADecorIconDroppedNearItsSpotSnapsHomeAndAllPlacedEnableTheClaim()
     {
         StartRoom(1, 2, 3);
