@@ -168,7 +168,8 @@ public class ShippingPopup : MonoBehaviour
         for (int i = 0; i < count; i++)
         {
             taskTransforms[i].gameObject.SetActive(true);
-            // An earlier release left the item on the popup at its target; it rides the vehicle again.
+            // An earlier release left the item on the popup at its target; it rides the vehicle
+            // again.
             taskTransforms[i].SetParent(taskParents[i]);
             taskTransforms[i].localPosition = vTaskOrgs[i];
             tasks[i].sprite = sprites[i];
