@@ -168,7 +168,11 @@ public class MapPopup : MonoBehaviour
 
 	void OnDestroy ()
 	{
-		_instance = null;
+		// Only the kept instance clears the static reference; a copy destroyed in Awake leaves it.
+		if (_instance == this)
+		{
+			_instance = null;
+		}
 	}
 
 	public void ShowPopup ()

@@ -155,6 +155,16 @@ public class OrderTests : GameTest
     }
 
     [Fact]
+    public void ASecondMapCopyDestroysItselfAndLeavesTheMapReachable()
+    {
+        Start();
+        var map = Map;
+        Scenes.Add("MapPopup").AddComponent<MapPopup>();
+        Loop.Tick(0.02f);
+        Assert.Same(map, Map);
+    }
+
+    [Fact]
     public void AMapOrderIsCancelledOrAcceptedInItsPreview()
     {
         StartAtMap();
