@@ -114,6 +114,12 @@ public class UpgradeFactoryPopup : MonoBehaviour
 
     void OnDestroy()
     {
+        // A copy destroyed in Awake never ran Start; it leaves the kept popup's Instance and
+        // tracking alone.
+        if (_instance != this)
+        {
+            return;
+        }
         // Clears the static reference so Instance does not point at a destroyed popup.
         _instance = null;
         // Removes the callback so that later gold changes do not call UpdateGold on a destroyed

@@ -140,6 +140,16 @@ public class FactoryTests : GameTest
     }
 
     [Fact]
+    public void ASecondGardenPopupCopyDestroysItselfAndLeavesThePopupReachable()
+    {
+        Start();
+        var popup = UpgradeFactoryPopup.Instance;
+        Scenes.Add("UpgradeFactoryPopup").AddComponent<UpgradeFactoryPopup>();
+        Loop.Tick(0.02f);
+        Assert.Same(popup, UpgradeFactoryPopup.Instance);
+    }
+
+    [Fact]
     public void GardenUpgrade3RaisesItsMachinesOutputByTheFactorThePopupOffers()
     {
         StartWith(pd => pd.gold.value = 100);
