@@ -708,6 +708,9 @@ public class MapPopup : MonoBehaviour
 		// ShowPopup read it back with DateTime.Parse, so both sides must use the same culture.
 		ServiceCenter.Instance.playerData.mapOrderData.timeRemaining = futureTime.ToString();
 
+		// A countdown still running to an earlier deadline stops, so only the new one unlocks
+		// the free refresh.
+		StopAllCoroutines ();
 		StartCoroutine (CountDown ());
 		freeRefreshButton.interactable = false;
 	}

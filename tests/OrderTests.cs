@@ -138,6 +138,23 @@ public class OrderTests : GameTest
     }
 
     [Fact]
+    public void APaidRefreshKeepsTheFreeRefreshLockedForItsNewHour()
+    {
+        StartAtMap(pd => pd.gem.value = 5);
+        OpenMap();
+        Tap(Map.closeButton);
+        Loop.Run(0.7f);
+        MapOrders.timeRemaining = DateTime.Now.AddSeconds(2).ToString();
+        OpenMap();   // the free refresh counts down its last seconds
+
+        Tap(Map.gemRefreshButton);
+        Tap(Map.confirmRefreshButton);
+        System.Threading.Thread.Sleep(2100);
+        Loop.Run(1.1f);
+        Assert.False(Map.freeRefreshButton.interactable);
+    }
+
+    [Fact]
     public void ARefreshNearTheEndOfTheRowOffersOnlyTheOrdersLeftInIt()
     {
         StartAtMap(pd => { pd.gem.value = 5; pd.currentMapOrder = 8; });
