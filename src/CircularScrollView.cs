@@ -134,9 +134,9 @@ public class CircularScrollView : MonoBehaviour
 		Vector2 point = transform.position;
 
 		Vector2 dir = screenPoint - point;
-		// Vector2.Angle is unsigned (0 to 180), so a drag past straight down reverses the
-		// direction of rotation.
-		prevAngle = Vector2.Angle(Vector2.up, dir);
+		// The signed angle (counter-clockwise positive) turns the ring the way the pointer goes
+		// on either half of it.
+		prevAngle = Vector2.SignedAngle(Vector2.up, dir);
 	}
 	
 	public void Scrolling(PointerEventData eventData)
@@ -147,7 +147,7 @@ public class CircularScrollView : MonoBehaviour
 		Vector2 point = transform.position;
 
 		Vector2 dir = screenPoint - point;
-		float angle = Vector2.Angle(Vector2.up, dir);
+		float angle = Vector2.SignedAngle(Vector2.up, dir);
 
 		// Each degree the pointer moves turns the ring 10 degrees.
 		transform.RotateAroundZ((angle - prevAngle) * scrollSpeed);

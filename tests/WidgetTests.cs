@@ -101,6 +101,11 @@ public class WidgetTests : GameTest
         Assert.Equal(0, clicks.Last().child);
         Loop.Run(0.5f);
         Near(mark, children[0].position);
+
+        // Order0 dragged from the top into the right half, clockwise as before, turns the ring the same way.
+        Loop.Drag(mark, mark + new Vector2(40, 0), 2);
+        Assert.Equal(2, clicks.Last().child);
+        Assert.InRange(clicks.Last().ringAngle, 303f, 305f);
     }
 
     [Fact]
