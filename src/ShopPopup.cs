@@ -271,6 +271,10 @@ public class ShopPopup : MonoBehaviour
                 // including UpdateGem, which re-disables buttons the new balance can't cover.
                 ServiceCenter.Instance.playerData.gem.value -= booster.price;
                 trackingService.UpdateObject(ServiceCenter.Instance.playerData.gem);
+
+                string strTrackingBuy = "Buy_" + booster.id;
+            
+                ServiceCenter.Instance.AnalyticTracking(strTrackingBuy);
             });
             
             // Sets the starting button state; after this, UpdateGem keeps it current.
@@ -289,10 +293,6 @@ public class ShopPopup : MonoBehaviour
             // SetParent keeps world scale by default, which changes localScale under a scaled
             // parent, so it is reset to one.
             go.transform.localScale = Vector3.one;
-
-            string strTrackingBuy = "Buy_" + booster.id;
-            
-            ServiceCenter.Instance.AnalyticTracking(strTrackingBuy);
         }
         
         // These listeners are added here only; the bStarted guard keeps them from stacking.
