@@ -2452,7 +2452,7 @@ public class FactorySceneUI : MonoBehaviour
 		// "MAX" shows once the duration is 1 s or less.
 		if (currentDatetTime > 1) {
 			machineNextSpeedText.text = nextNextDatetTime.ToString("0.0s");
-			machineNextSpeedText.gameObject.SetActive(false);
+			machineNextSpeedText.gameObject.SetActive(true);
 		}
 		else {
 			machineNextSpeedText.text = "MAX";
