@@ -461,7 +461,7 @@ public class UpgradeFactoryPopup : MonoBehaviour
 
         // At level 0 the exponent is -1, giving initCost1 / costCoefficient1. That value only sets
         // the state of the hidden upgrade button.
-        double cost = initCost1 * Mathf.Pow(costCoefficient1,
+        double cost = initCost1 * Math.Pow(costCoefficient1,
                           ServiceCenter.Instance.playerData.factoryUpgrade1Level.value - 1);
         // Levels below maxLevel show a price. At maxLevel or above, the button is disabled and the
         // text reads MAX LEVEL.
