@@ -334,6 +334,7 @@ public class MapPopup : MonoBehaviour
 			cloud2.SetActive (false);
 			dominate1.SetActive (false);
 			dominate2.SetActive (false);
+			house1.transform.GetChild (0).gameObject.SetActive (true);
 			house2.transform.GetChild (0).gameObject.SetActive (true);
 			if (prestigeCount >= 9)
 			{
