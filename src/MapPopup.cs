@@ -137,10 +137,19 @@ public class MapPopup : MonoBehaviour
 
 			RefreshPopup ();
 
-			// Reopens an open preview so it shows the replaced order for the same slot.
+			// Reopens an open preview so it shows the replaced order for the same slot, or closes it
+			// when the refresh left that slot empty.
 			if (OrderPreviewPopup.Instance && OrderPreviewPopup.Instance.IsShowing ())
 			{
-				OrderPreviewPopup.Instance.ShowPopup (OrderPreviewPopup.Instance.orderID);
+				var slot = OrderPreviewPopup.Instance.orderID;
+				if ((slot == 2 && ServiceCenter.Instance.playerData.mapOrderData.order2Data == null) || (slot == 3 && ServiceCenter.Instance.playerData.mapOrderData.order3Data == null))
+				{
+					OrderPreviewPopup.Instance.ClosePopup ();
+				}
+				else
+				{
+					OrderPreviewPopup.Instance.ShowPopup (OrderPreviewPopup.Instance.orderID);
+				}
 			}
 
 			refreshPanel.gameObject.SetActive (false);
@@ -159,7 +168,11 @@ public class MapPopup : MonoBehaviour
 
 	void OnDestroy ()
 	{
-		_instance = null;
+		// Only the kept instance clears the static reference; a copy destroyed in Awake leaves it.
+		if (_instance == this)
+		{
+			_instance = null;
+		}
 	}
 
 	public void ShowPopup ()
@@ -321,6 +334,7 @@ public class MapPopup : MonoBehaviour
 			cloud2.SetActive (false);
 			dominate1.SetActive (false);
 			dominate2.SetActive (false);
+			house1.transform.GetChild (0).gameObject.SetActive (true);
 			house2.transform.GetChild (0).gameObject.SetActive (true);
 			if (prestigeCount >= 9)
 			{
@@ -637,12 +651,14 @@ public class MapPopup : MonoBehaviour
 		if (listNumber.Count > 0)
 		{
 			// Each drawn id is removed from the list, so the three orders never share an id. Slots
-			// 2 and 3 are filled only while ids remain.
+			// 2 and 3 are filled only while ids remain, and are emptied otherwise.
 			var index = Random.Range (0, listNumber.Count);
 			var orderId = listNumber [index];
 			listNumber.RemoveAt (index);
 			ServiceCenter.Instance.playerData.mapOrderData.order1Data = CreateOrderDataFromID (orderId);
 			ServiceCenter.Instance.playerData.mapOrderData.vOrder1Position = GetPosition (out ServiceCenter.Instance.playerData.mapOrderData.order1Data.map);
+			ServiceCenter.Instance.playerData.mapOrderData.order2Data = null;
+			ServiceCenter.Instance.playerData.mapOrderData.order3Data = null;
 
 			if (listNumber.Count > 0)
 			{
@@ -693,6 +709,9 @@ public class MapPopup : MonoBehaviour
 		// ShowPopup read it back with DateTime.Parse, so both sides must use the same culture.
 		ServiceCenter.Instance.playerData.mapOrderData.timeRemaining = futureTime.ToString();
 
+		// A countdown still running to an earlier deadline stops, so only the new one unlocks
+		// the free refresh.
+		StopAllCoroutines ();
 		StartCoroutine (CountDown ());
 		freeRefreshButton.interactable = false;
 	}

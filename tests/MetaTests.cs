@@ -73,6 +73,18 @@ public class MetaTests : GameTest
     }
 
     [Fact]
+    public void AnExpiredBoosterLeavesTheRowOfARunningBoosterWithALongerIdAsItIs()
+    {
+        StartWith(pd => { pd.houseValue.value = 3600; pd.houseValue.level = 5; });
+        PD.usingBoosters.Add(new BoosterData { id = "Booster_1.1", x = 2, timeRemaining = DateTime.Now.AddSeconds(-1).ToString() });
+        PD.usingBoosters.Add(new BoosterData { id = "Booster_1.12", x = 2, timeRemaining = DateTime.Now.AddSeconds(300).ToString() });
+
+        Tap(UI.showBoosterButton);
+        Loop.Tick(1f / 30f);
+        Assert.Equal(new[] { "Booster_1.12" }, Names(BoosterPopup.Instance.usingBoosterContent));
+    }
+
+    [Fact]
     public void TheShopSellsBoostersForGemsWhileNoAdAndNoUnpaidPackGrantsAnything()
     {
         StartWith(pd => pd.gem.value = 25);
@@ -95,10 +107,12 @@ public class MetaTests : GameTest
 
         Tap(shop.boosterToggle);
         Assert.Equal(new[] { false, true }, new[] { shop.bankContent, shop.boosterContent.parent.parent }.Select(t => t.gameObject.activeSelf));
+        System.Threading.Thread.Sleep(2100);   // the shop's rows were built at the start
         Press(Row(shop.boosterContent, "Booster_1.1").Find("BuyButton"));
 
         Assert.Equal(15, PD.gem.value);
         Assert.Equal(("Booster_1.1", 2, 300.0), PD.haveBoosters.Select(b => (b.id, b.x, b.dRemainingSeconds)).Single());
+        Assert.InRange((DateTime.Parse(PD.haveBoosters[0].timeRemaining) - DateTime.Now).TotalSeconds, 298, 300);   // from the purchase
         Assert.False(Row(shop.boosterContent, "Booster_2.1").Find("BuyButton").GetComponent<Button>().interactable);
     }
 

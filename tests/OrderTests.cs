@@ -138,6 +138,50 @@ public class OrderTests : GameTest
     }
 
     [Fact]
+    public void APaidRefreshKeepsTheFreeRefreshLockedForItsNewHour()
+    {
+        StartAtMap(pd => pd.gem.value = 5);
+        OpenMap();
+        Tap(Map.closeButton);
+        Loop.Run(0.7f);
+        MapOrders.timeRemaining = DateTime.Now.AddSeconds(2).ToString();
+        OpenMap();   // the free refresh counts down its last seconds
+
+        Tap(Map.gemRefreshButton);
+        Tap(Map.confirmRefreshButton);
+        System.Threading.Thread.Sleep(2100);
+        Loop.Run(1.1f);
+        Assert.False(Map.freeRefreshButton.interactable);
+    }
+
+    [Fact]
+    public void ARefreshNearTheEndOfTheRowOffersOnlyTheOrdersLeftInIt()
+    {
+        StartAtMap(pd => { pd.gem.value = 5; pd.currentMapOrder = 8; });
+        OpenMap();
+        Assert.Equal(new[] { "Order 17", "Order 18", "Order 19" }, Offered.Select(o => o.description).OrderBy(d => d));
+
+        PD.currentMapOrder = 9;   // one more delivered: the window holds order 19 alone
+        Tap(Map.gemRefreshButton);
+        Tap(Map.confirmRefreshButton);
+        Assert.Equal("Order 19", MapOrders.order1Data.description);
+        Assert.Null(MapOrders.order2Data);
+        Assert.Null(MapOrders.order3Data);
+        Assert.False(Marker(2).gameObject.activeSelf);
+        Assert.False(Marker(3).gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ASecondMapCopyDestroysItselfAndLeavesTheMapReachable()
+    {
+        Start();
+        var map = Map;
+        Scenes.Add("MapPopup").AddComponent<MapPopup>();
+        Loop.Tick(0.02f);
+        Assert.Same(map, Map);
+    }
+
+    [Fact]
     public void AMapOrderIsCancelledOrAcceptedInItsPreview()
     {
         StartAtMap();
