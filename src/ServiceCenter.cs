@@ -603,7 +603,7 @@ public class ServiceCenter : MonoBehaviour
             playerData.mapOrderData.order1Data = new FactoryOrderData();
             playerData.mapOrderData.order2Data = new FactoryOrderData();
             playerData.mapOrderData.order3Data = new FactoryOrderData();
-            FactoryOrderData mapData = _playerData.mapOrderData.order1Data;
+            FactoryOrderData mapData = _playerData.mapOrderData.order1Data ?? new FactoryOrderData();
             playerData.mapOrderData.order1Data.coin = mapData.coin;
             playerData.mapOrderData.order1Data.customerId = mapData.customerId;
             playerData.mapOrderData.order1Data.gem = mapData.gem;
@@ -627,7 +627,7 @@ public class ServiceCenter : MonoBehaviour
                 newTask.timeDate = dataTask.timeDate;
                 playerData.mapOrderData.order1Data.factoryOrderTaskDatas.Add(newTask);
             }
-            mapData = _playerData.mapOrderData.order2Data;
+            mapData = _playerData.mapOrderData.order2Data ?? new FactoryOrderData();
             playerData.mapOrderData.order2Data.coin = mapData.coin;
             playerData.mapOrderData.order2Data.customerId = mapData.customerId;
             playerData.mapOrderData.order2Data.gem = mapData.gem;
@@ -651,7 +651,7 @@ public class ServiceCenter : MonoBehaviour
                 newTask.timeDate = dataTask.timeDate;
                 playerData.mapOrderData.order2Data.factoryOrderTaskDatas.Add(newTask);
             }
-            mapData = _playerData.mapOrderData.order3Data;
+            mapData = _playerData.mapOrderData.order3Data ?? new FactoryOrderData();
             playerData.mapOrderData.order3Data.coin = mapData.coin;
             playerData.mapOrderData.order3Data.customerId = mapData.customerId;
             playerData.mapOrderData.order3Data.gem = mapData.gem;
@@ -675,6 +675,10 @@ public class ServiceCenter : MonoBehaviour
                 newTask.timeDate = dataTask.timeDate;
                 playerData.mapOrderData.order3Data.factoryOrderTaskDatas.Add(newTask);
             }
+            // A slot left empty (by a prestige or a refresh with fewer ids) stays empty.
+            if (_playerData.mapOrderData.order1Data == null) playerData.mapOrderData.order1Data = null;
+            if (_playerData.mapOrderData.order2Data == null) playerData.mapOrderData.order2Data = null;
+            if (_playerData.mapOrderData.order3Data == null) playerData.mapOrderData.order3Data = null;
             //END MAP CLASSES
 
             //Reset Timer

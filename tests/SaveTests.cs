@@ -67,10 +67,12 @@ public class SaveTests : GameTest
         {
             backup.gold.value = 999;
             backup.factoryOrderDatas.Add(new FactoryOrderData { id = 1005, customerId = 1, coin = 40 });
+            backup.mapOrderData.order3Data = null;   // a map slot left empty
         });
 
         Assert.Equal(999, PD.gold.value);
         Assert.Equal(1005, PD.factoryOrderDatas.Single().id);
+        Assert.Null(PD.mapOrderData.order3Data);
     }
 
     [Fact]
