@@ -141,7 +141,7 @@ public class ServiceCenter : MonoBehaviour
     {
         // Throws if no data service is registered, because the cast result is used without a
         // check.
-        IDataService dataService = services.Find(x => (x as IService) is IDataService) as IDataService;
+        IDataService dataService = services.Find(x => x is IDataService) as IDataService;
         dataService.LoadSingleData<PlayerData>(new DataMapping("PlayerData", "PlayerData", "PlayerData"));
         playerData = dataService.GetSingleData<PlayerData>("PlayerData");
         // A new id is created only when the loaded one is empty, and it is mirrored to
@@ -228,9 +228,9 @@ public class ServiceCenter : MonoBehaviour
         // Only services that implement IDataPersistence are saved.
         for (int i = 0; i < services.Count; i++)
         {
-            if ((services[i] as IService) is IDataPersistence)
+            if (services[i] is IDataPersistence)
             {
-                var dataSave = (services[i] as IService) as IDataPersistence;
+                var dataSave = services[i] as IDataPersistence;
                 dataSave.SaveAll();
             }
         }
@@ -695,7 +695,7 @@ public class ServiceCenter : MonoBehaviour
         long i = 1;
         foreach (byte b in System.Guid.NewGuid().ToByteArray())
         {
-            i *= ((int)b + 1);
+            i *= (b + 1);
         }
         return string.Format("{0:x}", i - System.DateTime.Now.Ticks);
     }
