@@ -230,8 +230,7 @@ public class ServiceCenter : MonoBehaviour
         {
             if (services[i] is IDataPersistence)
             {
-                var dataSave = services[i] as IDataPersistence;
-                dataSave.SaveAll();
+                (services[i] as IDataPersistence).SaveAll();
             }
         }
     }
@@ -241,8 +240,7 @@ public class ServiceCenter : MonoBehaviour
     /// </summary>
     public void SavePlanB()
     {
-        string sPlayerData = JsonConvert.SerializeObject(playerData);
-        PlayerPrefs.SetString("SAVE_PLANB", sPlayerData);
+        PlayerPrefs.SetString("SAVE_PLANB", JsonConvert.SerializeObject(playerData));
         PlayerPrefs.SetString("OnscreenTimer", playerData.onscreenTimer.ToString());
         PlayerPrefs.SetString("factoryOfflineTimer", System.DateTime.Now.ToString());
         PlayerPrefs.Save();
