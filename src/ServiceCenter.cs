@@ -345,24 +345,24 @@ public class ServiceCenter : MonoBehaviour
     public int CalculateHouseValueLevel(double value)
     {
         int level = 1;
-        double currentMaxValue = 150;
+        double bandSize = 150;
         int gapIncreaseCoefficient = 1;
         double currentMinValue = 0;
-        double currentValue = currentMaxValue;
+        double currentMaxValue = bandSize;
         // Inside the loop, "value" becomes the remainder within the band, while currentMinValue
-        // and currentValue keep running totals. Only those totals are stored as the band's bounds.
-        while (value >= currentMaxValue)
+        // and currentMaxValue keep running totals. Only those totals are stored as the band's bounds.
+        while (value >= bandSize)
         {
-            value -= currentMaxValue;
-            currentMinValue += currentMaxValue;
-            currentMaxValue += 300 * gapIncreaseCoefficient;
-            currentValue += currentMaxValue;
+            value -= bandSize;
+            currentMinValue += bandSize;
+            bandSize += 300 * gapIncreaseCoefficient;
+            currentMaxValue += bandSize;
             ++gapIncreaseCoefficient;
         }
         // The coefficient starts at 1 and grows once per band passed, so it equals the level.
         level = gapIncreaseCoefficient;
         currentMinHouseValue = currentMinValue;
-        currentMaxHouseValue = currentValue;
+        currentMaxHouseValue = currentMaxValue;
         currentHouseValueLevel = level;
         // Also written to playerData, so IsLevelUp and GetCurrentHouseValueLevel follow every
         // recalculation.
