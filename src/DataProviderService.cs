@@ -50,7 +50,7 @@ public class DataProviderService : IDataService, IService, IDataPersistence
     /// </summary>
     public void LoadSingleData<T>(DataMapping mapping)
     {
-        string temp = "";
+        string json = "";
         string path = mapping.storedPath.GetPath() + ".json";
         T myDeserializedClass;
 
@@ -61,24 +61,24 @@ public class DataProviderService : IDataService, IService, IDataPersistence
             {
                 Debug.Log(mapping.storedPath);
                 // Activator.CreateInstance<T> requires T to have a parameterless constructor.
-                temp = JsonConvert.SerializeObject(System.Activator.CreateInstance<T>());
+                json = JsonConvert.SerializeObject(System.Activator.CreateInstance<T>());
             }
-            else temp = Resources.Load<TextAsset>(mapping.defaultPath).text;
+            else json = Resources.Load<TextAsset>(mapping.defaultPath).text;
 
             using (StreamWriter sw = new StreamWriter(path))
             {
-                sw.Write(temp);
+                sw.Write(json);
             }
         }
         else // already have
         {
             using (StreamReader sr = new StreamReader(path))
             {
-                temp = sr.ReadToEnd();
+                json = sr.ReadToEnd();
             }
         }
 
-        myDeserializedClass = JsonConvert.DeserializeObject<T>(temp);
+        myDeserializedClass = JsonConvert.DeserializeObject<T>(json);
         // Dictionary.Add throws on a duplicate key, so each mapping key can be loaded only once.
         loadedData.Add(mapping.key, myDeserializedClass);
         // Only single data is registered here, so SaveAll writes only single data.
@@ -127,9 +127,9 @@ public class DataProviderService : IDataService, IService, IDataPersistence
         else // already have
         {
             var dir = new DirectoryInfo(path);
-            FileInfo[] info = dir.GetFiles("*.json");
+            FileInfo[] files = dir.GetFiles("*.json");
 
-            foreach (FileInfo f in info)
+            foreach (FileInfo f in files)
             {
                 using (StreamReader sr = new StreamReader(f.FullName))
                 {
@@ -149,22 +149,22 @@ public class DataProviderService : IDataService, IService, IDataPersistence
     {
         for (int i = 0; i < mappingList.Count; i++)
         {
-            object tempObj = loadedData[mappingList[i].key];
-            string temp = JsonConvert.SerializeObject(tempObj);
+            object data = loadedData[mappingList[i].key];
+            string json = JsonConvert.SerializeObject(data);
             string path = mappingList[i].storedPath.GetPath() + ".json";
             // StreamWriter truncates the existing file, so each save replaces the previous
             // contents whole.
             using (StreamWriter sw = new StreamWriter(path))
             {
-                sw.Write(temp);
+                sw.Write(json);
             }
 
             if (!File.Exists(path))
             {
-                temp = JsonConvert.SerializeObject(tempObj);
+                json = JsonConvert.SerializeObject(data);
                 using (StreamWriter sw = new StreamWriter(path))
                 {
-                    sw.Write(temp);
+                    sw.Write(json);
                 }
             }
         }
