@@ -52,7 +52,6 @@ public class DataProviderService : IDataService, IService, IDataPersistence
     {
         string json = "";
         string path = mapping.storedPath.GetPath() + ".json";
-        T myDeserializedClass;
 
         Debug.Log(path);
         if (!File.Exists(path))
@@ -78,9 +77,8 @@ public class DataProviderService : IDataService, IService, IDataPersistence
             }
         }
 
-        myDeserializedClass = JsonConvert.DeserializeObject<T>(json);
         // Dictionary.Add throws on a duplicate key, so each mapping key can be loaded only once.
-        loadedData.Add(mapping.key, myDeserializedClass);
+        loadedData.Add(mapping.key, JsonConvert.DeserializeObject<T>(json));
         // Only single data is registered here, so SaveAll writes only single data.
         mappingList.Add(mapping);
     }
@@ -120,8 +118,7 @@ public class DataProviderService : IDataService, IService, IDataPersistence
                 {
                     sw.Write(textAssets[i].text);
                 }
-                T myDeserializedClass = JsonConvert.DeserializeObject<T>(textAssets[i].text);
-                dataArr.Add(myDeserializedClass);
+                dataArr.Add(JsonConvert.DeserializeObject<T>(textAssets[i].text));
             }
         }
         else // already have
@@ -133,8 +130,7 @@ public class DataProviderService : IDataService, IService, IDataPersistence
             {
                 using (StreamReader sr = new StreamReader(f.FullName))
                 {
-                    T myDeserializedClass = JsonConvert.DeserializeObject<T>(sr.ReadToEnd());
-                    dataArr.Add(myDeserializedClass);
+                    dataArr.Add(JsonConvert.DeserializeObject<T>(sr.ReadToEnd()));
                 }
             }
         }
