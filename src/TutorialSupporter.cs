@@ -21,13 +21,13 @@ public class TutorialSupporter : MonoBehaviour
     /// Transforms that already carry a NextStep click listener. Every hookup path checks this list
     /// first, so a control found several times never gets a second listener.
     /// </summary>
-    List<Transform> addedTTransforms = new List<Transform>();
+    List<Transform> nextStepTransforms = new List<Transform>();
     /// <summary>
     /// Transforms that already carry a CheckPoint click listener. This is kept apart from
-    /// addedTTransforms, so one control can hold both a NextStep listener and a CheckPoint
+    /// nextStepTransforms, so one control can hold both a NextStep listener and a CheckPoint
     /// listener.
     /// </summary>
-    List<Transform> addedT1Transforms = new List<Transform>();
+    List<Transform> checkPointTransforms = new List<Transform>();
 
     //Tutorial check
     bool bAddedCustomerSayGoodListener = false;
@@ -100,7 +100,7 @@ public class TutorialSupporter : MonoBehaviour
                 try
                 {
                     Transform newItem = steps[i].transformToFollow;
-                    if (newItem != null && !addedTTransforms.Contains(newItem))
+                    if (newItem != null && !nextStepTransforms.Contains(newItem))
                     {
                         Button btn = newItem.GetComponent<Button>();
                         if (btn != null)
@@ -119,7 +119,7 @@ public class TutorialSupporter : MonoBehaviour
                                     StartCoroutine(TutorialManager.Instance.NextStep(newItem));
                                 }
                             });
-                            addedTTransforms.Add(newItem);
+                            nextStepTransforms.Add(newItem);
                         }
 
                     }
@@ -135,7 +135,7 @@ public class TutorialSupporter : MonoBehaviour
                         try
                         {
                             Transform newItem = transforms[j];
-                            if (newItem != null && !addedT1Transforms.Contains(newItem))
+                            if (newItem != null && !checkPointTransforms.Contains(newItem))
                             {
                                 Button btn = newItem.GetComponent<Button>();
                                 if (btn != null)
@@ -146,7 +146,7 @@ public class TutorialSupporter : MonoBehaviour
                                             return;
                                         TutorialManager.Instance.CheckPoint(newItem);
                                     });
-                                    addedT1Transforms.Add(newItem);
+                                    checkPointTransforms.Add(newItem);
                                 }
 
                             }
@@ -225,7 +225,7 @@ public class TutorialSupporter : MonoBehaviour
                         step.transformsToCheck[j] = t;
                         try
                         {
-                            if (!addedT1Transforms.Contains(t))
+                            if (!checkPointTransforms.Contains(t))
                             {
                                 Button btn = t.GetComponent<Button>();
                                 if (btn != null)
@@ -236,7 +236,7 @@ public class TutorialSupporter : MonoBehaviour
                                             return;
                                         TutorialManager.Instance.CheckPoint(t);
                                     });
-                                    addedT1Transforms.Add(t);
+                                    checkPointTransforms.Add(t);
                                 }
                             }
                         }
@@ -258,7 +258,7 @@ public class TutorialSupporter : MonoBehaviour
                                 step.transformsToCheck[j] = titem;
                                 try
                                 {
-                                    if (!addedT1Transforms.Contains(titem))
+                                    if (!checkPointTransforms.Contains(titem))
                                     {
                                         Button btn = titem.GetComponent<Button>();
                                         if (btn != null)
@@ -269,7 +269,7 @@ public class TutorialSupporter : MonoBehaviour
                                                     return;
                                                 TutorialManager.Instance.CheckPoint(titem);
                                             });
-                                            addedT1Transforms.Add(titem);
+                                            checkPointTransforms.Add(titem);
                                         }
 
                                     }
@@ -292,7 +292,7 @@ public class TutorialSupporter : MonoBehaviour
                     step.transformDragFrom = t;
                     try
                     {
-                        if (!addedTTransforms.Contains(t))
+                        if (!nextStepTransforms.Contains(t))
                         {
                             Button btn = t.GetComponent<Button>();
                             if (btn != null)
@@ -306,7 +306,7 @@ public class TutorialSupporter : MonoBehaviour
                                         StartCoroutine(TutorialManager.Instance.NextStep(t));
                                     }
                                 });
-                                addedTTransforms.Add(t);
+                                nextStepTransforms.Add(t);
                             }
 
                         }
@@ -326,7 +326,7 @@ public class TutorialSupporter : MonoBehaviour
                             step.transformDragFrom = titem;
                             try
                             {
-                                if (!addedTTransforms.Contains(titem))
+                                if (!nextStepTransforms.Contains(titem))
                                 {
                                     Button btn = titem.GetComponent<Button>();
                                     if (btn != null)
@@ -340,7 +340,7 @@ public class TutorialSupporter : MonoBehaviour
                                                 StartCoroutine(TutorialManager.Instance.NextStep(titem));
                                             }
                                         });
-                                        addedTTransforms.Add(titem);
+                                        nextStepTransforms.Add(titem);
                                     }
 
                                 }
@@ -357,7 +357,7 @@ public class TutorialSupporter : MonoBehaviour
                     step.transformDragTo = t;
                     try
                     {
-                        if (!addedTTransforms.Contains(t))
+                        if (!nextStepTransforms.Contains(t))
                         {
                             Button btn = t.GetComponent<Button>();
                             if (btn != null)
@@ -371,7 +371,7 @@ public class TutorialSupporter : MonoBehaviour
                                         StartCoroutine(TutorialManager.Instance.NextStep(t));
                                     }
                                 });
-                                addedTTransforms.Add(t);
+                                nextStepTransforms.Add(t);
                             }
 
                         }
@@ -391,7 +391,7 @@ public class TutorialSupporter : MonoBehaviour
                             step.transformDragTo = titem;
                             try
                             {
-                                if (!addedTTransforms.Contains(titem))
+                                if (!nextStepTransforms.Contains(titem))
                                 {
                                     Button btn = titem.GetComponent<Button>();
                                     if (btn != null)
@@ -405,7 +405,7 @@ public class TutorialSupporter : MonoBehaviour
                                                 StartCoroutine(TutorialManager.Instance.NextStep(titem));
                                             }
                                         });
-                                        addedTTransforms.Add(titem);
+                                        nextStepTransforms.Add(titem);
                                     }
 
                                 }
@@ -453,7 +453,7 @@ public class TutorialSupporter : MonoBehaviour
                     step.transformToFollow = t;
                     try
                     {
-                        if (!addedTTransforms.Contains(t))
+                        if (!nextStepTransforms.Contains(t))
                         {
                             Button btn = t.GetComponent<Button>();
                             if (btn != null)
@@ -468,7 +468,7 @@ public class TutorialSupporter : MonoBehaviour
                                     }
                                     
                                 });
-                                addedTTransforms.Add(t);
+                                nextStepTransforms.Add(t);
                             }
                             
                         }
@@ -490,7 +490,7 @@ public class TutorialSupporter : MonoBehaviour
                                 step.transformToFollow = titem;
                                 try
                                 {
-                                    if (!addedTTransforms.Contains(titem))
+                                    if (!nextStepTransforms.Contains(titem))
                                     {
                                         Button btn = titem.GetComponent<Button>();
                                         if (btn != null)
@@ -504,7 +504,7 @@ public class TutorialSupporter : MonoBehaviour
                                                     StartCoroutine(TutorialManager.Instance.NextStep(titem));
                                                 }
                                             });
-                                            addedTTransforms.Add(titem);
+                                            nextStepTransforms.Add(titem);
                                         }
 
                                     }
@@ -559,7 +559,7 @@ public class TutorialSupporter : MonoBehaviour
                                         step.transformToFollow = titem;
                                         try
                                         {
-                                            if (!addedTTransforms.Contains(titem))
+                                            if (!nextStepTransforms.Contains(titem))
                                             {
                                                 Button btn = titem.GetComponent<Button>();
                                                 if (btn != null)
@@ -573,7 +573,7 @@ public class TutorialSupporter : MonoBehaviour
                                                             StartCoroutine(TutorialManager.Instance.NextStep(titem));
                                                         }
                                                     });
-                                                    addedTTransforms.Add(titem);
+                                                    nextStepTransforms.Add(titem);
                                                 }
 
                                             }
