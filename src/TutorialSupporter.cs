@@ -519,41 +519,41 @@ public class TutorialSupporter : MonoBehaviour
                             int index = findName.IndexOf(t.name + "/");
                             if (index >= 0)
                             {
-                                bool isTrue = true;
+                                bool prefixMatches = true;
                                 // index - 1 drops the slash before t's name. When index is 0, t
                                 // heads the path and there is no prefix to verify.
                                 string partPathName = findName.Substring(0, index > 0 ? index - 1 : 0);
-                                Transform tp = t.parent;
+                                Transform ancestor = t.parent;
                                 // Walks the prefix from its last segment upward, comparing each
                                 // segment with the next ancestor. Running out of parents before
                                 // the prefix is used up still counts as a match.
-                                while (partPathName.Length > 0 && tp != null)
+                                while (partPathName.Length > 0 && ancestor != null)
                                 {
-                                    int ii = partPathName.LastIndexOf("/");
-                                    if (ii > -1 || partPathName.Length > 0)
+                                    int lastSlash = partPathName.LastIndexOf("/");
+                                    if (lastSlash > -1 || partPathName.Length > 0)
                                     {
-                                        if (tp.name != partPathName.Substring(ii + 1))
+                                        if (ancestor.name != partPathName.Substring(lastSlash + 1))
                                         {
-                                            isTrue = false;
+                                            prefixMatches = false;
                                             break;
                                         }
-                                        // When no slash is left, ii is -1 and the whole remaining
+                                        // When no slash is left, lastSlash is -1 and the whole remaining
                                         // segment was just compared, so the prefix becomes empty
                                         // and the loop ends.
-                                        partPathName = partPathName.Substring(0, ii > -1 ? ii : 0);
-                                        tp = tp.parent;
+                                        partPathName = partPathName.Substring(0, lastSlash > -1 ? lastSlash : 0);
+                                        ancestor = ancestor.parent;
                                     }
                                     else
                                     {
-                                        isTrue = false;
+                                        prefixMatches = false;
                                         break;
                                     }
                                 }
-                                if (isTrue)
+                                if (prefixMatches)
                                 {
                                     // Skips past "t.name/" to get the part of the path below t.
-                                    string finl = findName.Substring(index + t.name.Length + 1);
-                                    Transform titem = t.Find(finl);
+                                    string pathBelow = findName.Substring(index + t.name.Length + 1);
+                                    Transform titem = t.Find(pathBelow);
                                     if (titem)
                                     {
                                         step.transformToFollow = titem;
