@@ -610,7 +610,7 @@ public class TutorialSupporter : MonoBehaviour
             int findstep = -1;
             // Index of the first matching checkpoint slot, or -1 when t is only bound in other
             // roles.
-            int t1 = -1;
+            int checkIndex = -1;
             bool findingfollow = false;
             bool finddragfrom = false;
             bool finddragto = false;
@@ -643,7 +643,7 @@ public class TutorialSupporter : MonoBehaviour
                     if (step.transformsToCheck[j] == t)
                     {
                         findstep = step.step;
-                        t1 = j;
+                        checkIndex = j;
                         break;
                     }
                 }
@@ -652,7 +652,7 @@ public class TutorialSupporter : MonoBehaviour
             {
                 TutorialStepTransformInfo info = new TutorialStepTransformInfo();
                 info.step = findstep;
-                info.nTransformCheck = t1;
+                info.nTransformCheck = checkIndex;
                 info.isTransformFollow = findingfollow;
                 info.isTransformDragTo = finddragto;
                 info.isTransformDragFrom = finddragfrom;
@@ -1191,10 +1191,10 @@ public class TutorialSupporter : MonoBehaviour
             StartCoroutine(ResetDecorAndTrashNotice(item, vScale));
         }
 
-        TrashItem[] titems = RoomManager.Instance.GetComponentsInChildren<TrashItem>();
-        for (int i = 0; i < titems.Length; i++)
+        TrashItem[] trashItems = RoomManager.Instance.GetComponentsInChildren<TrashItem>();
+        for (int i = 0; i < trashItems.Length; i++)
         {
-            Transform item = titems[i].transform;
+            Transform item = trashItems[i].transform;
             
             // Trash items pulse to an absolute 1.2 and are reset to 1, whatever scale they had
             // before.
