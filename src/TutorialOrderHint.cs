@@ -121,18 +121,18 @@ public class TutorialOrderHint : MonoBehaviour
                 if (!orderTask.finished)
                 {
                     var orderMaterials = orderTask.materials;
-                    var itsSendSameMaterialThatPlayerHad = true;
+                    var hasEnoughMaterials = true;
                     for (int k = 0; k < orderMaterials.Length; k++)
                     {
                         // A zero entry in the order asks for nothing of that material, so it never
                         // blocks the match; any positive amount above what the player holds does.
                         if(orderMaterials[k] > 0 && orderMaterials[k] > ServiceCenter.Instance.playerData.material.materials[k])
                         {
-                            itsSendSameMaterialThatPlayerHad = false;
+                            hasEnoughMaterials = false;
                             break;
                         }
                     }
-                    if(itsSendSameMaterialThatPlayerHad)
+                    if(hasEnoughMaterials)
                     {
                         orderEnable = true;
                         // This break leaves only the task loop of the current order, so the scan
