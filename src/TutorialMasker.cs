@@ -146,9 +146,9 @@ public class TutorialMasker : MonoBehaviour, IPointerClickHandler, IBeginDragHan
         // Update the mask dynamically
         // Update mask size
         bool bCompareApply = false;
-        Vector2 sizeDiff = maskSize - prevMaskSize;
+        Vector2 diff = maskSize - prevMaskSize;
         // A squared threshold of 0.0001 means changes smaller than 0.01 units are ignored.
-        if (sizeDiff.sqrMagnitude > 0.0001f) {
+        if (diff.sqrMagnitude > 0.0001f) {
             Vector4 maskOffset = material.GetVector("_MaskOffset");
             maskOffset.z = maskSize.x;
             maskOffset.w = maskSize.y;
@@ -205,8 +205,8 @@ public class TutorialMasker : MonoBehaviour, IPointerClickHandler, IBeginDragHan
 
         // Update the texture in the mask
         bCompareApply = false;
-        sizeDiff = maskPosition - prevMaskPosition;
-        if (sizeDiff.sqrMagnitude > 0.0001f) {
+        diff = maskPosition - prevMaskPosition;
+        if (diff.sqrMagnitude > 0.0001f) {
             material.SetTextureOffset("_MaskTex", -maskPosition);
 
             prevMaskPosition = maskPosition;
@@ -223,8 +223,8 @@ public class TutorialMasker : MonoBehaviour, IPointerClickHandler, IBeginDragHan
         }
 
         // Update mask size
-        sizeDiff = maskSize2 - prevMaskSize2;
-        if (sizeDiff.sqrMagnitude > 0.0001f) {
+        diff = maskSize2 - prevMaskSize2;
+        if (diff.sqrMagnitude > 0.0001f) {
             Vector4 maskOffset = material.GetVector("_MaskOffset2");
             maskOffset.z = maskSize2.x;
             maskOffset.w = maskSize2.y;
@@ -272,8 +272,8 @@ public class TutorialMasker : MonoBehaviour, IPointerClickHandler, IBeginDragHan
 
         // Update the texture in the mask
         if (!bCompareApply) {
-            sizeDiff = maskPosition2 - prevMaskPosition2;
-            if (sizeDiff.sqrMagnitude > 0.0001f) {
+            diff = maskPosition2 - prevMaskPosition2;
+            if (diff.sqrMagnitude > 0.0001f) {
                 bCompareApply = true;
             }
         }
@@ -544,8 +544,8 @@ public class TutorialMasker : MonoBehaviour, IPointerClickHandler, IBeginDragHan
                 Cast(eventData, isClick);
             }
             else {
-                var rectBottomRight = maskPosition + new Vector2(-rectLength * .5f, -capsuleRadius);
-                var rect = new Rect(rectBottomRight, new Vector2(rectLength, 2 * capsuleRadius));
+                var rectBottomLeft = maskPosition + new Vector2(-rectLength * .5f, -capsuleRadius);
+                var rect = new Rect(rectBottomLeft, new Vector2(rectLength, 2 * capsuleRadius));
                 if (rect.Contains(turnedPosition)) {
                     Cast(eventData, isClick);
                 }
@@ -574,8 +574,8 @@ public class TutorialMasker : MonoBehaviour, IPointerClickHandler, IBeginDragHan
                 return;
             }
             else {
-                var rectBottomRight = maskPosition2 + new Vector2(-rectLength * .5f, -capsuleRadius);
-                var rect = new Rect(rectBottomRight, new Vector2(rectLength, 2 * capsuleRadius));
+                var rectBottomLeft = maskPosition2 + new Vector2(-rectLength * .5f, -capsuleRadius);
+                var rect = new Rect(rectBottomLeft, new Vector2(rectLength, 2 * capsuleRadius));
                 if (rect.Contains(currentPosition)) {
                     Cast2(eventData, isClick);
                     return;
