@@ -644,13 +644,13 @@ public class TutorialMasker : MonoBehaviour, IPointerClickHandler, IBeginDragHan
                     if (hitedObject.gameObject != this.gameObject)
                     {
                         // Only objects in the current step's checkpoint list receive the event.
-                        Transform[] chktrans = TutorialManager.Instance.GetCurrentStepCheckpoints();
-                        if (chktrans == null)
+                        Transform[] checkpoints = TutorialManager.Instance.GetCurrentStepCheckpoints();
+                        if (checkpoints == null)
                             continue;
 
-                        for (var cptrans = 0;  cptrans < chktrans.Length; cptrans++)
+                        for (var k = 0;  k < checkpoints.Length; k++)
                         {
-                            Transform currentCheckpoint = chktrans[cptrans];
+                            Transform currentCheckpoint = checkpoints[k];
                             if (currentCheckpoint == null)
                                 continue;
                         
