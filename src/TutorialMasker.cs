@@ -627,8 +627,7 @@ public class TutorialMasker : MonoBehaviour, IPointerClickHandler, IBeginDragHan
 			List<RaycastResult> raycastResults = new List<RaycastResult> ();
 			EventSystem.current.RaycastAll (eventData, raycastResults);
 			for (int i = 0; i < raycastResults.Count; i++) {
-                RaycastResult result = raycastResults[i];
-				hitList.Add (result.gameObject);
+				hitList.Add (raycastResults[i].gameObject);
             }
 
 		}
@@ -733,8 +732,7 @@ public class TutorialMasker : MonoBehaviour, IPointerClickHandler, IBeginDragHan
             EventSystem.current.RaycastAll(eventData, raycastResults);
 
             for (int i = 0; i < raycastResults.Count; i++) {
-                RaycastResult result = raycastResults[i];
-                hitList.Add(result.gameObject);
+                hitList.Add(raycastResults[i].gameObject);
             }
         }
         else {
