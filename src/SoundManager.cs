@@ -175,12 +175,12 @@ public class SoundManager : MonoBehaviour
         }
     }
 
-    public void PositioningSound(float f)
+    public void PositioningSound(float volume)
     {
         if (!muteSound)
         {
             // Volume changes are ignored while effects are muted.
-            positioningAudioSource.volume = f;
+            positioningAudioSource.volume = volume;
         }
     }
 
