@@ -82,10 +82,10 @@ public class CheckingGoldOffline : MonoBehaviour
 
     private void Check()
     {
-        string getTime = ServiceCenter.Instance.playerData.factoryOfflineTimer;
-        if (getTime.Length > 0)
+        string offlineTimer = ServiceCenter.Instance.playerData.factoryOfflineTimer;
+        if (offlineTimer.Length > 0)
         {
-            DateTime givenTime = GetOfflineTime(getTime);
+            DateTime givenTime = GetOfflineTime(offlineTimer);
             DateTime currentTime = DateTime.Now;
             TimeSpan offlineTime = currentTime.Subtract(givenTime);
             double secondsOffline = offlineTime.TotalSeconds;
