@@ -251,8 +251,8 @@ public class TutorialSupporter : MonoBehaviour
                         {
                             // Replace removes every "first segment/" occurrence in the path, not
                             // only the leading one.
-                            string findname = names[j].Replace(parts[0] + "/", "");
-                            Transform titem = t.Find(findname);
+                            string pathBelow = names[j].Replace(parts[0] + "/", "");
+                            Transform titem = t.Find(pathBelow);
                             if (titem)
                             {
                                 step.transformsToCheck[j] = titem;
@@ -319,8 +319,8 @@ public class TutorialSupporter : MonoBehaviour
                     string[] parts = step.nameDragFrom.Split(new char[] { '/' });
                     if (parts.Length > 0 && parts[0] == t.name)
                     {
-                        string findname = step.nameDragFrom.Replace(parts[0] + "/", "");
-                        Transform titem = t.Find(findname);
+                        string pathBelow = step.nameDragFrom.Replace(parts[0] + "/", "");
+                        Transform titem = t.Find(pathBelow);
                         if (titem)
                         {
                             step.transformDragFrom = titem;
@@ -384,8 +384,8 @@ public class TutorialSupporter : MonoBehaviour
                     string[] parts = step.nameDragTo.Split(new char[] { '/' });
                     if (parts.Length > 0 && parts[0] == t.name)
                     {
-                        string findname = step.nameDragTo.Replace(parts[0] + "/", "");
-                        Transform titem = t.Find(findname);
+                        string pathBelow = step.nameDragTo.Replace(parts[0] + "/", "");
+                        Transform titem = t.Find(pathBelow);
                         if (titem)
                         {
                             step.transformDragTo = titem;
@@ -431,8 +431,8 @@ public class TutorialSupporter : MonoBehaviour
                     string[] parts = step.nameToAllowMove.Split(new char[] { '/' });
                     if (parts.Length > 0 && parts[0] == t.name)
                     {
-                        string findname = step.nameToAllowMove.Replace(parts[0] + "/", "");
-                        Transform titem = t.Find(findname);
+                        string pathBelow = step.nameToAllowMove.Replace(parts[0] + "/", "");
+                        Transform titem = t.Find(pathBelow);
                         if (titem)
                         {
                             step.transformAllowMove = titem;
@@ -483,8 +483,8 @@ public class TutorialSupporter : MonoBehaviour
                     {
                         if (parts[0] == t.name)
                         {
-                            string findname = findName.Replace(parts[0] + "/", "");
-                            Transform titem = t.Find(findname);
+                            string pathBelow = findName.Replace(parts[0] + "/", "");
+                            Transform titem = t.Find(pathBelow);
                             if (titem)
                             {
                                 step.transformToFollow = titem;
