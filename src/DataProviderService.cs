@@ -50,9 +50,8 @@ public class DataProviderService : IDataService, IService, IDataPersistence
     /// </summary>
     public void LoadSingleData<T>(DataMapping mapping)
     {
-        string temp = "";
+        string json = "";
         string path = mapping.storedPath.GetPath() + ".json";
-        T myDeserializedClass;
 
         Debug.Log(path);
         if (!File.Exists(path))
@@ -61,26 +60,25 @@ public class DataProviderService : IDataService, IService, IDataPersistence
             {
                 Debug.Log(mapping.storedPath);
                 // Activator.CreateInstance<T> requires T to have a parameterless constructor.
-                temp = JsonConvert.SerializeObject(System.Activator.CreateInstance<T>());
+                json = JsonConvert.SerializeObject(System.Activator.CreateInstance<T>());
             }
-            else temp = Resources.Load<TextAsset>(mapping.defaultPath).text;
+            else json = Resources.Load<TextAsset>(mapping.defaultPath).text;
 
             using (StreamWriter sw = new StreamWriter(path))
             {
-                sw.Write(temp);
+                sw.Write(json);
             }
         }
         else // already have
         {
             using (StreamReader sr = new StreamReader(path))
             {
-                temp = sr.ReadToEnd();
+                json = sr.ReadToEnd();
             }
         }
 
-        myDeserializedClass = JsonConvert.DeserializeObject<T>(temp);
         // Dictionary.Add throws on a duplicate key, so each mapping key can be loaded only once.
-        loadedData.Add(mapping.key, myDeserializedClass);
+        loadedData.Add(mapping.key, JsonConvert.DeserializeObject<T>(json));
         // Only single data is registered here, so SaveAll writes only single data.
         mappingList.Add(mapping);
     }
@@ -120,21 +118,19 @@ public class DataProviderService : IDataService, IService, IDataPersistence
                 {
                     sw.Write(textAssets[i].text);
                 }
-                T myDeserializedClass = JsonConvert.DeserializeObject<T>(textAssets[i].text);
-                dataArr.Add(myDeserializedClass);
+                dataArr.Add(JsonConvert.DeserializeObject<T>(textAssets[i].text));
             }
         }
         else // already have
         {
             var dir = new DirectoryInfo(path);
-            FileInfo[] info = dir.GetFiles("*.json");
+            FileInfo[] files = dir.GetFiles("*.json");
 
-            foreach (FileInfo f in info)
+            foreach (FileInfo f in files)
             {
                 using (StreamReader sr = new StreamReader(f.FullName))
                 {
-                    T myDeserializedClass = JsonConvert.DeserializeObject<T>(sr.ReadToEnd());
-                    dataArr.Add(myDeserializedClass);
+                    dataArr.Add(JsonConvert.DeserializeObject<T>(sr.ReadToEnd()));
                 }
             }
         }
@@ -149,22 +145,22 @@ public class DataProviderService : IDataService, IService, IDataPersistence
     {
         for (int i = 0; i < mappingList.Count; i++)
         {
-            object tempObj = loadedData[mappingList[i].key];
-            string temp = JsonConvert.SerializeObject(tempObj);
+            object data = loadedData[mappingList[i].key];
+            string json = JsonConvert.SerializeObject(data);
             string path = mappingList[i].storedPath.GetPath() + ".json";
             // StreamWriter truncates the existing file, so each save replaces the previous
             // contents whole.
             using (StreamWriter sw = new StreamWriter(path))
             {
-                sw.Write(temp);
+                sw.Write(json);
             }
 
             if (!File.Exists(path))
             {
-                temp = JsonConvert.SerializeObject(tempObj);
+                json = JsonConvert.SerializeObject(data);
                 using (StreamWriter sw = new StreamWriter(path))
                 {
-                    sw.Write(temp);
+                    sw.Write(json);
                 }
             }
         }

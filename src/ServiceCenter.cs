@@ -141,7 +141,7 @@ public class ServiceCenter : MonoBehaviour
     {
         // Throws if no data service is registered, because the cast result is used without a
         // check.
-        IDataService dataService = services.Find(x => (x as IService) is IDataService) as IDataService;
+        IDataService dataService = services.Find(x => x is IDataService) as IDataService;
         dataService.LoadSingleData<PlayerData>(new DataMapping("PlayerData", "PlayerData", "PlayerData"));
         playerData = dataService.GetSingleData<PlayerData>("PlayerData");
         // A new id is created only when the loaded one is empty, and it is mirrored to
@@ -228,10 +228,9 @@ public class ServiceCenter : MonoBehaviour
         // Only services that implement IDataPersistence are saved.
         for (int i = 0; i < services.Count; i++)
         {
-            if ((services[i] as IService) is IDataPersistence)
+            if (services[i] is IDataPersistence)
             {
-                var dataSave = (services[i] as IService) as IDataPersistence;
-                dataSave.SaveAll();
+                (services[i] as IDataPersistence).SaveAll();
             }
         }
     }
@@ -241,8 +240,7 @@ public class ServiceCenter : MonoBehaviour
     /// </summary>
     public void SavePlanB()
     {
-        string sPlayerData = JsonConvert.SerializeObject(playerData);
-        PlayerPrefs.SetString("SAVE_PLANB", sPlayerData);
+        PlayerPrefs.SetString("SAVE_PLANB", JsonConvert.SerializeObject(playerData));
         PlayerPrefs.SetString("OnscreenTimer", playerData.onscreenTimer.ToString());
         PlayerPrefs.SetString("factoryOfflineTimer", System.DateTime.Now.ToString());
         PlayerPrefs.Save();
@@ -347,24 +345,24 @@ public class ServiceCenter : MonoBehaviour
     public int CalculateHouseValueLevel(double value)
     {
         int level = 1;
-        double currentMaxValue = 150;
+        double bandSize = 150;
         int gapIncreaseCoefficient = 1;
         double currentMinValue = 0;
-        double currentValue = currentMaxValue;
+        double currentMaxValue = bandSize;
         // Inside the loop, "value" becomes the remainder within the band, while currentMinValue
-        // and currentValue keep running totals. Only those totals are stored as the band's bounds.
-        while (value >= currentMaxValue)
+        // and currentMaxValue keep running totals. Only those totals are stored as the band's bounds.
+        while (value >= bandSize)
         {
-            value -= currentMaxValue;
-            currentMinValue += currentMaxValue;
-            currentMaxValue += 300 * gapIncreaseCoefficient;
-            currentValue += currentMaxValue;
+            value -= bandSize;
+            currentMinValue += bandSize;
+            bandSize += 300 * gapIncreaseCoefficient;
+            currentMaxValue += bandSize;
             ++gapIncreaseCoefficient;
         }
         // The coefficient starts at 1 and grows once per band passed, so it equals the level.
         level = gapIncreaseCoefficient;
         currentMinHouseValue = currentMinValue;
-        currentMaxHouseValue = currentValue;
+        currentMaxHouseValue = currentMaxValue;
         currentHouseValueLevel = level;
         // Also written to playerData, so IsLevelUp and GetCurrentHouseValueLevel follow every
         // recalculation.
@@ -695,7 +693,7 @@ public class ServiceCenter : MonoBehaviour
         long i = 1;
         foreach (byte b in System.Guid.NewGuid().ToByteArray())
         {
-            i *= ((int)b + 1);
+            i *= (b + 1);
         }
         return string.Format("{0:x}", i - System.DateTime.Now.Ticks);
     }

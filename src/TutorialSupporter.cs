@@ -21,13 +21,13 @@ public class TutorialSupporter : MonoBehaviour
     /// Transforms that already carry a NextStep click listener. Every hookup path checks this list
     /// first, so a control found several times never gets a second listener.
     /// </summary>
-    List<Transform> addedTTransforms = new List<Transform>();
+    List<Transform> nextStepTransforms = new List<Transform>();
     /// <summary>
     /// Transforms that already carry a CheckPoint click listener. This is kept apart from
-    /// addedTTransforms, so one control can hold both a NextStep listener and a CheckPoint
+    /// nextStepTransforms, so one control can hold both a NextStep listener and a CheckPoint
     /// listener.
     /// </summary>
-    List<Transform> addedT1Transforms = new List<Transform>();
+    List<Transform> checkPointTransforms = new List<Transform>();
 
     //Tutorial check
     bool bAddedCustomerSayGoodListener = false;
@@ -100,7 +100,7 @@ public class TutorialSupporter : MonoBehaviour
                 try
                 {
                     Transform newItem = steps[i].transformToFollow;
-                    if (newItem != null && !addedTTransforms.Contains(newItem))
+                    if (newItem != null && !nextStepTransforms.Contains(newItem))
                     {
                         Button btn = newItem.GetComponent<Button>();
                         if (btn != null)
@@ -119,7 +119,7 @@ public class TutorialSupporter : MonoBehaviour
                                     StartCoroutine(TutorialManager.Instance.NextStep(newItem));
                                 }
                             });
-                            addedTTransforms.Add(newItem);
+                            nextStepTransforms.Add(newItem);
                         }
 
                     }
@@ -135,7 +135,7 @@ public class TutorialSupporter : MonoBehaviour
                         try
                         {
                             Transform newItem = transforms[j];
-                            if (newItem != null && !addedT1Transforms.Contains(newItem))
+                            if (newItem != null && !checkPointTransforms.Contains(newItem))
                             {
                                 Button btn = newItem.GetComponent<Button>();
                                 if (btn != null)
@@ -146,7 +146,7 @@ public class TutorialSupporter : MonoBehaviour
                                             return;
                                         TutorialManager.Instance.CheckPoint(newItem);
                                     });
-                                    addedT1Transforms.Add(newItem);
+                                    checkPointTransforms.Add(newItem);
                                 }
 
                             }
@@ -225,7 +225,7 @@ public class TutorialSupporter : MonoBehaviour
                         step.transformsToCheck[j] = t;
                         try
                         {
-                            if (!addedT1Transforms.Contains(t))
+                            if (!checkPointTransforms.Contains(t))
                             {
                                 Button btn = t.GetComponent<Button>();
                                 if (btn != null)
@@ -236,7 +236,7 @@ public class TutorialSupporter : MonoBehaviour
                                             return;
                                         TutorialManager.Instance.CheckPoint(t);
                                     });
-                                    addedT1Transforms.Add(t);
+                                    checkPointTransforms.Add(t);
                                 }
                             }
                         }
@@ -251,14 +251,14 @@ public class TutorialSupporter : MonoBehaviour
                         {
                             // Replace removes every "first segment/" occurrence in the path, not
                             // only the leading one.
-                            string findname = names[j].Replace(parts[0] + "/", "");
-                            Transform titem = t.Find(findname);
+                            string pathBelow = names[j].Replace(parts[0] + "/", "");
+                            Transform titem = t.Find(pathBelow);
                             if (titem)
                             {
                                 step.transformsToCheck[j] = titem;
                                 try
                                 {
-                                    if (!addedT1Transforms.Contains(titem))
+                                    if (!checkPointTransforms.Contains(titem))
                                     {
                                         Button btn = titem.GetComponent<Button>();
                                         if (btn != null)
@@ -269,7 +269,7 @@ public class TutorialSupporter : MonoBehaviour
                                                     return;
                                                 TutorialManager.Instance.CheckPoint(titem);
                                             });
-                                            addedT1Transforms.Add(titem);
+                                            checkPointTransforms.Add(titem);
                                         }
 
                                     }
@@ -292,7 +292,7 @@ public class TutorialSupporter : MonoBehaviour
                     step.transformDragFrom = t;
                     try
                     {
-                        if (!addedTTransforms.Contains(t))
+                        if (!nextStepTransforms.Contains(t))
                         {
                             Button btn = t.GetComponent<Button>();
                             if (btn != null)
@@ -306,7 +306,7 @@ public class TutorialSupporter : MonoBehaviour
                                         StartCoroutine(TutorialManager.Instance.NextStep(t));
                                     }
                                 });
-                                addedTTransforms.Add(t);
+                                nextStepTransforms.Add(t);
                             }
 
                         }
@@ -319,14 +319,14 @@ public class TutorialSupporter : MonoBehaviour
                     string[] parts = step.nameDragFrom.Split(new char[] { '/' });
                     if (parts.Length > 0 && parts[0] == t.name)
                     {
-                        string findname = step.nameDragFrom.Replace(parts[0] + "/", "");
-                        Transform titem = t.Find(findname);
+                        string pathBelow = step.nameDragFrom.Replace(parts[0] + "/", "");
+                        Transform titem = t.Find(pathBelow);
                         if (titem)
                         {
                             step.transformDragFrom = titem;
                             try
                             {
-                                if (!addedTTransforms.Contains(titem))
+                                if (!nextStepTransforms.Contains(titem))
                                 {
                                     Button btn = titem.GetComponent<Button>();
                                     if (btn != null)
@@ -340,7 +340,7 @@ public class TutorialSupporter : MonoBehaviour
                                                 StartCoroutine(TutorialManager.Instance.NextStep(titem));
                                             }
                                         });
-                                        addedTTransforms.Add(titem);
+                                        nextStepTransforms.Add(titem);
                                     }
 
                                 }
@@ -357,7 +357,7 @@ public class TutorialSupporter : MonoBehaviour
                     step.transformDragTo = t;
                     try
                     {
-                        if (!addedTTransforms.Contains(t))
+                        if (!nextStepTransforms.Contains(t))
                         {
                             Button btn = t.GetComponent<Button>();
                             if (btn != null)
@@ -371,7 +371,7 @@ public class TutorialSupporter : MonoBehaviour
                                         StartCoroutine(TutorialManager.Instance.NextStep(t));
                                     }
                                 });
-                                addedTTransforms.Add(t);
+                                nextStepTransforms.Add(t);
                             }
 
                         }
@@ -384,14 +384,14 @@ public class TutorialSupporter : MonoBehaviour
                     string[] parts = step.nameDragTo.Split(new char[] { '/' });
                     if (parts.Length > 0 && parts[0] == t.name)
                     {
-                        string findname = step.nameDragTo.Replace(parts[0] + "/", "");
-                        Transform titem = t.Find(findname);
+                        string pathBelow = step.nameDragTo.Replace(parts[0] + "/", "");
+                        Transform titem = t.Find(pathBelow);
                         if (titem)
                         {
                             step.transformDragTo = titem;
                             try
                             {
-                                if (!addedTTransforms.Contains(titem))
+                                if (!nextStepTransforms.Contains(titem))
                                 {
                                     Button btn = titem.GetComponent<Button>();
                                     if (btn != null)
@@ -405,7 +405,7 @@ public class TutorialSupporter : MonoBehaviour
                                                 StartCoroutine(TutorialManager.Instance.NextStep(titem));
                                             }
                                         });
-                                        addedTTransforms.Add(titem);
+                                        nextStepTransforms.Add(titem);
                                     }
 
                                 }
@@ -431,8 +431,8 @@ public class TutorialSupporter : MonoBehaviour
                     string[] parts = step.nameToAllowMove.Split(new char[] { '/' });
                     if (parts.Length > 0 && parts[0] == t.name)
                     {
-                        string findname = step.nameToAllowMove.Replace(parts[0] + "/", "");
-                        Transform titem = t.Find(findname);
+                        string pathBelow = step.nameToAllowMove.Replace(parts[0] + "/", "");
+                        Transform titem = t.Find(pathBelow);
                         if (titem)
                         {
                             step.transformAllowMove = titem;
@@ -453,7 +453,7 @@ public class TutorialSupporter : MonoBehaviour
                     step.transformToFollow = t;
                     try
                     {
-                        if (!addedTTransforms.Contains(t))
+                        if (!nextStepTransforms.Contains(t))
                         {
                             Button btn = t.GetComponent<Button>();
                             if (btn != null)
@@ -468,7 +468,7 @@ public class TutorialSupporter : MonoBehaviour
                                     }
                                     
                                 });
-                                addedTTransforms.Add(t);
+                                nextStepTransforms.Add(t);
                             }
                             
                         }
@@ -483,14 +483,14 @@ public class TutorialSupporter : MonoBehaviour
                     {
                         if (parts[0] == t.name)
                         {
-                            string findname = findName.Replace(parts[0] + "/", "");
-                            Transform titem = t.Find(findname);
+                            string pathBelow = findName.Replace(parts[0] + "/", "");
+                            Transform titem = t.Find(pathBelow);
                             if (titem)
                             {
                                 step.transformToFollow = titem;
                                 try
                                 {
-                                    if (!addedTTransforms.Contains(titem))
+                                    if (!nextStepTransforms.Contains(titem))
                                     {
                                         Button btn = titem.GetComponent<Button>();
                                         if (btn != null)
@@ -504,7 +504,7 @@ public class TutorialSupporter : MonoBehaviour
                                                     StartCoroutine(TutorialManager.Instance.NextStep(titem));
                                                 }
                                             });
-                                            addedTTransforms.Add(titem);
+                                            nextStepTransforms.Add(titem);
                                         }
 
                                     }
@@ -519,47 +519,47 @@ public class TutorialSupporter : MonoBehaviour
                             int index = findName.IndexOf(t.name + "/");
                             if (index >= 0)
                             {
-                                bool isTrue = true;
+                                bool prefixMatches = true;
                                 // index - 1 drops the slash before t's name. When index is 0, t
                                 // heads the path and there is no prefix to verify.
                                 string partPathName = findName.Substring(0, index > 0 ? index - 1 : 0);
-                                Transform tp = t.parent;
+                                Transform ancestor = t.parent;
                                 // Walks the prefix from its last segment upward, comparing each
                                 // segment with the next ancestor. Running out of parents before
                                 // the prefix is used up still counts as a match.
-                                while (partPathName.Length > 0 && tp != null)
+                                while (partPathName.Length > 0 && ancestor != null)
                                 {
-                                    int ii = partPathName.LastIndexOf("/");
-                                    if (ii > -1 || partPathName.Length > 0)
+                                    int lastSlash = partPathName.LastIndexOf("/");
+                                    if (lastSlash > -1 || partPathName.Length > 0)
                                     {
-                                        if (tp.name != partPathName.Substring(ii + 1))
+                                        if (ancestor.name != partPathName.Substring(lastSlash + 1))
                                         {
-                                            isTrue = false;
+                                            prefixMatches = false;
                                             break;
                                         }
-                                        // When no slash is left, ii is -1 and the whole remaining
+                                        // When no slash is left, lastSlash is -1 and the whole remaining
                                         // segment was just compared, so the prefix becomes empty
                                         // and the loop ends.
-                                        partPathName = partPathName.Substring(0, ii > -1 ? ii : 0);
-                                        tp = tp.parent;
+                                        partPathName = partPathName.Substring(0, lastSlash > -1 ? lastSlash : 0);
+                                        ancestor = ancestor.parent;
                                     }
                                     else
                                     {
-                                        isTrue = false;
+                                        prefixMatches = false;
                                         break;
                                     }
                                 }
-                                if (isTrue)
+                                if (prefixMatches)
                                 {
                                     // Skips past "t.name/" to get the part of the path below t.
-                                    string finl = findName.Substring(index + t.name.Length + 1);
-                                    Transform titem = t.Find(finl);
+                                    string pathBelow = findName.Substring(index + t.name.Length + 1);
+                                    Transform titem = t.Find(pathBelow);
                                     if (titem)
                                     {
                                         step.transformToFollow = titem;
                                         try
                                         {
-                                            if (!addedTTransforms.Contains(titem))
+                                            if (!nextStepTransforms.Contains(titem))
                                             {
                                                 Button btn = titem.GetComponent<Button>();
                                                 if (btn != null)
@@ -573,7 +573,7 @@ public class TutorialSupporter : MonoBehaviour
                                                             StartCoroutine(TutorialManager.Instance.NextStep(titem));
                                                         }
                                                     });
-                                                    addedTTransforms.Add(titem);
+                                                    nextStepTransforms.Add(titem);
                                                 }
 
                                             }
@@ -610,7 +610,7 @@ public class TutorialSupporter : MonoBehaviour
             int findstep = -1;
             // Index of the first matching checkpoint slot, or -1 when t is only bound in other
             // roles.
-            int t1 = -1;
+            int checkIndex = -1;
             bool findingfollow = false;
             bool finddragfrom = false;
             bool finddragto = false;
@@ -643,7 +643,7 @@ public class TutorialSupporter : MonoBehaviour
                     if (step.transformsToCheck[j] == t)
                     {
                         findstep = step.step;
-                        t1 = j;
+                        checkIndex = j;
                         break;
                     }
                 }
@@ -652,7 +652,7 @@ public class TutorialSupporter : MonoBehaviour
             {
                 TutorialStepTransformInfo info = new TutorialStepTransformInfo();
                 info.step = findstep;
-                info.nTransformCheck = t1;
+                info.nTransformCheck = checkIndex;
                 info.isTransformFollow = findingfollow;
                 info.isTransformDragTo = finddragto;
                 info.isTransformDragFrom = finddragfrom;
@@ -1191,10 +1191,10 @@ public class TutorialSupporter : MonoBehaviour
             StartCoroutine(ResetDecorAndTrashNotice(item, vScale));
         }
 
-        TrashItem[] titems = RoomManager.Instance.GetComponentsInChildren<TrashItem>();
-        for (int i = 0; i < titems.Length; i++)
+        TrashItem[] trashItems = RoomManager.Instance.GetComponentsInChildren<TrashItem>();
+        for (int i = 0; i < trashItems.Length; i++)
         {
-            Transform item = titems[i].transform;
+            Transform item = trashItems[i].transform;
             
             // Trash items pulse to an absolute 1.2 and are reset to 1, whatever scale they had
             // before.
