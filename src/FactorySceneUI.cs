@@ -879,10 +879,10 @@ public class FactorySceneUI : MonoBehaviour
 		TemplateDecorList.Add(list10);
 		TemplateDecorList.Add(list11);
 
-		// Indexed by tier: N2Lv is how many materials the order asks for, and N2Index is the
-		// material slot that is always included.
-		var N2Lv = new int[] { 1, 2, 2, 3, 2, 3, 2,3,2,3, 2, 3 };
-		var N2Index = new int[] { 0, 1, 0, 0, 2, 2, 3, 3, 4, 4, 5, 5 };
+		// Indexed by tier: tierMaterialCounts is how many materials the order asks for, and
+		// tierFixedMaterials is the material slot that is always included.
+		var tierMaterialCounts = new int[] { 1, 2, 2, 3, 2, 3, 2,3,2,3, 2, 3 };
+		var tierFixedMaterials = new int[] { 0, 1, 0, 0, 2, 2, 3, 3, 4, 4, 5, 5 };
 
 		int nCurrentMachines = 0;
 		var total = 0d;
@@ -910,16 +910,16 @@ public class FactorySceneUI : MonoBehaviour
 			// orders. This happens only while fewer than nOrderMax-3 (3) existing random orders
 			// already ask for it.
 			if (total >= FactoryManager.Instance.factoryMachines[openNextMachineMaterialIndexInList].costUnlock) {
-				var nN = 0;
+				var askingOrders = 0;
 				for (int i=0; i<ServiceCenter.Instance.playerData.randOrderDatas.Count; ++i) {
 					var factoryOrderTaskData = ServiceCenter.Instance.playerData.randOrderDatas[i];
 					var materials = factoryOrderTaskData.factoryOrderTaskDatas[0].materials;
 					if (materials[openNextMachineMaterialIndexInList] > 0) {
-						nN++;
+						askingOrders++;
 					}
 				}
 
-				if (nN < nOrderMax-3) {
+				if (askingOrders < nOrderMax-3) {
 					nCurrentMachines++;
 					availableMaterials.Add(nCurrentMachines);
 					openNextMachineMaterialIndex = nCurrentMachines;
@@ -964,9 +964,9 @@ public class FactorySceneUI : MonoBehaviour
 
 		// Values 51 to 99 (49 of 100) pick a random allowed tier. Otherwise the highest allowed
 		// tier is used.
-		int templateIndex = UnityEngine.Random.Range(0,100);
+		int roll = UnityEngine.Random.Range(0,100);
 		var decorIndex = nCurrentMachines;
-		if (templateIndex > 50) {
+		if (roll > 50) {
 			decorIndex = UnityEngine.Random.Range(0, nCurrentMachines);
 		}
 		else {
@@ -978,73 +978,73 @@ public class FactorySceneUI : MonoBehaviour
 
 		var nResultDecors = 1;
 
-		// rndFactor 1 to 3 multiplies material amounts. floats2 is all ones, so the coin reward is
+		// rndFactor 1 to 3 multiplies material amounts. coinFactors is all ones, so the coin reward is
 		// not scaled by it beyond the materials themselves.
-		var floats = new float[] { 1, 2, 3 };
-		var floats2 = new float[] { 1, 1, 1};
+		var amountFactors = new float[] { 1, 2, 3 };
+		var coinFactors = new float[] { 1, 1, 1};
 		int rndFactor = UnityEngine.Random.Range(1, 4);
 		// The first three orders always use factor 1.
 		if (orderID <= 3) {
 			rndFactor = 1;
 		}
-		var rndFactorLow = floats[rndFactor-1];
-		var rndFactorLow2 = floats2[rndFactor-1];
+		var amountFactor = amountFactors[rndFactor-1];
+		var coinFactor = coinFactors[rndFactor-1];
 
 		var decors = new string[nResultDecors];
-		var positions = new double[nResultDecors][];
+		var materialAmounts = new double[nResultDecors][];
 		for (int i=0; i<nResultDecors; ++i) {
-			int rounds = UnityEngine.Random.Range(0, decorList.Count);
-			decors[i] = decorList[rounds];
+			int decorPick = UnityEngine.Random.Range(0, decorList.Count);
+			decors[i] = decorList[decorPick];
 			var availableMaterialsTemp = new List<int>();
 			for (int m=0; m<availableMaterials.Count; ++m) {
 				availableMaterialsTemp.Add(availableMaterials[m]);
 			}
-			if (positions[i] == null) {
-				positions[i] = new double[8];
+			if (materialAmounts[i] == null) {
+				materialAmounts[i] = new double[8];
 			}
-			var pos0 = N2Index[decorIndex];
+			var fixedMaterial = tierFixedMaterials[decorIndex];
 			// The tier's fixed material slot is always filled. Removing it from the temp list
 			// keeps the random picks below from choosing it twice.
-			positions[i][pos0] = CalMaterialNumber(pos0, openNextMachineMaterialIndex == pos0) * rndFactorLow;
-			availableMaterialsTemp.Remove(pos0);
-			var nMaxRnd = N2Lv[decorIndex];
-			nMaxRnd--;
-			// Picks N2Lv-1 more distinct materials from the owned ones. The loop stops early when
-			// there are not enough of them.
-			for (int k=0; k<nMaxRnd; ++k) {
+			materialAmounts[i][fixedMaterial] = CalMaterialNumber(fixedMaterial, openNextMachineMaterialIndex == fixedMaterial) * amountFactor;
+			availableMaterialsTemp.Remove(fixedMaterial);
+			var extraMaterials = tierMaterialCounts[decorIndex];
+			extraMaterials--;
+			// Picks tierMaterialCounts-1 more distinct materials from the owned ones. The loop stops
+			// early when there are not enough of them.
+			for (int k=0; k<extraMaterials; ++k) {
 				if (availableMaterialsTemp.Count == 0) {
 					break;
 				}
 				var rnd = UnityEngine.Random.Range(0, availableMaterialsTemp.Count);
-				positions[i][availableMaterialsTemp[rnd]] = CalMaterialNumber(availableMaterialsTemp[rnd], openNextMachineMaterialIndex == availableMaterialsTemp[rnd]) * rndFactorLow;
+				materialAmounts[i][availableMaterialsTemp[rnd]] = CalMaterialNumber(availableMaterialsTemp[rnd], openNextMachineMaterialIndex == availableMaterialsTemp[rnd]) * amountFactor;
 				availableMaterialsTemp.RemoveAt(rnd);
 			}
-			decorList.RemoveAt(rounds);
+			decorList.RemoveAt(decorPick);
 		}
 
 		// The first four orders get a fixed amount of material 0 in place of the computed one.
 		if (orderID == 1) {
-			positions[0][0] = 7;
+			materialAmounts[0][0] = 7;
 		}
 		else if (orderID == 2) {
-			positions[0][0] = 7;
+			materialAmounts[0][0] = 7;
 		}
 		else if (orderID == 3) {
-			positions[0][0] = 6;
+			materialAmounts[0][0] = 6;
 		}
 		else if (orderID == 4) {
-			positions[0][0] = 8;
+			materialAmounts[0][0] = 8;
 		}
 
 		// Customer id falls in 1 to 10, and house value in 10 to 49; the int Range upper bound is
 		// exclusive.
-		var rndX = UnityEngine.Random.Range(0, 10) + 1;
+		var customerId = UnityEngine.Random.Range(0, 10) + 1;
 
 		var totalCoin = 0.0;
 		var houseValue = UnityEngine.Random.Range(10, 50);
 
 		var newOrderData = new FactoryOrderData();
-		newOrderData.customerId = rndX;
+		newOrderData.customerId = customerId;
 		newOrderData.id = orderID;
 		newOrderData.houseValue = houseValue;
 		newOrderData.factoryOrderTaskDatas = new List<FactoryOrderTaskData>();
@@ -1054,14 +1054,14 @@ public class FactorySceneUI : MonoBehaviour
 
 			// A "(n)" suffix is stripped for itemRealId. Example: "Decor_1.7(2)" gives
 			// "Decor_1.7".
-			int n0 = itemId.IndexOf('(');
-			int n1 = itemId.IndexOf(')');
+			int openBracket = itemId.IndexOf('(');
+			int closeBracket = itemId.IndexOf(')');
 			var itemRealId = itemId;
-			if (n0 > -1 && n1 > -1 && n1 > n0) {
-				itemRealId = itemId.Substring(0, n0);
+			if (openBracket > -1 && closeBracket > -1 && closeBracket > openBracket) {
+				itemRealId = itemId.Substring(0, openBracket);
 			}
 			factoryOrderTaskData.itemRealId = itemRealId;
-			factoryOrderTaskData.materials = positions[i];
+			factoryOrderTaskData.materials = materialAmounts[i];
 			newOrderData.factoryOrderTaskDatas.Add(factoryOrderTaskData);
 
 			var coin = 0.0;
@@ -1073,7 +1073,7 @@ public class FactorySceneUI : MonoBehaviour
 			}
 			totalCoin += coin;
 		}
-		totalCoin *= rndFactorLow2;
+		totalCoin *= coinFactor;
 		totalCoin *= ServiceCenter.Instance.playerData.prestigeX;
 
 		newOrderData.coin = totalCoin;
