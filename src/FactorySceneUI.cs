@@ -1169,22 +1169,22 @@ public class FactorySceneUI : MonoBehaviour
 			goldPerSec = factoryMachine.GetCurrentRevenueNonBooster() / factoryMachine.GetCurrentDuration();
 		}
 		var remainMat = ServiceCenter.Instance.playerData.material.materials[index];
-		var activeMaTTemp = 0.0;
+		var claimedMaterial = 0.0;
 		for (int i=0; i<ServiceCenter.Instance.playerData.randOrderDatas.Count; ++i) {
 			var randOrder = ServiceCenter.Instance.playerData.randOrderDatas[i];
 			for (int k=0; k<randOrder.factoryOrderTaskDatas.Count; ++k) {
 				var task = randOrder.factoryOrderTaskDatas[k];
-				activeMaTTemp += task.materials[index];
+				claimedMaterial += task.materials[index];
 			}
 		}
 		// Stock already earmarked by pending random orders is subtracted. The result is floored at
 		// 0.
-		var remainMatTemp = remainMat - activeMaTTemp;
-		if (remainMatTemp < 0) {
-			remainMatTemp = 0;
+		var spareMaterial = remainMat - claimedMaterial;
+		if (spareMaterial < 0) {
+			spareMaterial = 0;
 		}
 		// Example: 2 gold/s and 80 spare give 50 + 20 = 70. A roll of +10 then gives 77.
-		val = (goldPerSec * 25 ) + (remainMatTemp / 4);
+		val = (goldPerSec * 25 ) + (spareMaterial / 4);
 		var rnd = UnityEngine.Random.Range(-20, 21);
 		val += (rnd * 0.01 * val);
 
@@ -1414,9 +1414,9 @@ public class FactorySceneUI : MonoBehaviour
 
 						var grid = task.Find("Materials").Find("Grid");
 						var materials = factoryOrderData.factoryOrderTaskDatas[k].materials;
-						bool bFinish1 = factoryOrderData.factoryOrderTaskDatas[k].finished;
+						bool bTaskFinish = factoryOrderData.factoryOrderTaskDatas[k].finished;
 						var gridIndex = 1;
-						bool bFinish2 = true;
+						bool bFinishMaterials = true;
 						for (int j=0; j<materials.Length; ++j) {
 							if (materials[j] > 0) {
 								var gridItem = grid.Find("Material" + gridIndex);
@@ -1426,11 +1426,11 @@ public class FactorySceneUI : MonoBehaviour
 
 								image0.sprite = materialSprites[j];
 
-								if (!bFinish1) {
+								if (!bTaskFinish) {
 									bFinish = false;
 								}
 								if (materials[j] > ServiceCenter.Instance.playerData.material.materials[j]) {
-									bFinish2 = false;
+									bFinishMaterials = false;
 								}
 
 								gridIndex++;
@@ -1442,11 +1442,11 @@ public class FactorySceneUI : MonoBehaviour
 							gridIndex++;
 							restItem = grid.Find("Material" + gridIndex);
 						}
-						if (bFinish1) {
+						if (bTaskFinish) {
 
 							if (factoryOrderData.factoryOrderTaskDatas[k].timeDate.Length > 0) {
-								bFinish1 = false;
-								bFinish2 = false;
+								bTaskFinish = false;
+								bFinishMaterials = false;
 								bFinish = false;
 								grid.gameObject.SetActive(false);
 
@@ -1529,11 +1529,11 @@ public class FactorySceneUI : MonoBehaviour
 							grid.gameObject.SetActive(true);
 							task.Find("Materials").Find("Timer").gameObject.SetActive(false);
 						}
-						task.Find("FinishCheck1").gameObject.SetActive(bFinish1);
-						task.Find("FinishCheck2").gameObject.SetActive(bFinish1);
-						task.Find("Materials").gameObject.SetActive(!bFinish1);
-						task.Find("Materials").Find("Highlight").gameObject.SetActive(bFinish2);
-						task.Find("Highlight").gameObject.SetActive(bFinish2);
+						task.Find("FinishCheck1").gameObject.SetActive(bTaskFinish);
+						task.Find("FinishCheck2").gameObject.SetActive(bTaskFinish);
+						task.Find("Materials").gameObject.SetActive(!bTaskFinish);
+						task.Find("Materials").Find("Highlight").gameObject.SetActive(bFinishMaterials);
+						task.Find("Highlight").gameObject.SetActive(bFinishMaterials);
 					}
 					else {
 						taskContent.GetChild(k).gameObject.SetActive(false);
