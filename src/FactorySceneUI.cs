@@ -139,7 +139,7 @@ public class FactorySceneUI : MonoBehaviour
 	private int boosterUnlock = 5;
 
 	private bool prevViewOrder;
-	private float remainingTimer;
+	private float cycleStartTime;
 	private DateTime waitingTimer;
 
 	private TrackingService trackingService;
@@ -305,7 +305,7 @@ public class FactorySceneUI : MonoBehaviour
 		newRanOrderSequence = DOTween.Sequence()
 			.AppendCallback(
 				() => {
-					remainingTimer = Time.realtimeSinceStartup;
+					cycleStartTime = Time.realtimeSinceStartup;
 					if (ServiceCenter.Instance.playerData.isViewOrder) {
 						orderWaitingTimerText = null;
 					}
@@ -347,7 +347,7 @@ public class FactorySceneUI : MonoBehaviour
 						if (prevViewOrder) {
 							var template = taskContent.GetChild(taskContent.childCount - 1);
 							template.gameObject.SetActive(true);
-							waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - remainingTimer));
+							waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - cycleStartTime));
 							orderWaitingTimerText = template.GetChild(0).GetComponent<Text>();
 						}
 						prevViewOrder = ServiceCenter.Instance.playerData.isViewOrder;
@@ -355,7 +355,7 @@ public class FactorySceneUI : MonoBehaviour
 					else if (!ServiceCenter.Instance.playerData.isViewOrder && orderWaitingTimerText == null) {
 						var template = taskContent.GetChild(taskContent.childCount - 1);
 						template.gameObject.SetActive(true);
-						waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - remainingTimer));
+						waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - cycleStartTime));
 						orderWaitingTimerText = template.GetChild(0).GetComponent<Text>();
 					}
 
@@ -565,7 +565,7 @@ public class FactorySceneUI : MonoBehaviour
 			DOTween.Kill(id);
 		}
 		float t = 0;
-		float delay = Time.realtimeSinceStartup;
+		float startTime = Time.realtimeSinceStartup;
 		DOTween.Sequence()
 			.AppendCallback(
 				() => {
@@ -576,7 +576,7 @@ public class FactorySceneUI : MonoBehaviour
 			.AppendInterval(3)
 			.AppendCallback(() => {ServiceCenter.Instance.tempGold = ServiceCenter.Instance.playerData.gold.value; goldText.text = templateList.ParseToString(ServiceCenter.Instance.tempGold);})
 			.OnUpdate(() => {
-				if (Time.realtimeSinceStartup - delay < 1.0f) {
+				if (Time.realtimeSinceStartup - startTime < 1.0f) {
 					return;
 				}
 				// t grows every frame and each step lerps from the already-moved value, so the
@@ -653,7 +653,7 @@ public class FactorySceneUI : MonoBehaviour
 			DOTween.Kill(id);
 		}
 		float t = 0;
-		float delay = Time.realtimeSinceStartup;
+		float startTime = Time.realtimeSinceStartup;
 		float currentGem = ServiceCenter.Instance.tempGem;
 		DOTween.Sequence()
 			.AppendCallback(
@@ -665,7 +665,7 @@ public class FactorySceneUI : MonoBehaviour
 			.AppendInterval(3)
 			.AppendCallback(() => {ServiceCenter.Instance.tempGem = ServiceCenter.Instance.playerData.gem.value; gemText.text = templateList.ParseToString(ServiceCenter.Instance.tempGem);})
 			.OnUpdate(() => {
-				if (Time.realtimeSinceStartup - delay < 1.0f) {
+				if (Time.realtimeSinceStartup - startTime < 1.0f) {
 					return;
 				}
 				t += Time.deltaTime / 3.0f;
@@ -2102,7 +2102,7 @@ public class FactorySceneUI : MonoBehaviour
 		tempRanOrderSequence = DOTween.Sequence()
 			.AppendCallback(
 				() => {
-					remainingTimer = Time.realtimeSinceStartup;
+					cycleStartTime = Time.realtimeSinceStartup;
 					if (ServiceCenter.Instance.playerData.isViewOrder) {
 						orderWaitingTimerText = null;
 					}
@@ -2138,7 +2138,7 @@ public class FactorySceneUI : MonoBehaviour
 						if (prevViewOrder) {
 							var template = taskContent.GetChild(taskContent.childCount - 1);
 							template.gameObject.SetActive(true);
-							waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - remainingTimer));
+							waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - cycleStartTime));
 							orderWaitingTimerText = template.GetChild(0).GetComponent<Text>();
 						}
 						prevViewOrder = ServiceCenter.Instance.playerData.isViewOrder;
@@ -2146,7 +2146,7 @@ public class FactorySceneUI : MonoBehaviour
 					else if (!ServiceCenter.Instance.playerData.isViewOrder && orderWaitingTimerText == null) {
 						var template = taskContent.GetChild(taskContent.childCount - 1);
 						template.gameObject.SetActive(true);
-						waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - remainingTimer));
+						waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - cycleStartTime));
 						orderWaitingTimerText = template.GetChild(0).GetComponent<Text>();
 					}
 
@@ -2290,7 +2290,7 @@ public class FactorySceneUI : MonoBehaviour
 
 			var usingBoostersTemp = new List<KeyValuePair<string, BoosterTemp>>(boosterTemps);
 
-			var sss = new Dictionary<string, BoosterTemp>();
+			var boosterGroups = new Dictionary<string, BoosterTemp>();
 			for (int i = 0; i < usingBoostersTemp.Count; ++i)
 			{
 				KeyValuePair<string, BoosterTemp> pair = usingBoostersTemp[i];
@@ -2299,22 +2299,22 @@ public class FactorySceneUI : MonoBehaviour
 				// keeps the shortest time and the sum of the x values.
 				string id = pair.Key.Substring(0, 10);
 
-				if (sss.ContainsKey(id)) {
-					var itt  = sss[id];
+				if (boosterGroups.ContainsKey(id)) {
+					var group  = boosterGroups[id];
 
-					if (pair.Value.time < itt.time) {
-						itt.time = pair.Value.time;
+					if (pair.Value.time < group.time) {
+						group.time = pair.Value.time;
 					}
 
-					itt.x += pair.Value.x;
+					group.x += pair.Value.x;
 
-					sss[id] = itt;
+					boosterGroups[id] = group;
 				}
 				else {
 					var boosterTemp = new BoosterTemp();
 					boosterTemp.time = pair.Value.time;
 					boosterTemp.x = pair.Value.x;
-					sss.Add(id, boosterTemp);
+					boosterGroups.Add(id, boosterTemp);
 				}
 			}
 			boosterTemps.Clear();
@@ -2324,9 +2324,9 @@ public class FactorySceneUI : MonoBehaviour
 			IsBoostCraft = isBoostCraft;
 
 			// With no boosters active, the plus icon shows in place of the value labels.
-			if (sss.Keys.Count > 0) {
+			if (boosterGroups.Keys.Count > 0) {
 				boosterPlus.SetActive(false);
-				var kvps = new List<KeyValuePair<string, BoosterTemp>>(sss);
+				var kvps = new List<KeyValuePair<string, BoosterTemp>>(boosterGroups);
 
 				booster1ValueText.transform.parent.gameObject.SetActive(false);
 				booster3ValueText.transform.parent.gameObject.SetActive(false);
