@@ -2442,16 +2442,16 @@ public class FactorySceneUI : MonoBehaviour
 			machineLevelBar.SetBarValue(0, 0, 1);
 		}
 
-		var currentDatetTime = factoryMachine.GetCurrentDuration();
-		var nextNextDatetTime = factoryMachine.GetNextDuration() - currentDatetTime;
+		var currentDuration = factoryMachine.GetCurrentDuration();
+		var durationChange = factoryMachine.GetNextDuration() - currentDuration;
 
 		var currentRevenue = factoryMachine.GetCurrentRevenueNonBooster();
 		var nextRevenue = factoryMachine.GetNextRevenueNonBooster() - currentRevenue;
 
-		machineCurrentSpeedText.text = currentDatetTime.ToString("0.0s");
+		machineCurrentSpeedText.text = currentDuration.ToString("0.0s");
 		// "MAX" shows once the duration is 1 s or less.
-		if (currentDatetTime > 1) {
-			machineNextSpeedText.text = nextNextDatetTime.ToString("0.0s");
+		if (currentDuration > 1) {
+			machineNextSpeedText.text = durationChange.ToString("0.0s");
 			machineNextSpeedText.gameObject.SetActive(true);
 		}
 		else {
@@ -2469,15 +2469,15 @@ public class FactorySceneUI : MonoBehaviour
 			{
 				var skeletonGraphic = upgradeMachineSkeletons[i];
 				skeletonGraphic.gameObject.SetActive(true);
-				var cs = skeletonGraphic.Skeleton.Skin.name;
-				var ns = factoryMachine.GetSkinName();
-				skeletonGraphic.Skeleton.SetSkin(ns);
+				var currentSkin = skeletonGraphic.Skeleton.Skin.name;
+				var newSkin = factoryMachine.GetSkinName();
+				skeletonGraphic.Skeleton.SetSkin(newSkin);
 
 				skeletonGraphic.Skeleton.SetSlotsToSetupPose();
 				skeletonGraphic.AnimationState.Apply(skeletonGraphic.Skeleton);
 				skeletonGraphic.AnimationState.SetAnimation(0, "idle", true);
 
-				if (!firstShow && cs != ns)
+				if (!firstShow && currentSkin != newSkin)
 				{
 					SoundManager.Instance.PlaySoundEfx(SoundManager.Instance.upgradeMachineSkinSound);
 					upgradeMachineNewSkinFx.Play();
@@ -2496,14 +2496,14 @@ public class FactorySceneUI : MonoBehaviour
 			}
 		}
 
-		var hg = upgradeMachinePopup.transform.GetChild(0);
+		var panel = upgradeMachinePopup.transform.GetChild(0);
 		for (int i=0; i<8; ++i) {
 			if (i + 1 == factoryMachine.materialID)
 			{
-				hg.Find("Title" + (i + 1)).gameObject.SetActive(true);
+				panel.Find("Title" + (i + 1)).gameObject.SetActive(true);
 			}
 			else {
-				hg.Find("Title" + (i + 1)).gameObject.SetActive(false);
+				panel.Find("Title" + (i + 1)).gameObject.SetActive(false);
 			}
 		}
 
@@ -2640,9 +2640,9 @@ public class FactorySceneUI : MonoBehaviour
 
 		SoundManager.Instance.PlaySoundEfx(SoundManager.Instance.popupSound);
 
-		var tt = materialUnlockPanel.transform.GetChild(0);
+		var panel = materialUnlockPanel.transform.GetChild(0);
 		for (int i=0; i<FactoryManager.Instance.factoryMachines.Length; ++i) {
-			var t =	tt.Find("Material" + (i+1));
+			var t =	panel.Find("Material" + (i+1));
 			if (materialID == i+1) {
 				t.gameObject.SetActive(true);
 			}
@@ -2677,7 +2677,7 @@ public class FactorySceneUI : MonoBehaviour
 		else if (materialID == 8) {
 			tempStr = tempStr.Replace("X", "Flower");
 		}
-		tt.Find("Text").GetComponent<Text>().text = tempStr;
+		panel.Find("Text").GetComponent<Text>().text = tempStr;
 	}
 
 	public void CloseNewMaterialUnlockPopup() {
