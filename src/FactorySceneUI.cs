@@ -2039,35 +2039,35 @@ public class FactorySceneUI : MonoBehaviour
 
 		string strNormalDecor = decor;
 
-		int n0 = strNormalDecor.IndexOf('(');
-		int n1 = strNormalDecor.IndexOf(')');
+		int openBracket = strNormalDecor.IndexOf('(');
+		int closeBracket = strNormalDecor.IndexOf(')');
 		var decorReal = strNormalDecor;
 		int theme = 0;
-		if (n0 > -1 && n1 > -1 && n1 > n0) {
-			decorReal = strNormalDecor.Substring(0, n0);
+		if (openBracket > -1 && closeBracket > -1 && closeBracket > openBracket) {
+			decorReal = strNormalDecor.Substring(0, openBracket);
 			// Text between the brackets that is not a number falls back to theme 0.
-			if (!int.TryParse(strNormalDecor.Substring(n0+1, n1-n0-1), out theme)) {
+			if (!int.TryParse(strNormalDecor.Substring(openBracket+1, closeBracket-openBracket-1), out theme)) {
 				theme = 0;
 			};
 		}
 
 		// When the id has more than one underscore, everything from the last one on is dropped
 		// before the split.
-		int n2 = decorReal.IndexOf("_");
-		int n3 = decorReal.LastIndexOf("_");
-		if (n3 > n2) {
-			decorReal = decorReal.Substring(0, n3);
+		int firstUnderscore = decorReal.IndexOf("_");
+		int lastUnderscore = decorReal.LastIndexOf("_");
+		if (lastUnderscore > firstUnderscore) {
+			decorReal = decorReal.Substring(0, lastUnderscore);
 		}
 
-		var y = decorReal.Split(new char[]{ '.' });
+		var parts = decorReal.Split(new char[]{ '.' });
 
 		// The room number is taken from before the dot, with a "Decor_" or "Piece_" prefix
-		// removed. An id without a dot has no y[1].
-		var x = int.Parse(y[0].Replace("Decor_", "").Replace("Piece_", ""));
+		// removed. An id without a dot has no parts[1].
+		var room = int.Parse(parts[0].Replace("Decor_", "").Replace("Piece_", ""));
 		var postFix = "";
 		var itemPostfixs = decorMaterialScriptable.decorPostFixs;
 		for (int i=0; i<itemPostfixs.Count; ++i) {
-			if (itemPostfixs[i].room == x) {
+			if (itemPostfixs[i].room == room) {
 				if (theme == 0) {
 					postFix = itemPostfixs[i].theme0PostFix;
 				}
@@ -2085,10 +2085,10 @@ public class FactorySceneUI : MonoBehaviour
 		}
 
 		// Themes outside 0 to 3, or rooms with no postfix entry, use an empty postfix.
-		var n = y[0] + "_" + y[1] + postFix;
-		var atlas = Resources.Load<SpriteAtlas>("SpriteAtlas/Room" + x);
+		var spriteName = parts[0] + "_" + parts[1] + postFix;
+		var atlas = Resources.Load<SpriteAtlas>("SpriteAtlas/Room" + room);
 		if (atlas) {
-			return atlas.GetSprite(n);
+			return atlas.GetSprite(spriteName);
 		}
 		
 		return null;
