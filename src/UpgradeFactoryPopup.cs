@@ -426,12 +426,12 @@ public class UpgradeFactoryPopup : MonoBehaviour
     }
 
     /// <summary>
-    /// Refreshes every button, price, value and picture from the current gold and levels. num
-    /// counts the actions the player can afford right now and drives the upgrade arrow.
+    /// Refreshes every button, price, value and picture from the current gold and levels.
+    /// affordable counts the actions the player can afford right now and drives the upgrade arrow.
     /// </summary>
     private void UpdateGold()
     {
-        int num = 0;
+        int affordable = 0;
 
         //upgrade 1
         if (ServiceCenter.Instance.playerData.factoryUpgrade1Level.value == 0)
@@ -443,7 +443,7 @@ public class UpgradeFactoryPopup : MonoBehaviour
             if (buy1Cost <= ServiceCenter.Instance.playerData.gold.value)
             {
                 buyUpgrade1Button.interactable = true;
-                num++;
+                affordable++;
             }
             else
             {
@@ -471,10 +471,10 @@ public class UpgradeFactoryPopup : MonoBehaviour
             {
                 upgrade1Button.interactable = true;
                 // At level 0 the buy button has already been counted, so this check keeps one
-                // upgrade from adding to num twice.
+                // upgrade from adding to affordable twice.
                 if (ServiceCenter.Instance.playerData.factoryUpgrade1Level.value > 0)
                 {
-                    num++;
+                    affordable++;
                 }
             }
             else
@@ -505,7 +505,7 @@ public class UpgradeFactoryPopup : MonoBehaviour
             if (buy2Cost <= ServiceCenter.Instance.playerData.gold.value)
             {
                 buyUpgrade2Button.interactable = true;
-                num++;
+                affordable++;
             }
             else
             {
@@ -530,7 +530,7 @@ public class UpgradeFactoryPopup : MonoBehaviour
                 upgrade2Button.interactable = true;
                 if (ServiceCenter.Instance.playerData.factoryUpgrade2Level.value > 0)
                 {
-                    num++;
+                    affordable++;
                 }
             }
             else
@@ -561,7 +561,7 @@ public class UpgradeFactoryPopup : MonoBehaviour
             if (buy3Cost <= ServiceCenter.Instance.playerData.gold.value)
             {
                 buyUpgrade3Button.interactable = true;
-                num++;
+                affordable++;
             }
             else
             {
@@ -592,7 +592,7 @@ public class UpgradeFactoryPopup : MonoBehaviour
                 upgrade3Button.interactable = true;
                 if (ServiceCenter.Instance.playerData.factoryUpgrade3Level.value > 0)
                 {
-                    num++;
+                    affordable++;
                 }
             }
             else
@@ -669,7 +669,7 @@ public class UpgradeFactoryPopup : MonoBehaviour
             if (buy4Cost <= ServiceCenter.Instance.playerData.gold.value)
             {
                 buyUpgrade4Button.interactable = true;
-                num++;
+                affordable++;
             }
             else
             {
@@ -693,7 +693,7 @@ public class UpgradeFactoryPopup : MonoBehaviour
                 upgrade4Button.interactable = true;
                 if (ServiceCenter.Instance.playerData.factoryUpgrade4Level.value > 0)
                 {
-                    num++;
+                    affordable++;
                 }
             }
             else
@@ -715,7 +715,7 @@ public class UpgradeFactoryPopup : MonoBehaviour
         upgrade4Image.SetNativeSize();
 
         // The arrow shows when at least one buy or upgrade is affordable.
-        FactorySceneUI.Instance.factoryUpgradeArrow.SetActive(num > 0);
+        FactorySceneUI.Instance.factoryUpgradeArrow.SetActive(affordable > 0);
     }
 
     public void ShowPopup()
