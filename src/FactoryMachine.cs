@@ -343,14 +343,14 @@ public class FactoryMachine : MonoBehaviour
         // taps don't flood the screen. The stored total still rises on every cycle.
         if (Time.realtimeSinceStartup - lastNewResultTime > 0.25f)
         {
-            var fstTap = Instantiate(fxNewResult);
-            fstTap.SetActive(true);
-            fstTap.transform.SetParent(transform.parent);
-            fstTap.transform.localScale = Vector3.one;
-            fstTap.transform.position = resultImage.transform.position;
-            fstTap.GetComponent<Text>().text = "+" + templateList.ParseToString(GetRevenue(currentLevel));
-            fstTap.transform.DOMove(resultImage.transform.position + new Vector3(0, 1f), 0.5f);
-            Destroy(fstTap, 0.55f);
+            var fx = Instantiate(fxNewResult);
+            fx.SetActive(true);
+            fx.transform.SetParent(transform.parent);
+            fx.transform.localScale = Vector3.one;
+            fx.transform.position = resultImage.transform.position;
+            fx.GetComponent<Text>().text = "+" + templateList.ParseToString(GetRevenue(currentLevel));
+            fx.transform.DOMove(resultImage.transform.position + new Vector3(0, 1f), 0.5f);
+            Destroy(fx, 0.55f);
             lastNewResultTime = Time.realtimeSinceStartup;
         }
     }
@@ -376,12 +376,12 @@ public class FactoryMachine : MonoBehaviour
 
         var globalPosOffset = Input.mousePosition - new Vector3(Screen.width, Screen.height, 0) * 0.5f;
         globalPosOffset.z = 0;
-        var fstTap = Instantiate(fxTap.gameObject);
-        fstTap.transform.SetParent(transform.parent);
-        fstTap.transform.localScale = Vector3.one;
-        fstTap.transform.position = fxTap.transform.position;
-        fstTap.GetComponent<ParticleSystem>().Play();
-        Destroy(fstTap, 1.2f);
+        var fx = Instantiate(fxTap.gameObject);
+        fx.transform.SetParent(transform.parent);
+        fx.transform.localScale = Vector3.one;
+        fx.transform.position = fxTap.transform.position;
+        fx.GetComponent<ParticleSystem>().Play();
+        Destroy(fx, 1.2f);
 
         // tutorial
         if(TutorialCollectMaterialHint.Instance != null && TutorialCollectMaterialHint.Instance.enabled)
@@ -869,8 +869,8 @@ public class FactoryMachine : MonoBehaviour
             // Only whole cooldown cycles pay out. The leftover fraction is taken off the live
             // timer instead, so it is not lost. For example, 10 seconds with a 3 second duration
             // gives 3 cycles and 1 leftover second.
-            int multi = (int)(time / timerDuration);
-            float extra = time - multi * timerDuration;
+            int cycles = (int)(time / timerDuration);
+            float extra = time - cycles * timerDuration;
             if (extra > 0)
             {
                 coolDownTimer -= extra;
@@ -878,7 +878,7 @@ public class FactoryMachine : MonoBehaviour
             // Offline output is 20% of the online rate. That amount is then raised by the upgrade
             // 2 fraction, so 0.5 adds half again. GetRevenue is used, so any active collect
             // booster also counts.
-            var totalAmount = GetRevenue(currentLevel) * multi * 0.2;
+            var totalAmount = GetRevenue(currentLevel) * cycles * 0.2;
             var upgrade2Value = ServiceCenter.Instance.GetCurrentFactoryUpgrade2Value();
             return totalAmount + totalAmount * upgrade2Value;
         }
