@@ -1875,7 +1875,7 @@ public class FactorySceneUI : MonoBehaviour
 						sprite2, (int)num2,
 						image.sprite,
 						mode,
-						(Action)(() => {
+						() => {
 							// The craft callback clears timeDate, marks the task finished and
 							// takes the materials.
 							factoryOrderTaskData.timeDate = "";
@@ -1885,7 +1885,7 @@ public class FactorySceneUI : MonoBehaviour
 								ServiceCenter.Instance.playerData.material.materials[k] -= materials[k];
 							}
 							trackingService.UpdateObject(ServiceCenter.Instance.playerData.material);
-						})
+						}
 					);
 
 					HideMaterialPopup();
@@ -2544,7 +2544,7 @@ public class FactorySceneUI : MonoBehaviour
 							var virtualJump = new GameObject();
 							virtualJump.transform.SetParent(transform);
 							virtualJump.transform.localScale = upgradeMachineExpFx.transform.localScale;
-							virtualJump.transform.position = (Vector2)(new Vector2(endPosition2.y, endPosition2.x));
+							virtualJump.transform.position = new Vector2(endPosition2.y, endPosition2.x);
 
 							virtualJump.transform.DOJump(new Vector3(endPosition.y, endPosition.x), offset, 1, 1.0f).SetDelay(delay).OnUpdate( 
 								() => {
@@ -2764,7 +2764,7 @@ public class FactorySceneUI : MonoBehaviour
 			var virtualJump = new GameObject();
 			virtualJump.transform.SetParent(transform);
 			virtualJump.transform.localScale = Vector3.one;
-			virtualJump.transform.position = (Vector2)(new Vector2(endPosition2.y, endPosition2.x));
+			virtualJump.transform.position = new Vector2(endPosition2.y, endPosition2.x);
 
 			virtualJump.transform.DOJump(new Vector3(endPosition.y, endPosition.x), offset, 1, 1.0f).SetDelay(delay).OnUpdate( 
 				() => {
@@ -2805,7 +2805,7 @@ public class FactorySceneUI : MonoBehaviour
 				var virtualJump = new GameObject();
 				virtualJump.transform.SetParent(transform);
 				virtualJump.transform.localScale = prefab0.transform.localScale;
-				virtualJump.transform.position = (Vector2)(new Vector2(endPosition2.y, endPosition2.x));
+				virtualJump.transform.position = new Vector2(endPosition2.y, endPosition2.x);
 
 				virtualJump.transform.DOJump(new Vector3(endPosition.y, endPosition.x), offset, 1, 1.0f).SetDelay(delay).OnUpdate( 
 					() => {
@@ -2869,7 +2869,7 @@ public class FactorySceneUI : MonoBehaviour
 				var virtualJump = new GameObject();
 				virtualJump.transform.SetParent(transform);
 				virtualJump.transform.localScale = prefab0.transform.localScale;
-				virtualJump.transform.position = (Vector2)(new Vector2(posStartAngle.y, posStartAngle.x));
+				virtualJump.transform.position = new Vector2(posStartAngle.y, posStartAngle.x);
 
 				virtualJump.transform.DOJump(new Vector3(posEndAngle.y, posEndAngle.x), offset, 1, 1.0f).SetDelay(delay).OnUpdate( 
 					() => {
@@ -2951,7 +2951,7 @@ public class FactorySceneUI : MonoBehaviour
 				var virtualJump = new GameObject();
 				virtualJump.transform.SetParent(PopupManager.Instance.transform);
 				virtualJump.transform.localScale = prefab0.transform.localScale;
-				virtualJump.transform.position = (Vector2)(new Vector2(endPosition2.y, endPosition2.x));
+				virtualJump.transform.position = new Vector2(endPosition2.y, endPosition2.x);
 
 				virtualJump.transform.DOJump(new Vector3(endPosition.y, endPosition.x), offset, 1, 1.0f).SetDelay(delay).OnUpdate( 
 					() => {
