@@ -1185,8 +1185,7 @@ public class FactorySceneUI : MonoBehaviour
 		}
 		// Example: 2 gold/s and 80 spare give 50 + 20 = 70. A roll of +10 then gives 77.
 		val = (goldPerSec * 25 ) + (spareMaterial / 4);
-		var rnd = UnityEngine.Random.Range(-20, 21);
-		val += (rnd * 0.01 * val);
+		val += (UnityEngine.Random.Range(-20, 21) * 0.01 * val);
 
 		return val;
 	}
@@ -1895,8 +1894,7 @@ public class FactorySceneUI : MonoBehaviour
 		else {
 			// The reward is read when the popup is built. The listener pays that captured value.
 			var gold = ServiceCenter.Instance.playerData.randOrderDatas[index].coin;
-			var t = claimButton.transform.GetChild(0).GetComponent<Text>();
-			t.text = templateList.ParseToString(gold);
+			claimButton.transform.GetChild(0).GetComponent<Text>().text = templateList.ParseToString(gold);
 			claimButton.onClick.RemoveAllListeners();
 			claimButton.onClick.AddListener(delegate() {
 				// The random order list may have shrunk since the popup opened, so the captured
@@ -2435,8 +2433,7 @@ public class FactorySceneUI : MonoBehaviour
 		// The bar spans from the previous to the next skin level. At the last skin it is drawn at
 		// the start of an empty range.
 		if (nextSpriteLevel > factoryMachine.currentLevel) {
-			var prevSpriteLevel = factoryMachine.GetPrevSpriteLevel();
-			machineLevelBar.SetBarValue(factoryMachine.currentLevel, prevSpriteLevel, nextSpriteLevel);
+			machineLevelBar.SetBarValue(factoryMachine.currentLevel, factoryMachine.GetPrevSpriteLevel(), nextSpriteLevel);
 		}
 		else {
 			machineLevelBar.SetBarValue(0, 0, 1);
@@ -3163,8 +3160,7 @@ public class FactorySceneUI : MonoBehaviour
 			((fourCorners[0].y + fourCorners[1].y) * 0.5f),
 			0
 		);
-		var screenPos = Camera.main.WorldToScreenPoint(pos);
-		return screenPos;
+		return Camera.main.WorldToScreenPoint(pos);
 	}
 
 	/// <summary>
