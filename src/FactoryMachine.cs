@@ -108,8 +108,7 @@ public class FactoryMachine : MonoBehaviour
 
         resultImage.gameObject.SetActive(true);
 
-        var resultTweens = resultImage.GetComponents<DOTweenAnimation>();
-        foreach (var tween in resultTweens)
+        foreach (var tween in resultImage.GetComponents<DOTweenAnimation>())
         {
             if (tween.id == "FullResult")
             {
@@ -842,8 +841,7 @@ public class FactoryMachine : MonoBehaviour
 
     private void UpdateGold()
     {
-        var cost = GetUpgradeCost(currentLevel);
-        if (ServiceCenter.Instance.playerData.gold.value >= cost)
+        if (ServiceCenter.Instance.playerData.gold.value >= GetUpgradeCost(currentLevel))
         {
             upgradeAvailableImage.gameObject.SetActive(true);
         }
@@ -855,8 +853,7 @@ public class FactoryMachine : MonoBehaviour
 
     public void AddOfflineTime(float time)
     {
-        var amount = GetOfflineResult(time);
-        ServiceCenter.Instance.playerData.material.materials[materialID - 1] += amount;
+        ServiceCenter.Instance.playerData.material.materials[materialID - 1] += GetOfflineResult(time);
     }
 
     public double GetOfflineResult(float time)
@@ -879,8 +876,7 @@ public class FactoryMachine : MonoBehaviour
             // 2 fraction, so 0.5 adds half again. GetRevenue is used, so any active collect
             // booster also counts.
             var totalAmount = GetRevenue(currentLevel) * cycles * 0.2;
-            var upgrade2Value = ServiceCenter.Instance.GetCurrentFactoryUpgrade2Value();
-            return totalAmount + totalAmount * upgrade2Value;
+            return totalAmount + totalAmount * ServiceCenter.Instance.GetCurrentFactoryUpgrade2Value();
         }
         return 0;
     }
