@@ -361,10 +361,9 @@ public class UpgradeFactoryPopup : MonoBehaviour
     {
         SoundManager.Instance.PlaySoundEfx(SoundManager.Instance.buttonSound);
 
-        double cost = buy1Cost;
         // Gold is not checked here. This relies on buyUpgrade1Button being non-interactable when
         // buy1Cost exceeds gold.
-        ServiceCenter.Instance.playerData.gold.value -= cost;
+        ServiceCenter.Instance.playerData.gold.value -= buy1Cost;
         ServiceCenter.Instance.playerData.factoryUpgrade1Level.value++;
         trackingService.UpdateObject(ServiceCenter.Instance.playerData.gold);
         trackingService.UpdateObject(ServiceCenter.Instance.playerData.factoryUpgrade1Level);
@@ -379,8 +378,7 @@ public class UpgradeFactoryPopup : MonoBehaviour
     {
         SoundManager.Instance.PlaySoundEfx(SoundManager.Instance.buttonSound);
 
-        double cost = buy2Cost;
-        ServiceCenter.Instance.playerData.gold.value -= cost;
+        ServiceCenter.Instance.playerData.gold.value -= buy2Cost;
         ServiceCenter.Instance.playerData.factoryUpgrade2Level.value++;
         trackingService.UpdateObject(ServiceCenter.Instance.playerData.gold);
         trackingService.UpdateObject(ServiceCenter.Instance.playerData.factoryUpgrade2Level);
@@ -396,8 +394,7 @@ public class UpgradeFactoryPopup : MonoBehaviour
         SoundManager.Instance.PlaySoundEfx(SoundManager.Instance.buttonSound);
 
 
-        double cost = buy3Cost;
-        ServiceCenter.Instance.playerData.gold.value -= cost;
+        ServiceCenter.Instance.playerData.gold.value -= buy3Cost;
         ServiceCenter.Instance.playerData.factoryUpgrade3Level.value++;
         trackingService.UpdateObject(ServiceCenter.Instance.playerData.gold);
         trackingService.UpdateObject(ServiceCenter.Instance.playerData.factoryUpgrade3Level);
@@ -413,8 +410,7 @@ public class UpgradeFactoryPopup : MonoBehaviour
         SoundManager.Instance.PlaySoundEfx(SoundManager.Instance.buttonSound);
 
 
-        double cost = buy4Cost;
-        ServiceCenter.Instance.playerData.gold.value -= cost;
+        ServiceCenter.Instance.playerData.gold.value -= buy4Cost;
         ServiceCenter.Instance.playerData.factoryUpgrade4Level.value++;
         trackingService.UpdateObject(ServiceCenter.Instance.playerData.gold);
         trackingService.UpdateObject(ServiceCenter.Instance.playerData.factoryUpgrade4Level);
