@@ -41,9 +41,8 @@ public class MaterialUIDrag : MonoBehaviour, IPointerDownHandler, IBeginDragHand
     {
         if (canDrag == false)
             return;
-        Vector2 pos = eventData.position;
 
-        var vWorldPos = ((Vector3)pos - (Vector3)vOffset) * 0.01f;
+        var vWorldPos = ((Vector3)eventData.position - (Vector3)vOffset) * 0.01f;
         vWorldPos.z = 0f;
 
         transform.position = vWorldPos;
@@ -58,10 +57,9 @@ public class MaterialUIDrag : MonoBehaviour, IPointerDownHandler, IBeginDragHand
             return;
         Vector2 myPos = transform.position;
         Vector2 machinePos = craftDecorPopup.craftMachine.position;
-        var dist = (myPos - machinePos).magnitude;
         // A successful drop crafts, then hides all three slots so the same stack cannot be dropped
         // twice.
-        if (dist < 1f)
+        if ((myPos - machinePos).magnitude < 1f)
         {
             craftDecorPopup.FinishCraft();
             other1.localPosition = Vector3.zero;
