@@ -1716,8 +1716,8 @@ public class FactorySceneUI : MonoBehaviour
 				{
 					// Spawns 3 to 6 coin and house value icons. Each one is destroyed just after
 					// its 1 s jump plus delay.
-					int strength = UnityEngine.Random.Range(3, 7);
-					for (int k = 0; k < strength; k++)
+					int count = UnityEngine.Random.Range(3, 7);
+					for (int k = 0; k < count; k++)
 					{
 						// fly to text
 						GameObject prefab = Instantiate(fxclaimcoin);
@@ -1931,8 +1931,8 @@ public class FactorySceneUI : MonoBehaviour
 				trackingService.UpdateObject(ServiceCenter.Instance.playerData.gold);
 
 				{
-					int strength = UnityEngine.Random.Range(3, 7);
-					for (int i = 0; i < strength; ++i)
+					int count = UnityEngine.Random.Range(3, 7);
+					for (int i = 0; i < count; ++i)
 					{
 						// fly to text
 						GameObject prefab = Instantiate(fxclaimcoin);
@@ -2520,8 +2520,8 @@ public class FactorySceneUI : MonoBehaviour
 					// The angle of the flight from the effect origin to the house value label
 					// decides how the icon jumps.
 					var angle = Vector2.SignedAngle(endPosition - endPosition2, Vector2.up);
-					int strength = 1;
-					for (int i = 0; i < strength; ++i)
+					int count = 1;
+					for (int i = 0; i < count; ++i)
 					{
 						// fly to text
 						GameObject prefab = Instantiate(upgradeMachineExpFx);
