@@ -84,8 +84,8 @@ public class FactoryMachine : MonoBehaviour
             skeletonGraphic = transform.Find("skeleton").GetComponent<SkeletonGraphic>();
             // Track 1 holds the one-shot "working" animation started by a tap. When it ends or
             // completes, it is cleared and "idle" restarts on track 0.
-            skeletonGraphic.AnimationState.End += AnimationState_End; ;
-            skeletonGraphic.AnimationState.Complete += AnimationState_Complete; ;
+            skeletonGraphic.AnimationState.End += AnimationState_End;
+            skeletonGraphic.AnimationState.Complete += AnimationState_Complete;
         }
         catch
         {
