@@ -84,8 +84,8 @@ public class FactoryMachine : MonoBehaviour
             skeletonGraphic = transform.Find("skeleton").GetComponent<SkeletonGraphic>();
             // Track 1 holds the one-shot "working" animation started by a tap. When it ends or
             // completes, it is cleared and "idle" restarts on track 0.
-            skeletonGraphic.AnimationState.End += AnimationState_End; ;
-            skeletonGraphic.AnimationState.Complete += AnimationState_Complete; ;
+            skeletonGraphic.AnimationState.End += AnimationState_End;
+            skeletonGraphic.AnimationState.Complete += AnimationState_Complete;
         }
         catch
         {
@@ -108,8 +108,7 @@ public class FactoryMachine : MonoBehaviour
 
         resultImage.gameObject.SetActive(true);
 
-        var resultTweens = resultImage.GetComponents<DOTweenAnimation>();
-        foreach (var tween in resultTweens)
+        foreach (var tween in resultImage.GetComponents<DOTweenAnimation>())
         {
             if (tween.id == "FullResult")
             {
@@ -343,14 +342,14 @@ public class FactoryMachine : MonoBehaviour
         // taps don't flood the screen. The stored total still rises on every cycle.
         if (Time.realtimeSinceStartup - lastNewResultTime > 0.25f)
         {
-            var fstTap = Instantiate(fxNewResult);
-            fstTap.SetActive(true);
-            fstTap.transform.SetParent(transform.parent);
-            fstTap.transform.localScale = Vector3.one;
-            fstTap.transform.position = resultImage.transform.position;
-            fstTap.GetComponent<Text>().text = "+" + templateList.ParseToString(GetRevenue(currentLevel));
-            fstTap.transform.DOMove(resultImage.transform.position + new Vector3(0, 1f), 0.5f);
-            Destroy(fstTap, 0.55f);
+            var fx = Instantiate(fxNewResult);
+            fx.SetActive(true);
+            fx.transform.SetParent(transform.parent);
+            fx.transform.localScale = Vector3.one;
+            fx.transform.position = resultImage.transform.position;
+            fx.GetComponent<Text>().text = "+" + templateList.ParseToString(GetRevenue(currentLevel));
+            fx.transform.DOMove(resultImage.transform.position + new Vector3(0, 1f), 0.5f);
+            Destroy(fx, 0.55f);
             lastNewResultTime = Time.realtimeSinceStartup;
         }
     }
@@ -376,12 +375,12 @@ public class FactoryMachine : MonoBehaviour
 
         var globalPosOffset = Input.mousePosition - new Vector3(Screen.width, Screen.height, 0) * 0.5f;
         globalPosOffset.z = 0;
-        var fstTap = Instantiate(fxTap.gameObject);
-        fstTap.transform.SetParent(transform.parent);
-        fstTap.transform.localScale = Vector3.one;
-        fstTap.transform.position = fxTap.transform.position;
-        fstTap.GetComponent<ParticleSystem>().Play();
-        Destroy(fstTap, 1.2f);
+        var fx = Instantiate(fxTap.gameObject);
+        fx.transform.SetParent(transform.parent);
+        fx.transform.localScale = Vector3.one;
+        fx.transform.position = fxTap.transform.position;
+        fx.GetComponent<ParticleSystem>().Play();
+        Destroy(fx, 1.2f);
 
         // tutorial
         if(TutorialCollectMaterialHint.Instance != null && TutorialCollectMaterialHint.Instance.enabled)
@@ -842,8 +841,7 @@ public class FactoryMachine : MonoBehaviour
 
     private void UpdateGold()
     {
-        var cost = GetUpgradeCost(currentLevel);
-        if (ServiceCenter.Instance.playerData.gold.value >= cost)
+        if (ServiceCenter.Instance.playerData.gold.value >= GetUpgradeCost(currentLevel))
         {
             upgradeAvailableImage.gameObject.SetActive(true);
         }
@@ -855,8 +853,7 @@ public class FactoryMachine : MonoBehaviour
 
     public void AddOfflineTime(float time)
     {
-        var amount = GetOfflineResult(time);
-        ServiceCenter.Instance.playerData.material.materials[materialID - 1] += amount;
+        ServiceCenter.Instance.playerData.material.materials[materialID - 1] += GetOfflineResult(time);
     }
 
     public double GetOfflineResult(float time)
@@ -869,8 +866,8 @@ public class FactoryMachine : MonoBehaviour
             // Only whole cooldown cycles pay out. The leftover fraction is taken off the live
             // timer instead, so it is not lost. For example, 10 seconds with a 3 second duration
             // gives 3 cycles and 1 leftover second.
-            int multi = (int)(time / timerDuration);
-            float extra = time - multi * timerDuration;
+            int cycles = (int)(time / timerDuration);
+            float extra = time - cycles * timerDuration;
             if (extra > 0)
             {
                 coolDownTimer -= extra;
@@ -878,9 +875,8 @@ public class FactoryMachine : MonoBehaviour
             // Offline output is 20% of the online rate. That amount is then raised by the upgrade
             // 2 fraction, so 0.5 adds half again. GetRevenue is used, so any active collect
             // booster also counts.
-            var totalAmount = GetRevenue(currentLevel) * multi * 0.2;
-            var upgrade2Value = ServiceCenter.Instance.GetCurrentFactoryUpgrade2Value();
-            return totalAmount + totalAmount * upgrade2Value;
+            var totalAmount = GetRevenue(currentLevel) * cycles * 0.2;
+            return totalAmount + totalAmount * ServiceCenter.Instance.GetCurrentFactoryUpgrade2Value();
         }
         return 0;
     }

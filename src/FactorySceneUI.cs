@@ -139,7 +139,7 @@ public class FactorySceneUI : MonoBehaviour
 	private int boosterUnlock = 5;
 
 	private bool prevViewOrder;
-	private float remainingTimer;
+	private float cycleStartTime;
 	private DateTime waitingTimer;
 
 	private TrackingService trackingService;
@@ -305,7 +305,7 @@ public class FactorySceneUI : MonoBehaviour
 		newRanOrderSequence = DOTween.Sequence()
 			.AppendCallback(
 				() => {
-					remainingTimer = Time.realtimeSinceStartup;
+					cycleStartTime = Time.realtimeSinceStartup;
 					if (ServiceCenter.Instance.playerData.isViewOrder) {
 						orderWaitingTimerText = null;
 					}
@@ -347,7 +347,7 @@ public class FactorySceneUI : MonoBehaviour
 						if (prevViewOrder) {
 							var template = taskContent.GetChild(taskContent.childCount - 1);
 							template.gameObject.SetActive(true);
-							waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - remainingTimer));
+							waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - cycleStartTime));
 							orderWaitingTimerText = template.GetChild(0).GetComponent<Text>();
 						}
 						prevViewOrder = ServiceCenter.Instance.playerData.isViewOrder;
@@ -355,7 +355,7 @@ public class FactorySceneUI : MonoBehaviour
 					else if (!ServiceCenter.Instance.playerData.isViewOrder && orderWaitingTimerText == null) {
 						var template = taskContent.GetChild(taskContent.childCount - 1);
 						template.gameObject.SetActive(true);
-						waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - remainingTimer));
+						waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - cycleStartTime));
 						orderWaitingTimerText = template.GetChild(0).GetComponent<Text>();
 					}
 
@@ -565,7 +565,7 @@ public class FactorySceneUI : MonoBehaviour
 			DOTween.Kill(id);
 		}
 		float t = 0;
-		float delay = Time.realtimeSinceStartup;
+		float startTime = Time.realtimeSinceStartup;
 		DOTween.Sequence()
 			.AppendCallback(
 				() => {
@@ -576,7 +576,7 @@ public class FactorySceneUI : MonoBehaviour
 			.AppendInterval(3)
 			.AppendCallback(() => {ServiceCenter.Instance.tempGold = ServiceCenter.Instance.playerData.gold.value; goldText.text = templateList.ParseToString(ServiceCenter.Instance.tempGold);})
 			.OnUpdate(() => {
-				if (Time.realtimeSinceStartup - delay < 1.0f) {
+				if (Time.realtimeSinceStartup - startTime < 1.0f) {
 					return;
 				}
 				// t grows every frame and each step lerps from the already-moved value, so the
@@ -653,7 +653,7 @@ public class FactorySceneUI : MonoBehaviour
 			DOTween.Kill(id);
 		}
 		float t = 0;
-		float delay = Time.realtimeSinceStartup;
+		float startTime = Time.realtimeSinceStartup;
 		float currentGem = ServiceCenter.Instance.tempGem;
 		DOTween.Sequence()
 			.AppendCallback(
@@ -665,7 +665,7 @@ public class FactorySceneUI : MonoBehaviour
 			.AppendInterval(3)
 			.AppendCallback(() => {ServiceCenter.Instance.tempGem = ServiceCenter.Instance.playerData.gem.value; gemText.text = templateList.ParseToString(ServiceCenter.Instance.tempGem);})
 			.OnUpdate(() => {
-				if (Time.realtimeSinceStartup - delay < 1.0f) {
+				if (Time.realtimeSinceStartup - startTime < 1.0f) {
 					return;
 				}
 				t += Time.deltaTime / 3.0f;
@@ -879,10 +879,10 @@ public class FactorySceneUI : MonoBehaviour
 		TemplateDecorList.Add(list10);
 		TemplateDecorList.Add(list11);
 
-		// Indexed by tier: N2Lv is how many materials the order asks for, and N2Index is the
-		// material slot that is always included.
-		var N2Lv = new int[] { 1, 2, 2, 3, 2, 3, 2,3,2,3, 2, 3 };
-		var N2Index = new int[] { 0, 1, 0, 0, 2, 2, 3, 3, 4, 4, 5, 5 };
+		// Indexed by tier: tierMaterialCounts is how many materials the order asks for, and
+		// tierFixedMaterials is the material slot that is always included.
+		var tierMaterialCounts = new int[] { 1, 2, 2, 3, 2, 3, 2,3,2,3, 2, 3 };
+		var tierFixedMaterials = new int[] { 0, 1, 0, 0, 2, 2, 3, 3, 4, 4, 5, 5 };
 
 		int nCurrentMachines = 0;
 		var total = 0d;
@@ -910,16 +910,16 @@ public class FactorySceneUI : MonoBehaviour
 			// orders. This happens only while fewer than nOrderMax-3 (3) existing random orders
 			// already ask for it.
 			if (total >= FactoryManager.Instance.factoryMachines[openNextMachineMaterialIndexInList].costUnlock) {
-				var nN = 0;
+				var askingOrders = 0;
 				for (int i=0; i<ServiceCenter.Instance.playerData.randOrderDatas.Count; ++i) {
 					var factoryOrderTaskData = ServiceCenter.Instance.playerData.randOrderDatas[i];
 					var materials = factoryOrderTaskData.factoryOrderTaskDatas[0].materials;
 					if (materials[openNextMachineMaterialIndexInList] > 0) {
-						nN++;
+						askingOrders++;
 					}
 				}
 
-				if (nN < nOrderMax-3) {
+				if (askingOrders < nOrderMax-3) {
 					nCurrentMachines++;
 					availableMaterials.Add(nCurrentMachines);
 					openNextMachineMaterialIndex = nCurrentMachines;
@@ -964,9 +964,9 @@ public class FactorySceneUI : MonoBehaviour
 
 		// Values 51 to 99 (49 of 100) pick a random allowed tier. Otherwise the highest allowed
 		// tier is used.
-		int templateIndex = UnityEngine.Random.Range(0,100);
+		int roll = UnityEngine.Random.Range(0,100);
 		var decorIndex = nCurrentMachines;
-		if (templateIndex > 50) {
+		if (roll > 50) {
 			decorIndex = UnityEngine.Random.Range(0, nCurrentMachines);
 		}
 		else {
@@ -978,73 +978,73 @@ public class FactorySceneUI : MonoBehaviour
 
 		var nResultDecors = 1;
 
-		// rndFactor 1 to 3 multiplies material amounts. floats2 is all ones, so the coin reward is
+		// rndFactor 1 to 3 multiplies material amounts. coinFactors is all ones, so the coin reward is
 		// not scaled by it beyond the materials themselves.
-		var floats = new float[] { 1, 2, 3 };
-		var floats2 = new float[] { 1, 1, 1};
+		var amountFactors = new float[] { 1, 2, 3 };
+		var coinFactors = new float[] { 1, 1, 1};
 		int rndFactor = UnityEngine.Random.Range(1, 4);
 		// The first three orders always use factor 1.
 		if (orderID <= 3) {
 			rndFactor = 1;
 		}
-		var rndFactorLow = floats[rndFactor-1];
-		var rndFactorLow2 = floats2[rndFactor-1];
+		var amountFactor = amountFactors[rndFactor-1];
+		var coinFactor = coinFactors[rndFactor-1];
 
 		var decors = new string[nResultDecors];
-		var positions = new double[nResultDecors][];
+		var materialAmounts = new double[nResultDecors][];
 		for (int i=0; i<nResultDecors; ++i) {
-			int rounds = UnityEngine.Random.Range(0, decorList.Count);
-			decors[i] = decorList[rounds];
+			int decorPick = UnityEngine.Random.Range(0, decorList.Count);
+			decors[i] = decorList[decorPick];
 			var availableMaterialsTemp = new List<int>();
 			for (int m=0; m<availableMaterials.Count; ++m) {
 				availableMaterialsTemp.Add(availableMaterials[m]);
 			}
-			if (positions[i] == null) {
-				positions[i] = new double[8];
+			if (materialAmounts[i] == null) {
+				materialAmounts[i] = new double[8];
 			}
-			var pos0 = N2Index[decorIndex];
+			var fixedMaterial = tierFixedMaterials[decorIndex];
 			// The tier's fixed material slot is always filled. Removing it from the temp list
 			// keeps the random picks below from choosing it twice.
-			positions[i][pos0] = CalMaterialNumber(pos0, openNextMachineMaterialIndex == pos0) * rndFactorLow;
-			availableMaterialsTemp.Remove(pos0);
-			var nMaxRnd = N2Lv[decorIndex];
-			nMaxRnd--;
-			// Picks N2Lv-1 more distinct materials from the owned ones. The loop stops early when
-			// there are not enough of them.
-			for (int k=0; k<nMaxRnd; ++k) {
+			materialAmounts[i][fixedMaterial] = CalMaterialNumber(fixedMaterial, openNextMachineMaterialIndex == fixedMaterial) * amountFactor;
+			availableMaterialsTemp.Remove(fixedMaterial);
+			var extraMaterials = tierMaterialCounts[decorIndex];
+			extraMaterials--;
+			// Picks tierMaterialCounts-1 more distinct materials from the owned ones. The loop stops
+			// early when there are not enough of them.
+			for (int k=0; k<extraMaterials; ++k) {
 				if (availableMaterialsTemp.Count == 0) {
 					break;
 				}
 				var rnd = UnityEngine.Random.Range(0, availableMaterialsTemp.Count);
-				positions[i][availableMaterialsTemp[rnd]] = CalMaterialNumber(availableMaterialsTemp[rnd], openNextMachineMaterialIndex == availableMaterialsTemp[rnd]) * rndFactorLow;
+				materialAmounts[i][availableMaterialsTemp[rnd]] = CalMaterialNumber(availableMaterialsTemp[rnd], openNextMachineMaterialIndex == availableMaterialsTemp[rnd]) * amountFactor;
 				availableMaterialsTemp.RemoveAt(rnd);
 			}
-			decorList.RemoveAt(rounds);
+			decorList.RemoveAt(decorPick);
 		}
 
 		// The first four orders get a fixed amount of material 0 in place of the computed one.
 		if (orderID == 1) {
-			positions[0][0] = 7;
+			materialAmounts[0][0] = 7;
 		}
 		else if (orderID == 2) {
-			positions[0][0] = 7;
+			materialAmounts[0][0] = 7;
 		}
 		else if (orderID == 3) {
-			positions[0][0] = 6;
+			materialAmounts[0][0] = 6;
 		}
 		else if (orderID == 4) {
-			positions[0][0] = 8;
+			materialAmounts[0][0] = 8;
 		}
 
 		// Customer id falls in 1 to 10, and house value in 10 to 49; the int Range upper bound is
 		// exclusive.
-		var rndX = UnityEngine.Random.Range(0, 10) + 1;
+		var customerId = UnityEngine.Random.Range(0, 10) + 1;
 
 		var totalCoin = 0.0;
 		var houseValue = UnityEngine.Random.Range(10, 50);
 
 		var newOrderData = new FactoryOrderData();
-		newOrderData.customerId = rndX;
+		newOrderData.customerId = customerId;
 		newOrderData.id = orderID;
 		newOrderData.houseValue = houseValue;
 		newOrderData.factoryOrderTaskDatas = new List<FactoryOrderTaskData>();
@@ -1054,14 +1054,14 @@ public class FactorySceneUI : MonoBehaviour
 
 			// A "(n)" suffix is stripped for itemRealId. Example: "Decor_1.7(2)" gives
 			// "Decor_1.7".
-			int n0 = itemId.IndexOf('(');
-			int n1 = itemId.IndexOf(')');
+			int openBracket = itemId.IndexOf('(');
+			int closeBracket = itemId.IndexOf(')');
 			var itemRealId = itemId;
-			if (n0 > -1 && n1 > -1 && n1 > n0) {
-				itemRealId = itemId.Substring(0, n0);
+			if (openBracket > -1 && closeBracket > -1 && closeBracket > openBracket) {
+				itemRealId = itemId.Substring(0, openBracket);
 			}
 			factoryOrderTaskData.itemRealId = itemRealId;
-			factoryOrderTaskData.materials = positions[i];
+			factoryOrderTaskData.materials = materialAmounts[i];
 			newOrderData.factoryOrderTaskDatas.Add(factoryOrderTaskData);
 
 			var coin = 0.0;
@@ -1073,7 +1073,7 @@ public class FactorySceneUI : MonoBehaviour
 			}
 			totalCoin += coin;
 		}
-		totalCoin *= rndFactorLow2;
+		totalCoin *= coinFactor;
 		totalCoin *= ServiceCenter.Instance.playerData.prestigeX;
 
 		newOrderData.coin = totalCoin;
@@ -1169,24 +1169,23 @@ public class FactorySceneUI : MonoBehaviour
 			goldPerSec = factoryMachine.GetCurrentRevenueNonBooster() / factoryMachine.GetCurrentDuration();
 		}
 		var remainMat = ServiceCenter.Instance.playerData.material.materials[index];
-		var activeMaTTemp = 0.0;
+		var claimedMaterial = 0.0;
 		for (int i=0; i<ServiceCenter.Instance.playerData.randOrderDatas.Count; ++i) {
 			var randOrder = ServiceCenter.Instance.playerData.randOrderDatas[i];
 			for (int k=0; k<randOrder.factoryOrderTaskDatas.Count; ++k) {
 				var task = randOrder.factoryOrderTaskDatas[k];
-				activeMaTTemp += task.materials[index];
+				claimedMaterial += task.materials[index];
 			}
 		}
 		// Stock already earmarked by pending random orders is subtracted. The result is floored at
 		// 0.
-		var remainMatTemp = remainMat - activeMaTTemp;
-		if (remainMatTemp < 0) {
-			remainMatTemp = 0;
+		var spareMaterial = remainMat - claimedMaterial;
+		if (spareMaterial < 0) {
+			spareMaterial = 0;
 		}
 		// Example: 2 gold/s and 80 spare give 50 + 20 = 70. A roll of +10 then gives 77.
-		val = (goldPerSec * 25 ) + (remainMatTemp / 4);
-		var rnd = UnityEngine.Random.Range(-20, 21);
-		val += (rnd * 0.01 * val);
+		val = (goldPerSec * 25 ) + (spareMaterial / 4);
+		val += (UnityEngine.Random.Range(-20, 21) * 0.01 * val);
 
 		return val;
 	}
@@ -1414,9 +1413,9 @@ public class FactorySceneUI : MonoBehaviour
 
 						var grid = task.Find("Materials").Find("Grid");
 						var materials = factoryOrderData.factoryOrderTaskDatas[k].materials;
-						bool bFinish1 = factoryOrderData.factoryOrderTaskDatas[k].finished;
+						bool bTaskFinish = factoryOrderData.factoryOrderTaskDatas[k].finished;
 						var gridIndex = 1;
-						bool bFinish2 = true;
+						bool bFinishMaterials = true;
 						for (int j=0; j<materials.Length; ++j) {
 							if (materials[j] > 0) {
 								var gridItem = grid.Find("Material" + gridIndex);
@@ -1426,11 +1425,11 @@ public class FactorySceneUI : MonoBehaviour
 
 								image0.sprite = materialSprites[j];
 
-								if (!bFinish1) {
+								if (!bTaskFinish) {
 									bFinish = false;
 								}
 								if (materials[j] > ServiceCenter.Instance.playerData.material.materials[j]) {
-									bFinish2 = false;
+									bFinishMaterials = false;
 								}
 
 								gridIndex++;
@@ -1442,11 +1441,11 @@ public class FactorySceneUI : MonoBehaviour
 							gridIndex++;
 							restItem = grid.Find("Material" + gridIndex);
 						}
-						if (bFinish1) {
+						if (bTaskFinish) {
 
 							if (factoryOrderData.factoryOrderTaskDatas[k].timeDate.Length > 0) {
-								bFinish1 = false;
-								bFinish2 = false;
+								bTaskFinish = false;
+								bFinishMaterials = false;
 								bFinish = false;
 								grid.gameObject.SetActive(false);
 
@@ -1529,11 +1528,11 @@ public class FactorySceneUI : MonoBehaviour
 							grid.gameObject.SetActive(true);
 							task.Find("Materials").Find("Timer").gameObject.SetActive(false);
 						}
-						task.Find("FinishCheck1").gameObject.SetActive(bFinish1);
-						task.Find("FinishCheck2").gameObject.SetActive(bFinish1);
-						task.Find("Materials").gameObject.SetActive(!bFinish1);
-						task.Find("Materials").Find("Highlight").gameObject.SetActive(bFinish2);
-						task.Find("Highlight").gameObject.SetActive(bFinish2);
+						task.Find("FinishCheck1").gameObject.SetActive(bTaskFinish);
+						task.Find("FinishCheck2").gameObject.SetActive(bTaskFinish);
+						task.Find("Materials").gameObject.SetActive(!bTaskFinish);
+						task.Find("Materials").Find("Highlight").gameObject.SetActive(bFinishMaterials);
+						task.Find("Highlight").gameObject.SetActive(bFinishMaterials);
 					}
 					else {
 						taskContent.GetChild(k).gameObject.SetActive(false);
@@ -1717,8 +1716,8 @@ public class FactorySceneUI : MonoBehaviour
 				{
 					// Spawns 3 to 6 coin and house value icons. Each one is destroyed just after
 					// its 1 s jump plus delay.
-					int strength = UnityEngine.Random.Range(3, 7);
-					for (int k = 0; k < strength; k++)
+					int count = UnityEngine.Random.Range(3, 7);
+					for (int k = 0; k < count; k++)
 					{
 						// fly to text
 						GameObject prefab = Instantiate(fxclaimcoin);
@@ -1875,7 +1874,7 @@ public class FactorySceneUI : MonoBehaviour
 						sprite2, (int)num2,
 						image.sprite,
 						mode,
-						(Action)(() => {
+						() => {
 							// The craft callback clears timeDate, marks the task finished and
 							// takes the materials.
 							factoryOrderTaskData.timeDate = "";
@@ -1885,7 +1884,7 @@ public class FactorySceneUI : MonoBehaviour
 								ServiceCenter.Instance.playerData.material.materials[k] -= materials[k];
 							}
 							trackingService.UpdateObject(ServiceCenter.Instance.playerData.material);
-						})
+						}
 					);
 
 					HideMaterialPopup();
@@ -1895,8 +1894,7 @@ public class FactorySceneUI : MonoBehaviour
 		else {
 			// The reward is read when the popup is built. The listener pays that captured value.
 			var gold = ServiceCenter.Instance.playerData.randOrderDatas[index].coin;
-			var t = claimButton.transform.GetChild(0).GetComponent<Text>();
-			t.text = templateList.ParseToString(gold);
+			claimButton.transform.GetChild(0).GetComponent<Text>().text = templateList.ParseToString(gold);
 			claimButton.onClick.RemoveAllListeners();
 			claimButton.onClick.AddListener(delegate() {
 				// The random order list may have shrunk since the popup opened, so the captured
@@ -1933,8 +1931,8 @@ public class FactorySceneUI : MonoBehaviour
 				trackingService.UpdateObject(ServiceCenter.Instance.playerData.gold);
 
 				{
-					int strength = UnityEngine.Random.Range(3, 7);
-					for (int i = 0; i < strength; ++i)
+					int count = UnityEngine.Random.Range(3, 7);
+					for (int i = 0; i < count; ++i)
 					{
 						// fly to text
 						GameObject prefab = Instantiate(fxclaimcoin);
@@ -2039,35 +2037,35 @@ public class FactorySceneUI : MonoBehaviour
 
 		string strNormalDecor = decor;
 
-		int n0 = strNormalDecor.IndexOf('(');
-		int n1 = strNormalDecor.IndexOf(')');
+		int openBracket = strNormalDecor.IndexOf('(');
+		int closeBracket = strNormalDecor.IndexOf(')');
 		var decorReal = strNormalDecor;
 		int theme = 0;
-		if (n0 > -1 && n1 > -1 && n1 > n0) {
-			decorReal = strNormalDecor.Substring(0, n0);
+		if (openBracket > -1 && closeBracket > -1 && closeBracket > openBracket) {
+			decorReal = strNormalDecor.Substring(0, openBracket);
 			// Text between the brackets that is not a number falls back to theme 0.
-			if (!int.TryParse(strNormalDecor.Substring(n0+1, n1-n0-1), out theme)) {
+			if (!int.TryParse(strNormalDecor.Substring(openBracket+1, closeBracket-openBracket-1), out theme)) {
 				theme = 0;
 			};
 		}
 
 		// When the id has more than one underscore, everything from the last one on is dropped
 		// before the split.
-		int n2 = decorReal.IndexOf("_");
-		int n3 = decorReal.LastIndexOf("_");
-		if (n3 > n2) {
-			decorReal = decorReal.Substring(0, n3);
+		int firstUnderscore = decorReal.IndexOf("_");
+		int lastUnderscore = decorReal.LastIndexOf("_");
+		if (lastUnderscore > firstUnderscore) {
+			decorReal = decorReal.Substring(0, lastUnderscore);
 		}
 
-		var y = decorReal.Split(new char[]{ '.' });
+		var parts = decorReal.Split(new char[]{ '.' });
 
 		// The room number is taken from before the dot, with a "Decor_" or "Piece_" prefix
-		// removed. An id without a dot has no y[1].
-		var x = int.Parse(y[0].Replace("Decor_", "").Replace("Piece_", ""));
+		// removed. An id without a dot has no parts[1].
+		var room = int.Parse(parts[0].Replace("Decor_", "").Replace("Piece_", ""));
 		var postFix = "";
 		var itemPostfixs = decorMaterialScriptable.decorPostFixs;
 		for (int i=0; i<itemPostfixs.Count; ++i) {
-			if (itemPostfixs[i].room == x) {
+			if (itemPostfixs[i].room == room) {
 				if (theme == 0) {
 					postFix = itemPostfixs[i].theme0PostFix;
 				}
@@ -2085,10 +2083,10 @@ public class FactorySceneUI : MonoBehaviour
 		}
 
 		// Themes outside 0 to 3, or rooms with no postfix entry, use an empty postfix.
-		var n = y[0] + "_" + y[1] + postFix;
-		var atlas = Resources.Load<SpriteAtlas>("SpriteAtlas/Room" + x);
+		var spriteName = parts[0] + "_" + parts[1] + postFix;
+		var atlas = Resources.Load<SpriteAtlas>("SpriteAtlas/Room" + room);
 		if (atlas) {
-			return atlas.GetSprite(n);
+			return atlas.GetSprite(spriteName);
 		}
 		
 		return null;
@@ -2102,7 +2100,7 @@ public class FactorySceneUI : MonoBehaviour
 		tempRanOrderSequence = DOTween.Sequence()
 			.AppendCallback(
 				() => {
-					remainingTimer = Time.realtimeSinceStartup;
+					cycleStartTime = Time.realtimeSinceStartup;
 					if (ServiceCenter.Instance.playerData.isViewOrder) {
 						orderWaitingTimerText = null;
 					}
@@ -2138,7 +2136,7 @@ public class FactorySceneUI : MonoBehaviour
 						if (prevViewOrder) {
 							var template = taskContent.GetChild(taskContent.childCount - 1);
 							template.gameObject.SetActive(true);
-							waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - remainingTimer));
+							waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - cycleStartTime));
 							orderWaitingTimerText = template.GetChild(0).GetComponent<Text>();
 						}
 						prevViewOrder = ServiceCenter.Instance.playerData.isViewOrder;
@@ -2146,7 +2144,7 @@ public class FactorySceneUI : MonoBehaviour
 					else if (!ServiceCenter.Instance.playerData.isViewOrder && orderWaitingTimerText == null) {
 						var template = taskContent.GetChild(taskContent.childCount - 1);
 						template.gameObject.SetActive(true);
-						waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - remainingTimer));
+						waitingTimer = DateTime.Now.AddSeconds(timer - (Time.realtimeSinceStartup - cycleStartTime));
 						orderWaitingTimerText = template.GetChild(0).GetComponent<Text>();
 					}
 
@@ -2290,7 +2288,7 @@ public class FactorySceneUI : MonoBehaviour
 
 			var usingBoostersTemp = new List<KeyValuePair<string, BoosterTemp>>(boosterTemps);
 
-			var sss = new Dictionary<string, BoosterTemp>();
+			var boosterGroups = new Dictionary<string, BoosterTemp>();
 			for (int i = 0; i < usingBoostersTemp.Count; ++i)
 			{
 				KeyValuePair<string, BoosterTemp> pair = usingBoostersTemp[i];
@@ -2299,22 +2297,22 @@ public class FactorySceneUI : MonoBehaviour
 				// keeps the shortest time and the sum of the x values.
 				string id = pair.Key.Substring(0, 10);
 
-				if (sss.ContainsKey(id)) {
-					var itt  = sss[id];
+				if (boosterGroups.ContainsKey(id)) {
+					var group  = boosterGroups[id];
 
-					if (pair.Value.time < itt.time) {
-						itt.time = pair.Value.time;
+					if (pair.Value.time < group.time) {
+						group.time = pair.Value.time;
 					}
 
-					itt.x += pair.Value.x;
+					group.x += pair.Value.x;
 
-					sss[id] = itt;
+					boosterGroups[id] = group;
 				}
 				else {
 					var boosterTemp = new BoosterTemp();
 					boosterTemp.time = pair.Value.time;
 					boosterTemp.x = pair.Value.x;
-					sss.Add(id, boosterTemp);
+					boosterGroups.Add(id, boosterTemp);
 				}
 			}
 			boosterTemps.Clear();
@@ -2324,9 +2322,9 @@ public class FactorySceneUI : MonoBehaviour
 			IsBoostCraft = isBoostCraft;
 
 			// With no boosters active, the plus icon shows in place of the value labels.
-			if (sss.Keys.Count > 0) {
+			if (boosterGroups.Keys.Count > 0) {
 				boosterPlus.SetActive(false);
-				var kvps = new List<KeyValuePair<string, BoosterTemp>>(sss);
+				var kvps = new List<KeyValuePair<string, BoosterTemp>>(boosterGroups);
 
 				booster1ValueText.transform.parent.gameObject.SetActive(false);
 				booster3ValueText.transform.parent.gameObject.SetActive(false);
@@ -2435,23 +2433,22 @@ public class FactorySceneUI : MonoBehaviour
 		// The bar spans from the previous to the next skin level. At the last skin it is drawn at
 		// the start of an empty range.
 		if (nextSpriteLevel > factoryMachine.currentLevel) {
-			var prevSpriteLevel = factoryMachine.GetPrevSpriteLevel();
-			machineLevelBar.SetBarValue(factoryMachine.currentLevel, prevSpriteLevel, nextSpriteLevel);
+			machineLevelBar.SetBarValue(factoryMachine.currentLevel, factoryMachine.GetPrevSpriteLevel(), nextSpriteLevel);
 		}
 		else {
 			machineLevelBar.SetBarValue(0, 0, 1);
 		}
 
-		var currentDatetTime = factoryMachine.GetCurrentDuration();
-		var nextNextDatetTime = factoryMachine.GetNextDuration() - currentDatetTime;
+		var currentDuration = factoryMachine.GetCurrentDuration();
+		var durationChange = factoryMachine.GetNextDuration() - currentDuration;
 
 		var currentRevenue = factoryMachine.GetCurrentRevenueNonBooster();
 		var nextRevenue = factoryMachine.GetNextRevenueNonBooster() - currentRevenue;
 
-		machineCurrentSpeedText.text = currentDatetTime.ToString("0.0s");
+		machineCurrentSpeedText.text = currentDuration.ToString("0.0s");
 		// "MAX" shows once the duration is 1 s or less.
-		if (currentDatetTime > 1) {
-			machineNextSpeedText.text = nextNextDatetTime.ToString("0.0s");
+		if (currentDuration > 1) {
+			machineNextSpeedText.text = durationChange.ToString("0.0s");
 			machineNextSpeedText.gameObject.SetActive(true);
 		}
 		else {
@@ -2469,15 +2466,15 @@ public class FactorySceneUI : MonoBehaviour
 			{
 				var skeletonGraphic = upgradeMachineSkeletons[i];
 				skeletonGraphic.gameObject.SetActive(true);
-				var cs = skeletonGraphic.Skeleton.Skin.name;
-				var ns = factoryMachine.GetSkinName();
-				skeletonGraphic.Skeleton.SetSkin(ns);
+				var currentSkin = skeletonGraphic.Skeleton.Skin.name;
+				var newSkin = factoryMachine.GetSkinName();
+				skeletonGraphic.Skeleton.SetSkin(newSkin);
 
 				skeletonGraphic.Skeleton.SetSlotsToSetupPose();
 				skeletonGraphic.AnimationState.Apply(skeletonGraphic.Skeleton);
 				skeletonGraphic.AnimationState.SetAnimation(0, "idle", true);
 
-				if (!firstShow && cs != ns)
+				if (!firstShow && currentSkin != newSkin)
 				{
 					SoundManager.Instance.PlaySoundEfx(SoundManager.Instance.upgradeMachineSkinSound);
 					upgradeMachineNewSkinFx.Play();
@@ -2496,14 +2493,14 @@ public class FactorySceneUI : MonoBehaviour
 			}
 		}
 
-		var hg = upgradeMachinePopup.transform.GetChild(0);
+		var panel = upgradeMachinePopup.transform.GetChild(0);
 		for (int i=0; i<8; ++i) {
 			if (i + 1 == factoryMachine.materialID)
 			{
-				hg.Find("Title" + (i + 1)).gameObject.SetActive(true);
+				panel.Find("Title" + (i + 1)).gameObject.SetActive(true);
 			}
 			else {
-				hg.Find("Title" + (i + 1)).gameObject.SetActive(false);
+				panel.Find("Title" + (i + 1)).gameObject.SetActive(false);
 			}
 		}
 
@@ -2523,8 +2520,8 @@ public class FactorySceneUI : MonoBehaviour
 					// The angle of the flight from the effect origin to the house value label
 					// decides how the icon jumps.
 					var angle = Vector2.SignedAngle(endPosition - endPosition2, Vector2.up);
-					int strength = 1;
-					for (int i = 0; i < strength; ++i)
+					int count = 1;
+					for (int i = 0; i < count; ++i)
 					{
 						// fly to text
 						GameObject prefab = Instantiate(upgradeMachineExpFx);
@@ -2544,7 +2541,7 @@ public class FactorySceneUI : MonoBehaviour
 							var virtualJump = new GameObject();
 							virtualJump.transform.SetParent(transform);
 							virtualJump.transform.localScale = upgradeMachineExpFx.transform.localScale;
-							virtualJump.transform.position = (Vector2)(new Vector2(endPosition2.y, endPosition2.x));
+							virtualJump.transform.position = new Vector2(endPosition2.y, endPosition2.x);
 
 							virtualJump.transform.DOJump(new Vector3(endPosition.y, endPosition.x), offset, 1, 1.0f).SetDelay(delay).OnUpdate( 
 								() => {
@@ -2640,9 +2637,9 @@ public class FactorySceneUI : MonoBehaviour
 
 		SoundManager.Instance.PlaySoundEfx(SoundManager.Instance.popupSound);
 
-		var tt = materialUnlockPanel.transform.GetChild(0);
+		var panel = materialUnlockPanel.transform.GetChild(0);
 		for (int i=0; i<FactoryManager.Instance.factoryMachines.Length; ++i) {
-			var t =	tt.Find("Material" + (i+1));
+			var t =	panel.Find("Material" + (i+1));
 			if (materialID == i+1) {
 				t.gameObject.SetActive(true);
 			}
@@ -2677,7 +2674,7 @@ public class FactorySceneUI : MonoBehaviour
 		else if (materialID == 8) {
 			tempStr = tempStr.Replace("X", "Flower");
 		}
-		tt.Find("Text").GetComponent<Text>().text = tempStr;
+		panel.Find("Text").GetComponent<Text>().text = tempStr;
 	}
 
 	public void CloseNewMaterialUnlockPopup() {
@@ -2764,7 +2761,7 @@ public class FactorySceneUI : MonoBehaviour
 			var virtualJump = new GameObject();
 			virtualJump.transform.SetParent(transform);
 			virtualJump.transform.localScale = Vector3.one;
-			virtualJump.transform.position = (Vector2)(new Vector2(endPosition2.y, endPosition2.x));
+			virtualJump.transform.position = new Vector2(endPosition2.y, endPosition2.x);
 
 			virtualJump.transform.DOJump(new Vector3(endPosition.y, endPosition.x), offset, 1, 1.0f).SetDelay(delay).OnUpdate( 
 				() => {
@@ -2805,7 +2802,7 @@ public class FactorySceneUI : MonoBehaviour
 				var virtualJump = new GameObject();
 				virtualJump.transform.SetParent(transform);
 				virtualJump.transform.localScale = prefab0.transform.localScale;
-				virtualJump.transform.position = (Vector2)(new Vector2(endPosition2.y, endPosition2.x));
+				virtualJump.transform.position = new Vector2(endPosition2.y, endPosition2.x);
 
 				virtualJump.transform.DOJump(new Vector3(endPosition.y, endPosition.x), offset, 1, 1.0f).SetDelay(delay).OnUpdate( 
 					() => {
@@ -2869,7 +2866,7 @@ public class FactorySceneUI : MonoBehaviour
 				var virtualJump = new GameObject();
 				virtualJump.transform.SetParent(transform);
 				virtualJump.transform.localScale = prefab0.transform.localScale;
-				virtualJump.transform.position = (Vector2)(new Vector2(posStartAngle.y, posStartAngle.x));
+				virtualJump.transform.position = new Vector2(posStartAngle.y, posStartAngle.x);
 
 				virtualJump.transform.DOJump(new Vector3(posEndAngle.y, posEndAngle.x), offset, 1, 1.0f).SetDelay(delay).OnUpdate( 
 					() => {
@@ -2951,7 +2948,7 @@ public class FactorySceneUI : MonoBehaviour
 				var virtualJump = new GameObject();
 				virtualJump.transform.SetParent(PopupManager.Instance.transform);
 				virtualJump.transform.localScale = prefab0.transform.localScale;
-				virtualJump.transform.position = (Vector2)(new Vector2(endPosition2.y, endPosition2.x));
+				virtualJump.transform.position = new Vector2(endPosition2.y, endPosition2.x);
 
 				virtualJump.transform.DOJump(new Vector3(endPosition.y, endPosition.x), offset, 1, 1.0f).SetDelay(delay).OnUpdate( 
 					() => {
@@ -3163,8 +3160,7 @@ public class FactorySceneUI : MonoBehaviour
 			((fourCorners[0].y + fourCorners[1].y) * 0.5f),
 			0
 		);
-		var screenPos = Camera.main.WorldToScreenPoint(pos);
-		return screenPos;
+		return Camera.main.WorldToScreenPoint(pos);
 	}
 
 	/// <summary>
