@@ -958,19 +958,19 @@ public class RoomSceneUI : MonoBehaviour
 
         var itemName = decor.Clone() as string;
 
-        var i1 = itemName.IndexOf('(');
+        var openIndex = itemName.IndexOf('(');
 
-        var i2 = itemName.IndexOf(')');
+        var closeIndex = itemName.IndexOf(')');
 
-        var theme = itemName;
+        var baseName = itemName;
 
         int iTheme = 0;
 
-        if (i1 > -1 && i2 > -1 && i2 > i1)
+        if (openIndex > -1 && closeIndex > -1 && closeIndex > openIndex)
         {
-            theme = itemName.Substring(0, i1);
+            baseName = itemName.Substring(0, openIndex);
 
-            if (!int.TryParse(itemName.Substring(i1 + 1, i2 - i1 - 1), out iTheme))
+            if (!int.TryParse(itemName.Substring(openIndex + 1, closeIndex - openIndex - 1), out iTheme))
             {
                 iTheme = 0;
             }
@@ -978,18 +978,18 @@ public class RoomSceneUI : MonoBehaviour
 
         // With two or more underscores, everything from the last one on is dropped. Example:
         // "Decor_3.Chair_2" becomes "Decor_3.Chair".
-        var i3 = theme.IndexOf("_");
-        var i4 = theme.LastIndexOf("_");
-        if (i4 > i3)
+        var firstUnderscore = baseName.IndexOf("_");
+        var lastUnderscore = baseName.LastIndexOf("_");
+        if (lastUnderscore > firstUnderscore)
         {
-            theme = theme.Substring(0, i4);
+            baseName = baseName.Substring(0, lastUnderscore);
         }
 
-        var sa1 = theme.Split('.');
+        var nameParts = baseName.Split('.');
 
         // The room number comes from the part before the first dot after the prefix is removed. An
-        // id without a dot fails at sa1[1], and a non-numeric room number throws here.
-        var room = int.Parse(sa1[0].Replace("Decor_","").Replace("Piece_",""));
+        // id without a dot fails at nameParts[1], and a non-numeric room number throws here.
+        var room = int.Parse(nameParts[0].Replace("Decor_","").Replace("Piece_",""));
         
         var postFixString = "";
         var postFixs = decorMaterialScriptable.decorPostFixs;
@@ -1025,7 +1025,7 @@ public class RoomSceneUI : MonoBehaviour
             }
         }
 
-        var spriteName = sa1[0] + "_" + sa1[1] + postFixString;
+        var spriteName = nameParts[0] + "_" + nameParts[1] + postFixString;
         var spriteAltas = Resources.Load<SpriteAtlas>("SpriteAtlas/Room" + room);
         if (spriteAltas)
         {
