@@ -228,14 +228,14 @@ public class RoomSceneUI : MonoBehaviour
             // least as many entries as are picked; with fewer than three trash objects, the extra
             // slots keep their prefab state.
             var result = trashArray.OrderBy(arg => rnd.Next()).Take(3);
-            var i2 = 0;
+            var trashIndex = 0;
             foreach (var item in result)
             {
                 item.isAvailable = true;
                 item.gameObject.SetActive(true);
-                item.indexInList = i2;
+                item.indexInList = trashIndex;
 
-                var taskItem = trashTasks[i2].transform;
+                var taskItem = trashTasks[trashIndex].transform;
 
                 taskItem.Find("bg").GetComponent<Image>().color = Color.gray;
                 taskItem.Find("bg/Image").GetComponent<Image>().color = Color.gray;
@@ -243,14 +243,14 @@ public class RoomSceneUI : MonoBehaviour
                 taskItem.Find("bg/Image").GetComponent<NativeSizeScale>().SetNativeSize();
                 taskItem.Find("BonusCheck").gameObject.SetActive(false);
 
-                var taskItem2 = ReceiptPopup.Instance.trashTasks[i2].transform;
+                var receiptTaskItem = ReceiptPopup.Instance.trashTasks[trashIndex].transform;
                 
-                taskItem2.Find("bg").GetComponent<Image>().color = Color.gray;
-                taskItem2.Find("bg/Image").GetComponent<Image>().color = Color.gray;
-                taskItem2.Find("bg/Image").GetComponent<Image>().sprite = item.GetSpriteRenderer().sprite;
-                taskItem2.Find("bg/Image").GetComponent<NativeSizeScale>().SetNativeSize();
-                taskItem2.Find("BonusCheck").gameObject.SetActive(false);
-                i2++;
+                receiptTaskItem.Find("bg").GetComponent<Image>().color = Color.gray;
+                receiptTaskItem.Find("bg/Image").GetComponent<Image>().color = Color.gray;
+                receiptTaskItem.Find("bg/Image").GetComponent<Image>().sprite = item.GetSpriteRenderer().sprite;
+                receiptTaskItem.Find("bg/Image").GetComponent<NativeSizeScale>().SetNativeSize();
+                receiptTaskItem.Find("BonusCheck").gameObject.SetActive(false);
+                trashIndex++;
             }
 
             // The window material depends on the order's map: 2 and 3 get their own materials, and
@@ -1151,12 +1151,12 @@ public class RoomSceneUI : MonoBehaviour
         taskItem.Find("bg/Image").GetComponent<Image>().color = Color.white;
 
         
-        var taskItem2 = ReceiptPopup.Instance.trashTasks[trashItem.indexInList].transform;
-        taskItem2.Find("BonusCheck").gameObject.SetActive(true);
-        taskItem2.Find("BonusCheck").GetChild(0).GetComponent<Text>().text =
+        var receiptTaskItem = ReceiptPopup.Instance.trashTasks[trashItem.indexInList].transform;
+        receiptTaskItem.Find("BonusCheck").gameObject.SetActive(true);
+        receiptTaskItem.Find("BonusCheck").GetChild(0).GetComponent<Text>().text =
             "+" + trashTaskBonus.ToString("0.0") + "%";
-        taskItem2.Find("bg").GetComponent<Image>().color = Color.white;
-        taskItem2.Find("bg/Image").GetComponent<Image>().color = Color.white;
+        receiptTaskItem.Find("bg").GetComponent<Image>().color = Color.white;
+        receiptTaskItem.Find("bg/Image").GetComponent<Image>().color = Color.white;
         
         // The tutorial events fire by how many trash bonuses are done, from 1 to 3.
         var activeTotal = 0;
