@@ -872,20 +872,20 @@ public class RoomSceneUI : MonoBehaviour
     {
         ShowUpPanel();
 
-        var flowTog = decorPanel.transform.Find("DecorTab");
+        var decorTog = decorPanel.transform.Find("DecorTab");
         var mergeTog = decorPanel.transform.Find("MergeTab");
         var pieceTog = decorPanel.transform.Find("PiecesTab");
 
         // All tabs are cleared before one is selected. Piece names find no target, so nothing
         // shakes for them.
-        flowTog.GetComponent<Toggle>().isOn = false;
+        decorTog.GetComponent<Toggle>().isOn = false;
         mergeTog.GetComponent<Toggle>().isOn = false;
         pieceTog.GetComponent<Toggle>().isOn = false;
 
         Transform target = null;
         if (itemName.StartsWith("Decor"))
         {
-            flowTog.GetComponent<Toggle>().Select();
+            decorTog.GetComponent<Toggle>().Select();
 
             foreach (Transform child in decorContent)
             {
