@@ -216,8 +216,7 @@ public class Item : MonoBehaviour,  IPointerClickHandler, IBeginDragHandler, IDr
                     GameObject baseObj = RoomManager.Instance.GetBaseByType(foo);
                     baseObjects.Add(baseObj);
 
-                    Collider2D[] cds = baseObj.GetComponents<Collider2D>();
-                    baseColliders.AddRange(cds);
+                    baseColliders.AddRange(baseObj.GetComponents<Collider2D>());
                 }
             }
         }
@@ -1077,8 +1076,7 @@ public class Item : MonoBehaviour,  IPointerClickHandler, IBeginDragHandler, IDr
         float x = float.Parse(temp[0], CultureInfo.InvariantCulture);
         float y = float.Parse(temp[1], CultureInfo.InvariantCulture);
         float z = float.Parse(temp[2], CultureInfo.InvariantCulture);
-        Vector3 rValue = new Vector3(x, y, z);
-        return rValue;
+        return new Vector3(x, y, z);
     }
 
     public virtual bool HasBase(Base.BaseType type)

@@ -134,8 +134,7 @@ public class RoomManager : MonoBehaviour
         {
             if ((type & item) == item)
             {
-                var _go = GetBaseByType(item);
-                _list.Add(_go);
+                _list.Add(GetBaseByType(item));
             }
         }
         return _list;

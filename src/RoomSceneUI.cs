@@ -426,8 +426,7 @@ public class RoomSceneUI : MonoBehaviour
 
     private void UpdateInfo()
     {
-        var ld = template.ParseToString(ServiceCenter.Instance.playerData.gold.value);
-        goldText.text = ld??"";
+        goldText.text = template.ParseToString(ServiceCenter.Instance.playerData.gold.value)??"";
         playerNameText.text = ServiceCenter.Instance.playerData.playerName;
     }
 

@@ -91,9 +91,8 @@ public class RoomScreenShot : MonoBehaviour
         string shotPath = filePath + "_" + picCount + ".png";
         currentScreenShotData = ScreenshotCamera.Instance.TakeScreenShot(shotPath);
         yield return new WaitForEndOfFrame();
-        byte[] byt = currentScreenShotData;
         Texture2D t2d = new Texture2D(Screen.width, Screen.height, TextureFormat.RGBA32, false);
-        t2d.LoadImage(byt);
+        t2d.LoadImage(currentScreenShotData);
 
         imageCapture.texture = t2d;
 
