@@ -209,11 +209,11 @@ public class Item : MonoBehaviour,  IPointerClickHandler, IBeginDragHandler, IDr
         {
             // Every enum value contained in baseType collects its base object and all its
             // colliders, which are used to validate base drags.
-            foreach (Base.BaseType foo in Enum.GetValues(typeof(Base.BaseType)))
+            foreach (Base.BaseType type in Enum.GetValues(typeof(Base.BaseType)))
             {
-                if (HasBase(foo))
+                if (HasBase(type))
                 {
-                    GameObject baseObj = RoomManager.Instance.GetBaseByType(foo);
+                    GameObject baseObj = RoomManager.Instance.GetBaseByType(type);
                     baseObjects.Add(baseObj);
 
                     baseColliders.AddRange(baseObj.GetComponents<Collider2D>());
@@ -408,19 +408,19 @@ public class Item : MonoBehaviour,  IPointerClickHandler, IBeginDragHandler, IDr
                 Vector2 top = vTouch + new Vector2(0f, fOffsetTop);
                 Vector2 bottom = vTouch + new Vector2(0f, fOffsetBottom);
 
-                foreach (Collider2D foo in baseColliders)
+                foreach (Collider2D baseCollider in baseColliders)
                 {
                     // The item moves only when all four edge points lie inside one base collider.
                     // The first collider that matches wins; if none match, the item stays where it
                     // was.
-                    if (foo.OverlapPoint(left) && foo.OverlapPoint(right) && foo.OverlapPoint(top) && foo.OverlapPoint(bottom))
+                    if (baseCollider.OverlapPoint(left) && baseCollider.OverlapPoint(right) && baseCollider.OverlapPoint(top) && baseCollider.OverlapPoint(bottom))
                     {
                         transform.position = new Vector3(vTouch.x, vTouch.y, transform.position.z);
 
                         // The flip depends on both the wall tag and IsLeftSide, so an item
                         // authored for one side faces correctly on the other wall. Colliders with
                         // any other tag leave the flip unchanged.
-                        if (foo.tag == "RightWall")
+                        if (baseCollider.tag == "RightWall")
                         {
                             if (IsLeftSide)
                             {
@@ -429,7 +429,7 @@ public class Item : MonoBehaviour,  IPointerClickHandler, IBeginDragHandler, IDr
                             {
                                 spriteRenderer.flipX = false;
                             }
-                        } else if (foo.tag == "LeftWall")
+                        } else if (baseCollider.tag == "LeftWall")
                         {
                             if (IsLeftSide)
                             {
@@ -1072,10 +1072,10 @@ public class Item : MonoBehaviour,  IPointerClickHandler, IBeginDragHandler, IDr
     {
         // The string is expected as "(x,y,z)": the first and last characters are dropped, then the
         // rest is split on commas. The numbers are read in the invariant culture.
-        string[] temp = rString.Substring(1, rString.Length -2).Split(',');
-        float x = float.Parse(temp[0], CultureInfo.InvariantCulture);
-        float y = float.Parse(temp[1], CultureInfo.InvariantCulture);
-        float z = float.Parse(temp[2], CultureInfo.InvariantCulture);
+        string[] parts = rString.Substring(1, rString.Length -2).Split(',');
+        float x = float.Parse(parts[0], CultureInfo.InvariantCulture);
+        float y = float.Parse(parts[1], CultureInfo.InvariantCulture);
+        float z = float.Parse(parts[2], CultureInfo.InvariantCulture);
         return new Vector3(x, y, z);
     }
 
