@@ -126,18 +126,18 @@ public class RoomManager : MonoBehaviour
 
     public List<GameObject> GetBasesByType(Base.BaseType type)
     {
-        var _list = new List<GameObject>();
+        var bases = new List<GameObject>();
         // type is treated as a flag set, and each enum value it contains adds its base object. The
         // result may include nulls for values that GetBaseByType does not map, and a zero-valued
         // member always matches.
-        foreach (Base.BaseType item in Enum.GetValues(typeof(Base.BaseType)))
+        foreach (Base.BaseType baseType in Enum.GetValues(typeof(Base.BaseType)))
         {
-            if ((type & item) == item)
+            if ((type & baseType) == baseType)
             {
-                _list.Add(GetBaseByType(item));
+                bases.Add(GetBaseByType(baseType));
             }
         }
-        return _list;
+        return bases;
     }
 
     private void CalculateOffTime(double offtime)
