@@ -174,7 +174,7 @@ public class RoomManager : MonoBehaviour
 
         if (roomCanLayerItems.Count > 1)
         {
-            roomCanLayerItems = roomCanLayerItems.OrderBy(arg1 => arg1.transform.position.z).ToList();
+            roomCanLayerItems = roomCanLayerItems.OrderBy(item => item.transform.position.z).ToList();
             float firstZvalue = roomCanLayerItems[0].transform.position.z;
 
             // When the two lowest items share a z, currentItem is given 0.1 less so that it sorts
@@ -225,7 +225,7 @@ public class RoomManager : MonoBehaviour
         {
             // listZ is a deferred query, so ElementAt and Count re-sort the list on each call,
             // reading z values that the loop may already have changed.
-            var listZ = roomCanLayerItems.OrderBy(arg1 => -arg1.transform.position.z);
+            var listZ = roomCanLayerItems.OrderBy(item => -item.transform.position.z);
             float firstZvalue = listZ.First().transform.position.z;
 
             if (Mathf.Abs(firstZvalue - listZ.ElementAt(1).transform.position.z) < Mathf.Epsilon)
@@ -273,7 +273,7 @@ public class RoomManager : MonoBehaviour
 
         if (roomCanLayerItems.Count > 0)
         {
-            return roomCanLayerItems.OrderBy(arg1 => arg1.transform.position.z).ToList()[0].transform.position.z;
+            return roomCanLayerItems.OrderBy(item => item.transform.position.z).ToList()[0].transform.position.z;
         }
         return 0;
     }
@@ -294,7 +294,7 @@ public class RoomManager : MonoBehaviour
 
         if (roomCanLayerItems.Count > 0)
         {
-            return roomCanLayerItems.OrderBy(arg1 => -arg1.transform.position.z).ToList()[0].transform.position.z;
+            return roomCanLayerItems.OrderBy(item => -item.transform.position.z).ToList()[0].transform.position.z;
         }
         return 0;
     }
