@@ -330,7 +330,7 @@ public class RoomManager : MonoBehaviour
     /// </summary>
     bool CheckPosInSprite(Vector2 pos, SpriteRenderer _spriteRenderer, bool isCheckFull)
     {
-        float sca = 0.6f;
+        float heightShare = 0.6f;
         Vector2 spriteSize = _spriteRenderer.bounds.size / 2;
         Vector2 spriteCentreLocation = _spriteRenderer.transform.position;
 
@@ -339,10 +339,10 @@ public class RoomManager : MonoBehaviour
         // height.
         if (!isCheckFull)
         {
-            float bminus = spriteSize.y * (1 - sca);
-            spriteSize.y = spriteSize.y * sca;
+            float centreDrop = spriteSize.y * (1 - heightShare);
+            spriteSize.y = spriteSize.y * heightShare;
 
-            spriteCentreLocation -= new Vector2(0, bminus);
+            spriteCentreLocation -= new Vector2(0, centreDrop);
         }
 
         if (pos.x < spriteCentreLocation.x + spriteSize.x && pos.x > spriteCentreLocation.x - spriteSize.x
