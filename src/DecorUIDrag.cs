@@ -61,8 +61,8 @@ public class DecorUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndD
     public void OnDrag(PointerEventData eventData)
     {
         if (!canDrag) return;
-        Vector3 vDOT = new Vector3(uiCamera.rect.width, uiCamera.rect.height, 1.0f);
-        imageChild.localScale = Vector3.SmoothDamp(imageChild.localScale, vDOT * 0.9f, ref vVel, 0.1f);
+        Vector3 vTargetScale = new Vector3(uiCamera.rect.width, uiCamera.rect.height, 1.0f);
+        imageChild.localScale = Vector3.SmoothDamp(imageChild.localScale, vTargetScale * 0.9f, ref vVel, 0.1f);
         // Pixels are scaled by 0.01 into units. For example, a pointer at (1060, 640) on a
         // 1920x1080 screen gives (1, 1), then (0, 2) after the shift below.
         Vector3 vTargetMouse = (Vector3)(eventData.position - vOffset) * 0.01f;
