@@ -113,28 +113,28 @@ public class CameraController : MonoBehaviour
         // 0.2 * 0.5 = 0.1 units.
         if (Input.GetKey(KeyCode.H) || Input.GetKey(KeyCode.J))
         {
-            float fValue = 0;
+            float fZoomStep = 0;
 
             if(Input.GetKey(KeyCode.H))
             {
-                fValue = 0.2f;
+                fZoomStep = 0.2f;
             }
             else
             {
-                fValue = -0.2f;
+                fZoomStep = -0.2f;
             }
             // Makes the next drag frame re-anchor startPos, because the old anchor now maps to a
             // different screen point.
             touchesZoom = true;
 
-            float orthographicSizeCurrent = _camera.orthographicSize + fValue * orthoZoomSpeed;
+            float orthographicSizeCurrent = _camera.orthographicSize + fZoomStep * orthoZoomSpeed;
             if(orthographicSizeCurrent < orthographicSizeLimitMin || orthographicSizeCurrent > orthographicSizeLimitMax)
             {
                 // A step that would leave the limits skips the rest of Update for this frame,
                 // including pinch and drag handling.
                 return;
             }
-            _camera.orthographicSize = _camera.orthographicSize + fValue * orthoZoomSpeed;
+            _camera.orthographicSize = _camera.orthographicSize + fZoomStep * orthoZoomSpeed;
 
             UpdateTwoObjectDetectLimit(1);
         }
