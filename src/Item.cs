@@ -343,8 +343,8 @@ public class Item : MonoBehaviour,  IPointerClickHandler, IBeginDragHandler, IDr
             {
                 if (bDrag)
                 {
-                    Vector3 test = new Vector3(vTouch.x + -1f, vTouch.y + 1f, transform.position.z);
-                    Vector2 screenPos = Camera.main.WorldToViewportPoint(test);
+                    Vector3 targetPos = new Vector3(vTouch.x + -1f, vTouch.y + 1f, transform.position.z);
+                    Vector2 screenPos = Camera.main.WorldToViewportPoint(targetPos);
 
                     // Inside 1% of the viewport's width from each side, or 2.5% of its height from
                     // top and bottom, the move is skipped. The item stays at its last valid spot
