@@ -235,34 +235,34 @@ public class CameraController : MonoBehaviour
                 Vector3 pos = _camera.WorldToScreenPoint(startPos);
                 float horizontal = -(Input.mousePosition - pos).x;
                 float vertical = -(Input.mousePosition - pos).y;
-                Vector3 mousePos = new Vector3(lockMoveX?0:horizontal, lockMoveY?0:vertical, 0) * 0.01f;
+                Vector3 moveStep = new Vector3(lockMoveX?0:horizontal, lockMoveY?0:vertical, 0) * 0.01f;
 
                 // Each edge check trims the step so the screen corner stops exactly on the bound.
                 // It shifts startPos by the part cut off, so later frames stop pushing past that
                 // edge.
-                if (screenLeftdownPos.transform.position.x + mousePos.x < leftdownPos.x && mousePos.x < 0f)
+                if (screenLeftdownPos.transform.position.x + moveStep.x < leftdownPos.x && moveStep.x < 0f)
                 {
-                    startPos.x -= mousePos.x - (leftdownPos.x - screenLeftdownPos.transform.position.x);
-                    mousePos.x = leftdownPos.x - screenLeftdownPos.transform.position.x;
+                    startPos.x -= moveStep.x - (leftdownPos.x - screenLeftdownPos.transform.position.x);
+                    moveStep.x = leftdownPos.x - screenLeftdownPos.transform.position.x;
                 }
-                if(screenRightabovePos.transform.position.x + mousePos.x > rightabovePos.x && mousePos.x > 0f)
+                if(screenRightabovePos.transform.position.x + moveStep.x > rightabovePos.x && moveStep.x > 0f)
                 {
-                    startPos.x -= mousePos.x - (rightabovePos.x - screenRightabovePos.transform.position.x);
-                    mousePos.x = rightabovePos.x - screenRightabovePos.transform.position.x;
+                    startPos.x -= moveStep.x - (rightabovePos.x - screenRightabovePos.transform.position.x);
+                    moveStep.x = rightabovePos.x - screenRightabovePos.transform.position.x;
                 }
-                if (screenLeftdownPos.transform.position.y + mousePos.y < leftdownPos.y && mousePos.y < 0f)
+                if (screenLeftdownPos.transform.position.y + moveStep.y < leftdownPos.y && moveStep.y < 0f)
                 {
-                    startPos.y -= mousePos.y - (leftdownPos.y - screenLeftdownPos.transform.position.y);
-                    mousePos.y = leftdownPos.y - screenLeftdownPos.transform.position.y;
+                    startPos.y -= moveStep.y - (leftdownPos.y - screenLeftdownPos.transform.position.y);
+                    moveStep.y = leftdownPos.y - screenLeftdownPos.transform.position.y;
                 }
-                if(screenRightabovePos.transform.position.y + mousePos.y > rightabovePos.y && mousePos.y > 0f)
+                if(screenRightabovePos.transform.position.y + moveStep.y > rightabovePos.y && moveStep.y > 0f)
                 {
-                    startPos.y -= mousePos.y - (rightabovePos.y - screenRightabovePos.transform.position.y);
-                    mousePos.y = rightabovePos.y - screenRightabovePos.transform.position.y;
+                    startPos.y -= moveStep.y - (rightabovePos.y - screenRightabovePos.transform.position.y);
+                    moveStep.y = rightabovePos.y - screenRightabovePos.transform.position.y;
                 }
                 // Moves only a fraction of the offset each frame. At 60 fps and speedCamera 10
                 // that is about a sixth.
-                transform.position = Vector3.Lerp(transform.position, transform.position + mousePos, Time.deltaTime*speedCamera);
+                transform.position = Vector3.Lerp(transform.position, transform.position + moveStep, Time.deltaTime*speedCamera);
             }
             if(Input.GetMouseButtonUp(0))
             {
