@@ -126,19 +126,18 @@ public class RoomManager : MonoBehaviour
 
     public List<GameObject> GetBasesByType(Base.BaseType type)
     {
-        var _list = new List<GameObject>();
+        var bases = new List<GameObject>();
         // type is treated as a flag set, and each enum value it contains adds its base object. The
         // result may include nulls for values that GetBaseByType does not map, and a zero-valued
         // member always matches.
-        foreach (Base.BaseType item in Enum.GetValues(typeof(Base.BaseType)))
+        foreach (Base.BaseType baseType in Enum.GetValues(typeof(Base.BaseType)))
         {
-            if ((type & item) == item)
+            if ((type & baseType) == baseType)
             {
-                var _go = GetBaseByType(item);
-                _list.Add(_go);
+                bases.Add(GetBaseByType(baseType));
             }
         }
-        return _list;
+        return bases;
     }
 
     private void CalculateOffTime(double offtime)
@@ -175,7 +174,7 @@ public class RoomManager : MonoBehaviour
 
         if (roomCanLayerItems.Count > 1)
         {
-            roomCanLayerItems = roomCanLayerItems.OrderBy(arg1 => arg1.transform.position.z).ToList();
+            roomCanLayerItems = roomCanLayerItems.OrderBy(item => item.transform.position.z).ToList();
             float firstZvalue = roomCanLayerItems[0].transform.position.z;
 
             // When the two lowest items share a z, currentItem is given 0.1 less so that it sorts
@@ -226,7 +225,7 @@ public class RoomManager : MonoBehaviour
         {
             // listZ is a deferred query, so ElementAt and Count re-sort the list on each call,
             // reading z values that the loop may already have changed.
-            var listZ = roomCanLayerItems.OrderBy(arg1 => -arg1.transform.position.z);
+            var listZ = roomCanLayerItems.OrderBy(item => -item.transform.position.z);
             float firstZvalue = listZ.First().transform.position.z;
 
             if (Mathf.Abs(firstZvalue - listZ.ElementAt(1).transform.position.z) < Mathf.Epsilon)
@@ -274,7 +273,7 @@ public class RoomManager : MonoBehaviour
 
         if (roomCanLayerItems.Count > 0)
         {
-            return roomCanLayerItems.OrderBy(arg1 => arg1.transform.position.z).ToList()[0].transform.position.z;
+            return roomCanLayerItems.OrderBy(item => item.transform.position.z).ToList()[0].transform.position.z;
         }
         return 0;
     }
@@ -295,7 +294,7 @@ public class RoomManager : MonoBehaviour
 
         if (roomCanLayerItems.Count > 0)
         {
-            return roomCanLayerItems.OrderBy(arg1 => -arg1.transform.position.z).ToList()[0].transform.position.z;
+            return roomCanLayerItems.OrderBy(item => -item.transform.position.z).ToList()[0].transform.position.z;
         }
         return 0;
     }
@@ -331,7 +330,7 @@ public class RoomManager : MonoBehaviour
     /// </summary>
     bool CheckPosInSprite(Vector2 pos, SpriteRenderer _spriteRenderer, bool isCheckFull)
     {
-        float sca = 0.6f;
+        float heightShare = 0.6f;
         Vector2 spriteSize = _spriteRenderer.bounds.size / 2;
         Vector2 spriteCentreLocation = _spriteRenderer.transform.position;
 
@@ -340,10 +339,10 @@ public class RoomManager : MonoBehaviour
         // height.
         if (!isCheckFull)
         {
-            float bminus = spriteSize.y * (1 - sca);
-            spriteSize.y = spriteSize.y * sca;
+            float centreDrop = spriteSize.y * (1 - heightShare);
+            spriteSize.y = spriteSize.y * heightShare;
 
-            spriteCentreLocation -= new Vector2(0, bminus);
+            spriteCentreLocation -= new Vector2(0, centreDrop);
         }
 
         if (pos.x < spriteCentreLocation.x + spriteSize.x && pos.x > spriteCentreLocation.x - spriteSize.x

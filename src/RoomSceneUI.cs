@@ -228,14 +228,14 @@ public class RoomSceneUI : MonoBehaviour
             // least as many entries as are picked; with fewer than three trash objects, the extra
             // slots keep their prefab state.
             var result = trashArray.OrderBy(arg => rnd.Next()).Take(3);
-            var i2 = 0;
+            var trashIndex = 0;
             foreach (var item in result)
             {
                 item.isAvailable = true;
                 item.gameObject.SetActive(true);
-                item.indexInList = i2;
+                item.indexInList = trashIndex;
 
-                var taskItem = trashTasks[i2].transform;
+                var taskItem = trashTasks[trashIndex].transform;
 
                 taskItem.Find("bg").GetComponent<Image>().color = Color.gray;
                 taskItem.Find("bg/Image").GetComponent<Image>().color = Color.gray;
@@ -243,14 +243,14 @@ public class RoomSceneUI : MonoBehaviour
                 taskItem.Find("bg/Image").GetComponent<NativeSizeScale>().SetNativeSize();
                 taskItem.Find("BonusCheck").gameObject.SetActive(false);
 
-                var taskItem2 = ReceiptPopup.Instance.trashTasks[i2].transform;
+                var receiptTaskItem = ReceiptPopup.Instance.trashTasks[trashIndex].transform;
                 
-                taskItem2.Find("bg").GetComponent<Image>().color = Color.gray;
-                taskItem2.Find("bg/Image").GetComponent<Image>().color = Color.gray;
-                taskItem2.Find("bg/Image").GetComponent<Image>().sprite = item.GetSpriteRenderer().sprite;
-                taskItem2.Find("bg/Image").GetComponent<NativeSizeScale>().SetNativeSize();
-                taskItem2.Find("BonusCheck").gameObject.SetActive(false);
-                i2++;
+                receiptTaskItem.Find("bg").GetComponent<Image>().color = Color.gray;
+                receiptTaskItem.Find("bg/Image").GetComponent<Image>().color = Color.gray;
+                receiptTaskItem.Find("bg/Image").GetComponent<Image>().sprite = item.GetSpriteRenderer().sprite;
+                receiptTaskItem.Find("bg/Image").GetComponent<NativeSizeScale>().SetNativeSize();
+                receiptTaskItem.Find("BonusCheck").gameObject.SetActive(false);
+                trashIndex++;
             }
 
             // The window material depends on the order's map: 2 and 3 get their own materials, and
@@ -426,8 +426,7 @@ public class RoomSceneUI : MonoBehaviour
 
     private void UpdateInfo()
     {
-        var ld = template.ParseToString(ServiceCenter.Instance.playerData.gold.value);
-        goldText.text = ld??"";
+        goldText.text = template.ParseToString(ServiceCenter.Instance.playerData.gold.value)??"";
         playerNameText.text = ServiceCenter.Instance.playerData.playerName;
     }
 
@@ -872,20 +871,20 @@ public class RoomSceneUI : MonoBehaviour
     {
         ShowUpPanel();
 
-        var flowTog = decorPanel.transform.Find("DecorTab");
+        var decorTog = decorPanel.transform.Find("DecorTab");
         var mergeTog = decorPanel.transform.Find("MergeTab");
         var pieceTog = decorPanel.transform.Find("PiecesTab");
 
         // All tabs are cleared before one is selected. Piece names find no target, so nothing
         // shakes for them.
-        flowTog.GetComponent<Toggle>().isOn = false;
+        decorTog.GetComponent<Toggle>().isOn = false;
         mergeTog.GetComponent<Toggle>().isOn = false;
         pieceTog.GetComponent<Toggle>().isOn = false;
 
         Transform target = null;
         if (itemName.StartsWith("Decor"))
         {
-            flowTog.GetComponent<Toggle>().Select();
+            decorTog.GetComponent<Toggle>().Select();
 
             foreach (Transform child in decorContent)
             {
@@ -958,19 +957,19 @@ public class RoomSceneUI : MonoBehaviour
 
         var itemName = decor.Clone() as string;
 
-        var i1 = itemName.IndexOf('(');
+        var openIndex = itemName.IndexOf('(');
 
-        var i2 = itemName.IndexOf(')');
+        var closeIndex = itemName.IndexOf(')');
 
-        var theme = itemName;
+        var baseName = itemName;
 
         int iTheme = 0;
 
-        if (i1 > -1 && i2 > -1 && i2 > i1)
+        if (openIndex > -1 && closeIndex > -1 && closeIndex > openIndex)
         {
-            theme = itemName.Substring(0, i1);
+            baseName = itemName.Substring(0, openIndex);
 
-            if (!int.TryParse(itemName.Substring(i1 + 1, i2 - i1 - 1), out iTheme))
+            if (!int.TryParse(itemName.Substring(openIndex + 1, closeIndex - openIndex - 1), out iTheme))
             {
                 iTheme = 0;
             }
@@ -978,18 +977,18 @@ public class RoomSceneUI : MonoBehaviour
 
         // With two or more underscores, everything from the last one on is dropped. Example:
         // "Decor_3.Chair_2" becomes "Decor_3.Chair".
-        var i3 = theme.IndexOf("_");
-        var i4 = theme.LastIndexOf("_");
-        if (i4 > i3)
+        var firstUnderscore = baseName.IndexOf("_");
+        var lastUnderscore = baseName.LastIndexOf("_");
+        if (lastUnderscore > firstUnderscore)
         {
-            theme = theme.Substring(0, i4);
+            baseName = baseName.Substring(0, lastUnderscore);
         }
 
-        var sa1 = theme.Split('.');
+        var nameParts = baseName.Split('.');
 
         // The room number comes from the part before the first dot after the prefix is removed. An
-        // id without a dot fails at sa1[1], and a non-numeric room number throws here.
-        var room = int.Parse(sa1[0].Replace("Decor_","").Replace("Piece_",""));
+        // id without a dot fails at nameParts[1], and a non-numeric room number throws here.
+        var room = int.Parse(nameParts[0].Replace("Decor_","").Replace("Piece_",""));
         
         var postFixString = "";
         var postFixs = decorMaterialScriptable.decorPostFixs;
@@ -1025,7 +1024,7 @@ public class RoomSceneUI : MonoBehaviour
             }
         }
 
-        var spriteName = sa1[0] + "_" + sa1[1] + postFixString;
+        var spriteName = nameParts[0] + "_" + nameParts[1] + postFixString;
         var spriteAltas = Resources.Load<SpriteAtlas>("SpriteAtlas/Room" + room);
         if (spriteAltas)
         {
@@ -1151,12 +1150,12 @@ public class RoomSceneUI : MonoBehaviour
         taskItem.Find("bg/Image").GetComponent<Image>().color = Color.white;
 
         
-        var taskItem2 = ReceiptPopup.Instance.trashTasks[trashItem.indexInList].transform;
-        taskItem2.Find("BonusCheck").gameObject.SetActive(true);
-        taskItem2.Find("BonusCheck").GetChild(0).GetComponent<Text>().text =
+        var receiptTaskItem = ReceiptPopup.Instance.trashTasks[trashItem.indexInList].transform;
+        receiptTaskItem.Find("BonusCheck").gameObject.SetActive(true);
+        receiptTaskItem.Find("BonusCheck").GetChild(0).GetComponent<Text>().text =
             "+" + trashTaskBonus.ToString("0.0") + "%";
-        taskItem2.Find("bg").GetComponent<Image>().color = Color.white;
-        taskItem2.Find("bg/Image").GetComponent<Image>().color = Color.white;
+        receiptTaskItem.Find("bg").GetComponent<Image>().color = Color.white;
+        receiptTaskItem.Find("bg/Image").GetComponent<Image>().color = Color.white;
         
         // The tutorial events fire by how many trash bonuses are done, from 1 to 3.
         var activeTotal = 0;
