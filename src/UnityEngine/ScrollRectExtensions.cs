@@ -14,11 +14,10 @@ namespace UnityEngine
             Vector2 childLocalPosition = child.localPosition;
             // Negated sum of both local positions; e.g. viewport (0,0) and child (0,-300) give
             // (0,300).
-            Vector2 result = new Vector2(
+            return new Vector2(
                 0 - (viewportLocalPosition.x + childLocalPosition.x),
                 0 - (viewportLocalPosition.y + childLocalPosition.y)
             );
-            return result;
         }
     }
 }
