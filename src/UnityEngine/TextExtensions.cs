@@ -74,7 +74,7 @@ namespace UnityEngine
                 process += Time.deltaTime;
                 // Mathf.Lerp clamps t to 1, so from one second on the value equals target; the int
                 // cast truncates.
-                fCurrent = Mathf.Lerp((float)fCurrent, target, process);
+                fCurrent = Mathf.Lerp(fCurrent, target, process);
                 if (uiText)
                     uiText.text = ((int)fCurrent).ToString();
             }).AppendCallback(() =>
