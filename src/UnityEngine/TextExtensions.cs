@@ -31,7 +31,7 @@ namespace UnityEngine
             // Only one count-up sequence per label may write its text at a time.
             if (DOTween.IsTweening(identity))
                 DOTween.Kill(identity);
-            float process = 0f;
+            float elapsed = 0f;
 
             // OnUpdate writes interpolated values every frame for time seconds; the callback then
             // writes the exact target.
@@ -41,10 +41,10 @@ namespace UnityEngine
                     uiText.text = templateList.ParseToString(target);
             }).OnUpdate(() =>
             {
-                process += Time.deltaTime;
+                elapsed += Time.deltaTime;
                 // Lerps from the last shown value, not the start value, so the count eases toward
                 // target.
-                current = Lerp(current, target, Mathf.Clamp01(process));
+                current = Lerp(current, target, Mathf.Clamp01(elapsed));
                 if (uiText)
                     uiText.text = templateList.ParseToString(current);
             }).SetId(identity);
@@ -66,15 +66,15 @@ namespace UnityEngine
             string identity = uiText.GetInstanceID() + "IntCountUp";
             if (DOTween.IsTweening(identity))
                 DOTween.Kill(identity);
-            float process = 0f;
+            float elapsed = 0f;
             float fCurrent = current;
 
             DOTween.Sequence().AppendInterval(time).OnUpdate(() =>
             {
-                process += Time.deltaTime;
+                elapsed += Time.deltaTime;
                 // Mathf.Lerp clamps t to 1, so from one second on the value equals target; the int
                 // cast truncates.
-                fCurrent = Mathf.Lerp(fCurrent, target, process);
+                fCurrent = Mathf.Lerp(fCurrent, target, elapsed);
                 if (uiText)
                     uiText.text = ((int)fCurrent).ToString();
             }).AppendCallback(() =>
