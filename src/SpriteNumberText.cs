@@ -24,11 +24,11 @@ public class SpriteNumberText : MonoBehaviour
     {
         if (prevText != text)
         {
-            int temp = 0;
+            int parsed = 0;
 
             // Text that is not an integer of digits alone (no sign or spaces) is put back to the last
             // shown value, so it is not parsed again every frame.
-            if(!int.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out temp))
+            if(!int.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out parsed))
             {
                 text = prevText;
                 return;
@@ -43,18 +43,18 @@ public class SpriteNumberText : MonoBehaviour
 
             for (int i = transform.childCount; i < text.Length; i++)
             {
-                GameObject tempGo = new GameObject();
-                tempGo.AddComponent<Image>();
-                tempGo.transform.SetParent(transform);
+                GameObject digitObject = new GameObject();
+                digitObject.AddComponent<Image>();
+                digitObject.transform.SetParent(transform);
             }
 
             for (int i = 0; i < text.Length; i++)
             {
-                var tempImage = transform.GetChild(i).GetComponent<Image>();
+                var digitImage = transform.GetChild(i).GetComponent<Image>();
                 // Each digit indexes numberSprites directly, so the array must hold the sprites
                 // for 0 to 9 in that order.
-                tempImage.sprite = numberSprites[int.Parse(text[i].ToString())];
-                tempImage.SetNativeSize();
+                digitImage.sprite = numberSprites[int.Parse(text[i].ToString())];
+                digitImage.SetNativeSize();
             }
             prevText = text;
         }
