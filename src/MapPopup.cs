@@ -267,21 +267,21 @@ public class MapPopup : MonoBehaviour
 			// Shows the stars earned inside the current block of 30 fame. fameCount 25 shows 2
 			// stars. A full block, such as 30 at prestige 2, shows 3 stars instead of 0 while that
 			// expansion is still unclaimed.
-			var decreaseStar = (ServiceCenter.Instance.playerData.fameCount % 30 / 10) % 3;
-			if (decreaseStar == 0 && prestigeCount < ServiceCenter.Instance.playerData.fameCount / 10)
+			var starCount = (ServiceCenter.Instance.playerData.fameCount % 30 / 10) % 3;
+			if (starCount == 0 && prestigeCount < ServiceCenter.Instance.playerData.fameCount / 10)
 			{
-				decreaseStar = 3;
+				starCount = 3;
 			}
 
-			if (decreaseStar > 0)
+			if (starCount > 0)
 			{
 				star1.SetActive (true);
 			}
-			if (decreaseStar > 1)
+			if (starCount > 1)
 			{
 				star2.SetActive (true);
 			}
-			if (decreaseStar > 2)
+			if (starCount > 2)
 			{
 				star3.SetActive (true);
 			}
