@@ -879,8 +879,8 @@ public class MapPopup : MonoBehaviour
 
 		if (mapIndex == 0)
 		{
-			var colNumer = Random.Range (0, map1Collider2Ds.Length);
-			var points = map1Collider2Ds [colNumer].points;
+			var colliderIndex = Random.Range (0, map1Collider2Ds.Length);
+			var points = map1Collider2Ds [colliderIndex].points;
 			// Only the first three points of each collider are used, so every collider must be a
 			// triangle with at least three points.
 			result = GetPointInTriangle (points[0], points[1], points[2]);
@@ -892,15 +892,15 @@ public class MapPopup : MonoBehaviour
 			var mapNumber = Random.Range (0, 2);
 			if (mapNumber == 0)
 			{
-				var colNumer = Random.Range (0, map2Collider2Ds.Length);
-				var points = map2Collider2Ds [colNumer].points;
+				var colliderIndex = Random.Range (0, map2Collider2Ds.Length);
+				var points = map2Collider2Ds [colliderIndex].points;
 				result = GetPointInTriangle (points[0], points[1], points[2]);
 				map = 2;
 			}
 			else
 			{
-				var colNumer = Random.Range (0, map1Collider2Ds.Length);
-				var points = map1Collider2Ds [colNumer].points;
+				var colliderIndex = Random.Range (0, map1Collider2Ds.Length);
+				var points = map1Collider2Ds [colliderIndex].points;
 				result = GetPointInTriangle (points[0], points[1], points[2]);
 				map = 1;
 			}
@@ -910,22 +910,22 @@ public class MapPopup : MonoBehaviour
 			var mapNumber = Random.Range (0, 3);
 			if (mapNumber == 0)
 			{
-				var colNumer = Random.Range (0, map3Collider2Ds.Length);
-				var points = map3Collider2Ds [colNumer].points;
+				var colliderIndex = Random.Range (0, map3Collider2Ds.Length);
+				var points = map3Collider2Ds [colliderIndex].points;
 				result = GetPointInTriangle (points[0], points[1], points[2]);
 				map = 3;
 			}
 			else if (mapNumber == 1)
 			{
-				var colNumer = Random.Range (0, map2Collider2Ds.Length);
-				var points = map2Collider2Ds [colNumer].points;
+				var colliderIndex = Random.Range (0, map2Collider2Ds.Length);
+				var points = map2Collider2Ds [colliderIndex].points;
 				result = GetPointInTriangle (points[0], points[1], points[2]);
 				map = 2;
 			}
 			else
 			{
-				var colNumer = Random.Range (0, map1Collider2Ds.Length);
-				var points = map1Collider2Ds [colNumer].points;
+				var colliderIndex = Random.Range (0, map1Collider2Ds.Length);
+				var points = map1Collider2Ds [colliderIndex].points;
 				result = GetPointInTriangle (points[0], points[1], points[2]);
 				map = 1;
 			}
