@@ -805,14 +805,14 @@ public class MapPopup : MonoBehaviour
 			var taskData = new FactoryOrderTaskData ();
 			var decor = orderDecor.decors [removeList [j]];
 
-			var itemIdV2 = taskData.itemId = decor.decor;
-			left = itemIdV2.IndexOf ('(');
-			right = itemIdV2.IndexOf (')');
-			var itemRealId = itemIdV2;
+			var taskItemId = taskData.itemId = decor.decor;
+			left = taskItemId.IndexOf ('(');
+			right = taskItemId.IndexOf (')');
+			var itemRealId = taskItemId;
 
 			if (left > -1 && right > -1 && right > left)
 			{
-				itemRealId = itemIdV2.Substring (0, left);
+				itemRealId = taskItemId.Substring (0, left);
 			}
 			taskData.itemRealId = itemRealId;
 			var materials = new double[ 8 ];
