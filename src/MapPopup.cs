@@ -785,11 +785,11 @@ public class MapPopup : MonoBehaviour
 
 		var numOfDecor = Random.Range (4, 7);
 
-		var removeList = new List<int> ();
+		var decorIndices = new List<int> ();
 
 		for (int i = 0; i < orderDecor.decors.Length; ++i)
 		{
-			removeList.Add (i);
+			decorIndices.Add (i);
 		}
 
 		// Randomly drops indices until numOfDecor are left, keeping the rest in decor order. With
@@ -797,13 +797,13 @@ public class MapPopup : MonoBehaviour
 		// them are kept.
 		for (int i = 0; i < orderDecor.decors.Length - numOfDecor; ++i)
 		{
-			removeList.RemoveAt (Random.Range (0, removeList.Count));
+			decorIndices.RemoveAt (Random.Range (0, decorIndices.Count));
 		}
 
-		for (int j = 0; j < removeList.Count; ++j)
+		for (int j = 0; j < decorIndices.Count; ++j)
 		{
 			var taskData = new FactoryOrderTaskData ();
-			var decor = orderDecor.decors [removeList [j]];
+			var decor = orderDecor.decors [decorIndices [j]];
 
 			var taskItemId = taskData.itemId = decor.decor;
 			left = taskItemId.IndexOf ('(');
