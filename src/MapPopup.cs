@@ -703,8 +703,7 @@ public class MapPopup : MonoBehaviour
 		ServiceCenter.Instance.playerData.mapOrderData.order2Cancelled = false;
 		ServiceCenter.Instance.playerData.mapOrderData.order3Cancelled = false;
 
-		DateTime theTime = DateTime.Now;
-		DateTime futureTime = theTime.AddHours (1.0);
+		DateTime futureTime = DateTime.Now.AddHours (1.0);
 		// The deadline is saved as local-time text in the current culture's format. CountDown and
 		// ShowPopup read it back with DateTime.Parse, so both sides must use the same culture.
 		ServiceCenter.Instance.playerData.mapOrderData.timeRemaining = futureTime.ToString();
@@ -950,8 +949,6 @@ public class MapPopup : MonoBehaviour
 			pointInParallelogram.y = 1 - pointInParallelogram.y;
 		}
 
-		Vector3 pointInTriangle = a + edgeAB * pointInParallelogram.x + edgeAC * pointInParallelogram.y;
-
-		return pointInTriangle;
+		return a + edgeAB * pointInParallelogram.x + edgeAC * pointInParallelogram.y;
 	}
 }
