@@ -596,7 +596,7 @@ public class MapPopup : MonoBehaviour
 		}
 
 		// The ids drawn lie strictly between range[currentMapOrder - 1] and range[currentMapOrder
-		// + 1]. With range0 and currentMapOrder 3, prevIndex is 8 + 1 = 9? No: range0[2] is 6, so
+		// + 1]. With range0 and currentMapOrder 3, range0[2] is 6, so
 		// prevIndex is 7 and nextIndex is range0[4] - 1 = 9, giving ids 7 to 9.
 		var prevIndex = 0;
 		var nextIndex = 0;
