@@ -186,7 +186,7 @@ public class BoosterPopup : MonoBehaviour
             noBoosterText.gameObject.SetActive(false);
 
             // Counts repeats per id so the second copy of an id is named id+++2, the third id+++3.
-            Dictionary<string, int> istrIndex = new Dictionary<string, int>();
+            Dictionary<string, int> copyCounts = new Dictionary<string, int>();
 
             for (int i = 0; i < ServiceCenter.Instance.playerData.usingBoosters.Count; i++)
             {
@@ -253,14 +253,14 @@ public class BoosterPopup : MonoBehaviour
                 // End time kept as text so Update can parse it every frame.
                 item.transform.Find("TimerHide").GetComponent<Text>().text = booster.timeRemaining;
                 item.transform.Find("Image").GetComponent<Image>().sprite = GetBoosterSpriteByID(booster.id);
-                if (istrIndex.ContainsKey(booster.id))
+                if (copyCounts.ContainsKey(booster.id))
                 {
-                    istrIndex[booster.id] = istrIndex[booster.id] + 1;
-                    item.name = booster.id + "+++" + istrIndex[booster.id];
+                    copyCounts[booster.id] = copyCounts[booster.id] + 1;
+                    item.name = booster.id + "+++" + copyCounts[booster.id];
                 }
                 else
                 {
-                    istrIndex.Add(booster.id, 1);
+                    copyCounts.Add(booster.id, 1);
                     item.name = booster.id;
                 }
             }
