@@ -283,10 +283,10 @@ public class BoosterPopup : MonoBehaviour
         }
         else
         {
-            // tmp keeps the first BoosterData seen for each id, in first-seen order; row i relies
+            // firstBoosters keeps the first BoosterData seen for each id, in first-seen order; row i relies
             // on boosterCountList following the same insertion order.
             Dictionary<string, int> boosterCounts = new Dictionary<string, int>();
-            List<BoosterData> tmp = new List<BoosterData>();
+            List<BoosterData> firstBoosters = new List<BoosterData>();
 
             for (int i = 0; i < ServiceCenter.Instance.playerData.haveBoosters.Count; i++)
             {
@@ -298,7 +298,7 @@ public class BoosterPopup : MonoBehaviour
                 else
                 {
                     boosterCounts.Add(booster.id, 1);
-                    tmp.Add(booster);
+                    firstBoosters.Add(booster);
                 }
             }
 
@@ -309,7 +309,7 @@ public class BoosterPopup : MonoBehaviour
             {
                 // The row shows and uses this first instance; its count comes from
                 // boosterCountList.
-                BoosterData booster = tmp[i];
+                BoosterData booster = firstBoosters[i];
 
                 GameObject item = null;
                 if (i + 1 < haveBoosterContent.childCount)
