@@ -386,27 +386,27 @@ public class BoosterPopup : MonoBehaviour
 
                         double goldPerSec = FactorySceneUI.Instance.GetCurrentGoldPerSec();
 
-                        string str = "";
+                        string durationText = "";
 
                         int hoursLeft = (int)(booster.dRemainingSeconds / 60) / 60;
                         int minutesLeft = (int)(booster.dRemainingSeconds / 60) - hoursLeft * 60;
 
                         if (hoursLeft > 0)
                         {
-                            str = string.Format("{0:D2} hours?", hoursLeft);
+                            durationText = string.Format("{0:D2} hours?", hoursLeft);
                         }
                         else if (minutesLeft > 0)
                         {
-                            str = string.Format("{0:D2} minutes?", minutesLeft);
+                            durationText = string.Format("{0:D2} minutes?", minutesLeft);
                         }
                         else
                         {
-                            str = string.Format("{0:D2} seconds?", (int)(booster.dRemainingSeconds));
+                            durationText = string.Format("{0:D2} seconds?", (int)(booster.dRemainingSeconds));
                         }
 
                         // Payout is the booster duration times current gold per second, e.g. 3600
                         // seconds at 10 per second gives 36000.
-                        valueText.text = "You will get " + FactorySceneUI.Instance.templateList.ParseToString(booster.dRemainingSeconds * goldPerSec) + " coin for " + str;
+                        valueText.text = "You will get " + FactorySceneUI.Instance.templateList.ParseToString(booster.dRemainingSeconds * goldPerSec) + " coin for " + durationText;
                         directUseButton.onClick.RemoveAllListeners();
                         directUseButton.onClick.AddListener(() =>
                         {
