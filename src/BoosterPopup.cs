@@ -440,8 +440,7 @@ public class BoosterPopup : MonoBehaviour
 
                             FactorySceneUI.Instance?.OnAchievementChanged();
 
-                            string value = "Use_" + booster.id;
-                            ServiceCenter.Instance.AnalyticTracking(value);
+                            ServiceCenter.Instance.AnalyticTracking("Use_" + booster.id);
                         });
                     }
                     else
@@ -504,8 +503,7 @@ public class BoosterPopup : MonoBehaviour
 
                             FactorySceneUI.Instance?.OnAchievementChanged();
 
-                            string value = "Use_" + booster.id;
-                            ServiceCenter.Instance.AnalyticTracking(value);
+                            ServiceCenter.Instance.AnalyticTracking("Use_" + booster.id);
                         });
                     }
                 });
