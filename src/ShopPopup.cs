@@ -177,8 +177,8 @@ public class ShopPopup : MonoBehaviour
             // booster.time is in seconds and only the largest nonzero unit is shown. For example,
             // 5400 gives hour 1, minute 30 and the label "01h", while 90 gives hour 0, minute 1
             // and "01m".
-            int hour = (int)(booster.time / 60 / 60);
-            int minute = (int)((booster.time / 60) - (hour * 60));
+            int hour = booster.time / 60 / 60;
+            int minute = (booster.time / 60) - (hour * 60);
 
             if (hour > 0)
             {
