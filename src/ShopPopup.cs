@@ -272,9 +272,7 @@ public class ShopPopup : MonoBehaviour
                 ServiceCenter.Instance.playerData.gem.value -= booster.price;
                 trackingService.UpdateObject(ServiceCenter.Instance.playerData.gem);
 
-                string strTrackingBuy = "Buy_" + booster.id;
-            
-                ServiceCenter.Instance.AnalyticTracking(strTrackingBuy);
+                ServiceCenter.Instance.AnalyticTracking("Buy_" + booster.id);
             });
             
             // Sets the starting button state; after this, UpdateGem keeps it current.
