@@ -166,8 +166,7 @@ public class CraftDecorPopup : MonoBehaviour
     IEnumerator BuildTimer(int buildTime)
     {
         decorTimerText.gameObject.SetActive(true);
-        var currentTime = System.DateTime.Now;
-        var fillTime = currentTime.AddSeconds(buildTime);
+        var fillTime = System.DateTime.Now.AddSeconds(buildTime);
         var diffTime = fillTime.Subtract(System.DateTime.Now);
         // Ticks at most once per second and waits only the remaining fraction on the last tick.
         while (diffTime.TotalSeconds > 0)
