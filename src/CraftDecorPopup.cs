@@ -157,9 +157,9 @@ public class CraftDecorPopup : MonoBehaviour
             });
     }
 
-    IEnumerator DelayClose(float f)
+    IEnumerator DelayClose(float delay)
     {
-        yield return new WaitForSeconds(f);
+        yield return new WaitForSeconds(delay);
         ClosePopup();
     }
 

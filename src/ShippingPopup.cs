@@ -234,9 +234,9 @@ public class ShippingPopup : MonoBehaviour
         canStartRelease = false;
     }
 
-    IEnumerator DelayClose(float f)
+    IEnumerator DelayClose(float delay)
     {
-        yield return new WaitForSeconds(f);
+        yield return new WaitForSeconds(delay);
         Close();
     }
 }
