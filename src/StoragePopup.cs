@@ -20,8 +20,7 @@ public class StoragePopup : MonoBehaviour
         // Text i shows material i, so materials needs at least as many entries as materialTexts.
         for(int i = 0; i < materialTexts.Length; i++)
         {
-            double num = ServiceCenter.Instance.playerData.material.materials[i];
-            materialTexts[i].text = FactorySceneUI.Instance.templateList.ParseToString(num);
+            materialTexts[i].text = FactorySceneUI.Instance.templateList.ParseToString(ServiceCenter.Instance.playerData.material.materials[i]);
         }
         // Amounts are filled in before activation, so the popup never appears with old values.
         gameObject.SetActive(true);
