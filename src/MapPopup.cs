@@ -561,8 +561,7 @@ public class MapPopup : MonoBehaviour
 	/// </summary>
 	private void RefreshNewOrder()
 	{
-		var orders = FactorySceneUI.Instance.orderDecorScriptable.orderDecors;
-		var maxOrder = orders.Count;
+		var maxOrder = FactorySceneUI.Instance.orderDecorScriptable.orderDecors.Count;
 
 		var range0 = new[] { 2, 4, 6, 8, 10, 12, 14, 16, 18, 20 };
 		var range1 = new[] { 2, 6, 12, 18, 22, 24, 26, 28, 30, 32 };
