@@ -186,7 +186,7 @@ public class BoosterPopup : MonoBehaviour
             noBoosterText.gameObject.SetActive(false);
 
             // Counts repeats per id so the second copy of an id is named id+++2, the third id+++3.
-            Dictionary<string, int> istrIndex = new Dictionary<string, int>();
+            Dictionary<string, int> copyCounts = new Dictionary<string, int>();
 
             for (int i = 0; i < ServiceCenter.Instance.playerData.usingBoosters.Count; i++)
             {
@@ -253,14 +253,14 @@ public class BoosterPopup : MonoBehaviour
                 // End time kept as text so Update can parse it every frame.
                 item.transform.Find("TimerHide").GetComponent<Text>().text = booster.timeRemaining;
                 item.transform.Find("Image").GetComponent<Image>().sprite = GetBoosterSpriteByID(booster.id);
-                if (istrIndex.ContainsKey(booster.id))
+                if (copyCounts.ContainsKey(booster.id))
                 {
-                    istrIndex[booster.id] = istrIndex[booster.id] + 1;
-                    item.name = booster.id + "+++" + istrIndex[booster.id];
+                    copyCounts[booster.id] = copyCounts[booster.id] + 1;
+                    item.name = booster.id + "+++" + copyCounts[booster.id];
                 }
                 else
                 {
-                    istrIndex.Add(booster.id, 1);
+                    copyCounts.Add(booster.id, 1);
                     item.name = booster.id;
                 }
             }
@@ -283,10 +283,10 @@ public class BoosterPopup : MonoBehaviour
         }
         else
         {
-            // tmp keeps the first BoosterData seen for each id, in first-seen order; row i relies
+            // firstBoosters keeps the first BoosterData seen for each id, in first-seen order; row i relies
             // on boosterCountList following the same insertion order.
             Dictionary<string, int> boosterCounts = new Dictionary<string, int>();
-            List<BoosterData> tmp = new List<BoosterData>();
+            List<BoosterData> firstBoosters = new List<BoosterData>();
 
             for (int i = 0; i < ServiceCenter.Instance.playerData.haveBoosters.Count; i++)
             {
@@ -298,7 +298,7 @@ public class BoosterPopup : MonoBehaviour
                 else
                 {
                     boosterCounts.Add(booster.id, 1);
-                    tmp.Add(booster);
+                    firstBoosters.Add(booster);
                 }
             }
 
@@ -309,7 +309,7 @@ public class BoosterPopup : MonoBehaviour
             {
                 // The row shows and uses this first instance; its count comes from
                 // boosterCountList.
-                BoosterData booster = tmp[i];
+                BoosterData booster = firstBoosters[i];
 
                 GameObject item = null;
                 if (i + 1 < haveBoosterContent.childCount)
@@ -386,27 +386,27 @@ public class BoosterPopup : MonoBehaviour
 
                         double goldPerSec = FactorySceneUI.Instance.GetCurrentGoldPerSec();
 
-                        string str = "";
+                        string durationText = "";
 
                         int hoursLeft = (int)(booster.dRemainingSeconds / 60) / 60;
                         int minutesLeft = (int)(booster.dRemainingSeconds / 60) - hoursLeft * 60;
 
                         if (hoursLeft > 0)
                         {
-                            str = string.Format("{0:D2} hours?", hoursLeft);
+                            durationText = string.Format("{0:D2} hours?", hoursLeft);
                         }
                         else if (minutesLeft > 0)
                         {
-                            str = string.Format("{0:D2} minutes?", minutesLeft);
+                            durationText = string.Format("{0:D2} minutes?", minutesLeft);
                         }
                         else
                         {
-                            str = string.Format("{0:D2} seconds?", (int)(booster.dRemainingSeconds));
+                            durationText = string.Format("{0:D2} seconds?", (int)(booster.dRemainingSeconds));
                         }
 
                         // Payout is the booster duration times current gold per second, e.g. 3600
                         // seconds at 10 per second gives 36000.
-                        valueText.text = "You will get " + FactorySceneUI.Instance.templateList.ParseToString(booster.dRemainingSeconds * goldPerSec) + " coin for " + str;
+                        valueText.text = "You will get " + FactorySceneUI.Instance.templateList.ParseToString(booster.dRemainingSeconds * goldPerSec) + " coin for " + durationText;
                         directUseButton.onClick.RemoveAllListeners();
                         directUseButton.onClick.AddListener(() =>
                         {
@@ -440,8 +440,7 @@ public class BoosterPopup : MonoBehaviour
 
                             FactorySceneUI.Instance?.OnAchievementChanged();
 
-                            string value = "Use_" + booster.id;
-                            ServiceCenter.Instance.AnalyticTracking(value);
+                            ServiceCenter.Instance.AnalyticTracking("Use_" + booster.id);
                         });
                     }
                     else
@@ -504,8 +503,7 @@ public class BoosterPopup : MonoBehaviour
 
                             FactorySceneUI.Instance?.OnAchievementChanged();
 
-                            string value = "Use_" + booster.id;
-                            ServiceCenter.Instance.AnalyticTracking(value);
+                            ServiceCenter.Instance.AnalyticTracking("Use_" + booster.id);
                         });
                     }
                 });

@@ -157,17 +157,16 @@ public class CraftDecorPopup : MonoBehaviour
             });
     }
 
-    IEnumerator DelayClose(float f)
+    IEnumerator DelayClose(float delay)
     {
-        yield return new WaitForSeconds(f);
+        yield return new WaitForSeconds(delay);
         ClosePopup();
     }
 
     IEnumerator BuildTimer(int buildTime)
     {
         decorTimerText.gameObject.SetActive(true);
-        var currentTime = System.DateTime.Now;
-        var fillTime = currentTime.AddSeconds(buildTime);
+        var fillTime = System.DateTime.Now.AddSeconds(buildTime);
         var diffTime = fillTime.Subtract(System.DateTime.Now);
         // Ticks at most once per second and waits only the remaining fraction on the last tick.
         while (diffTime.TotalSeconds > 0)

@@ -267,21 +267,21 @@ public class MapPopup : MonoBehaviour
 			// Shows the stars earned inside the current block of 30 fame. fameCount 25 shows 2
 			// stars. A full block, such as 30 at prestige 2, shows 3 stars instead of 0 while that
 			// expansion is still unclaimed.
-			var decreaseStar = (ServiceCenter.Instance.playerData.fameCount % 30 / 10) % 3;
-			if (decreaseStar == 0 && prestigeCount < ServiceCenter.Instance.playerData.fameCount / 10)
+			var starCount = (ServiceCenter.Instance.playerData.fameCount % 30 / 10) % 3;
+			if (starCount == 0 && prestigeCount < ServiceCenter.Instance.playerData.fameCount / 10)
 			{
-				decreaseStar = 3;
+				starCount = 3;
 			}
 
-			if (decreaseStar > 0)
+			if (starCount > 0)
 			{
 				star1.SetActive (true);
 			}
-			if (decreaseStar > 1)
+			if (starCount > 1)
 			{
 				star2.SetActive (true);
 			}
-			if (decreaseStar > 2)
+			if (starCount > 2)
 			{
 				star3.SetActive (true);
 			}
@@ -561,8 +561,7 @@ public class MapPopup : MonoBehaviour
 	/// </summary>
 	private void RefreshNewOrder()
 	{
-		var orders = FactorySceneUI.Instance.orderDecorScriptable.orderDecors;
-		var maxOrder = orders.Count;
+		var maxOrder = FactorySceneUI.Instance.orderDecorScriptable.orderDecors.Count;
 
 		var range0 = new[] { 2, 4, 6, 8, 10, 12, 14, 16, 18, 20 };
 		var range1 = new[] { 2, 6, 12, 18, 22, 24, 26, 28, 30, 32 };
@@ -596,7 +595,7 @@ public class MapPopup : MonoBehaviour
 		}
 
 		// The ids drawn lie strictly between range[currentMapOrder - 1] and range[currentMapOrder
-		// + 1]. With range0 and currentMapOrder 3, prevIndex is 8 + 1 = 9? No: range0[2] is 6, so
+		// + 1]. With range0 and currentMapOrder 3, range0[2] is 6, so
 		// prevIndex is 7 and nextIndex is range0[4] - 1 = 9, giving ids 7 to 9.
 		var prevIndex = 0;
 		var nextIndex = 0;
@@ -703,8 +702,7 @@ public class MapPopup : MonoBehaviour
 		ServiceCenter.Instance.playerData.mapOrderData.order2Cancelled = false;
 		ServiceCenter.Instance.playerData.mapOrderData.order3Cancelled = false;
 
-		DateTime theTime = DateTime.Now;
-		DateTime futureTime = theTime.AddHours (1.0);
+		DateTime futureTime = DateTime.Now.AddHours (1.0);
 		// The deadline is saved as local-time text in the current culture's format. CountDown and
 		// ShowPopup read it back with DateTime.Parse, so both sides must use the same culture.
 		ServiceCenter.Instance.playerData.mapOrderData.timeRemaining = futureTime.ToString();
@@ -785,11 +783,11 @@ public class MapPopup : MonoBehaviour
 
 		var numOfDecor = Random.Range (4, 7);
 
-		var removeList = new List<int> ();
+		var decorIndices = new List<int> ();
 
 		for (int i = 0; i < orderDecor.decors.Length; ++i)
 		{
-			removeList.Add (i);
+			decorIndices.Add (i);
 		}
 
 		// Randomly drops indices until numOfDecor are left, keeping the rest in decor order. With
@@ -797,22 +795,22 @@ public class MapPopup : MonoBehaviour
 		// them are kept.
 		for (int i = 0; i < orderDecor.decors.Length - numOfDecor; ++i)
 		{
-			removeList.RemoveAt (Random.Range (0, removeList.Count));
+			decorIndices.RemoveAt (Random.Range (0, decorIndices.Count));
 		}
 
-		for (int j = 0; j < removeList.Count; ++j)
+		for (int j = 0; j < decorIndices.Count; ++j)
 		{
 			var taskData = new FactoryOrderTaskData ();
-			var decor = orderDecor.decors [removeList [j]];
+			var decor = orderDecor.decors [decorIndices [j]];
 
-			var itemIdV2 = taskData.itemId = decor.decor;
-			left = itemIdV2.IndexOf ('(');
-			right = itemIdV2.IndexOf (')');
-			var itemRealId = itemIdV2;
+			var taskItemId = taskData.itemId = decor.decor;
+			left = taskItemId.IndexOf ('(');
+			right = taskItemId.IndexOf (')');
+			var itemRealId = taskItemId;
 
 			if (left > -1 && right > -1 && right > left)
 			{
-				itemRealId = itemIdV2.Substring (0, left);
+				itemRealId = taskItemId.Substring (0, left);
 			}
 			taskData.itemRealId = itemRealId;
 			var materials = new double[ 8 ];
@@ -879,8 +877,8 @@ public class MapPopup : MonoBehaviour
 
 		if (mapIndex == 0)
 		{
-			var colNumer = Random.Range (0, map1Collider2Ds.Length);
-			var points = map1Collider2Ds [colNumer].points;
+			var colliderIndex = Random.Range (0, map1Collider2Ds.Length);
+			var points = map1Collider2Ds [colliderIndex].points;
 			// Only the first three points of each collider are used, so every collider must be a
 			// triangle with at least three points.
 			result = GetPointInTriangle (points[0], points[1], points[2]);
@@ -892,15 +890,15 @@ public class MapPopup : MonoBehaviour
 			var mapNumber = Random.Range (0, 2);
 			if (mapNumber == 0)
 			{
-				var colNumer = Random.Range (0, map2Collider2Ds.Length);
-				var points = map2Collider2Ds [colNumer].points;
+				var colliderIndex = Random.Range (0, map2Collider2Ds.Length);
+				var points = map2Collider2Ds [colliderIndex].points;
 				result = GetPointInTriangle (points[0], points[1], points[2]);
 				map = 2;
 			}
 			else
 			{
-				var colNumer = Random.Range (0, map1Collider2Ds.Length);
-				var points = map1Collider2Ds [colNumer].points;
+				var colliderIndex = Random.Range (0, map1Collider2Ds.Length);
+				var points = map1Collider2Ds [colliderIndex].points;
 				result = GetPointInTriangle (points[0], points[1], points[2]);
 				map = 1;
 			}
@@ -910,22 +908,22 @@ public class MapPopup : MonoBehaviour
 			var mapNumber = Random.Range (0, 3);
 			if (mapNumber == 0)
 			{
-				var colNumer = Random.Range (0, map3Collider2Ds.Length);
-				var points = map3Collider2Ds [colNumer].points;
+				var colliderIndex = Random.Range (0, map3Collider2Ds.Length);
+				var points = map3Collider2Ds [colliderIndex].points;
 				result = GetPointInTriangle (points[0], points[1], points[2]);
 				map = 3;
 			}
 			else if (mapNumber == 1)
 			{
-				var colNumer = Random.Range (0, map2Collider2Ds.Length);
-				var points = map2Collider2Ds [colNumer].points;
+				var colliderIndex = Random.Range (0, map2Collider2Ds.Length);
+				var points = map2Collider2Ds [colliderIndex].points;
 				result = GetPointInTriangle (points[0], points[1], points[2]);
 				map = 2;
 			}
 			else
 			{
-				var colNumer = Random.Range (0, map1Collider2Ds.Length);
-				var points = map1Collider2Ds [colNumer].points;
+				var colliderIndex = Random.Range (0, map1Collider2Ds.Length);
+				var points = map1Collider2Ds [colliderIndex].points;
 				result = GetPointInTriangle (points[0], points[1], points[2]);
 				map = 1;
 			}
@@ -950,8 +948,6 @@ public class MapPopup : MonoBehaviour
 			pointInParallelogram.y = 1 - pointInParallelogram.y;
 		}
 
-		Vector3 pointInTriangle = a + edgeAB * pointInParallelogram.x + edgeAC * pointInParallelogram.y;
-
-		return pointInTriangle;
+		return a + edgeAB * pointInParallelogram.x + edgeAC * pointInParallelogram.y;
 	}
 }

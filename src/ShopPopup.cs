@@ -177,8 +177,8 @@ public class ShopPopup : MonoBehaviour
             // booster.time is in seconds and only the largest nonzero unit is shown. For example,
             // 5400 gives hour 1, minute 30 and the label "01h", while 90 gives hour 0, minute 1
             // and "01m".
-            int hour = (int)(booster.time / 60 / 60);
-            int minute = (int)((booster.time / 60) - (hour * 60));
+            int hour = booster.time / 60 / 60;
+            int minute = (booster.time / 60) - (hour * 60);
 
             if (hour > 0)
             {
@@ -272,9 +272,7 @@ public class ShopPopup : MonoBehaviour
                 ServiceCenter.Instance.playerData.gem.value -= booster.price;
                 trackingService.UpdateObject(ServiceCenter.Instance.playerData.gem);
 
-                string strTrackingBuy = "Buy_" + booster.id;
-            
-                ServiceCenter.Instance.AnalyticTracking(strTrackingBuy);
+                ServiceCenter.Instance.AnalyticTracking("Buy_" + booster.id);
             });
             
             // Sets the starting button state; after this, UpdateGem keeps it current.
