@@ -78,7 +78,8 @@ public static partial class RoomScene
     }
 
     /// <summary>
-    /// An item's style picker (world space, switched off): the style list first, then its buttons; and
+    /// An item's style picker (world space, switched off): the style list first, its styles in a row over
+    /// the picker's buttons and in their columns, then the buttons; and
     /// above the item its shop block, a world-space button that edit mode shows and that opens the picker.
     /// </summary>
     static void Billboard(Item item, GameObject stylePref)
@@ -91,8 +92,9 @@ public static partial class RoomScene
         block.onClick.AddListener(() => board.gameObject.SetActive(true));
         board.gameObject.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;
         board.itemPref = stylePref;
-        var styles = UI<ScrollRect>("Styles", board.transform, 0, 150);
-        styles.content = UI("Content", styles.transform);
+        var styles = UI<ScrollRect>("Styles", board.transform, 0, 200);
+        styles.content = UI("Content", styles.transform, -240);
+        styles.content.gameObject.AddComponent<HorizontalLayoutGroup>().spacing = 60;
         UnityAction[] actions = { board.Confirm, board.Close, board.SendToStorage, board.GoBottomLayer };
         string[] names = { "Confirm", "Close", "Storage", "Bottom" };
         for (int i = 0; i < actions.Length; i++) Button(names[i], board.transform, -240 + i * 160, 0).onClick.AddListener(actions[i]);

@@ -58,9 +58,6 @@ public class RoomTests : GameTest
         Loop.Tick(Frame);
     }
 
-    /// <summary>A click on a button that others cover (lists have no layout here): its click handler.</summary>
-    static void Press(Transform button) => ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-
     /// <summary>Where a decor icon is let go to drop the item on its spot, or this far below it (the drop lands 100 px left of and above the finger).</summary>
     static Vector2 Spot(int n, float below = 0) => Spot(Decor(n), below);
 
@@ -257,12 +254,13 @@ public class RoomTests : GameTest
         var item = Decor(4);
         var board = OpenBillboard(item);
         var styles = board.transform.Find("Styles/Content");
-        Press(styles.Find("Theme2"));
+        Tap(styles.Find("Theme2"));
+        Assert.Same(item.itemLevelSprites[2].sprite, item.GetSpriteRenderer().sprite);
         Tap(board.transform.Find("Confirm"));
         Assert.True(UI.coinLimitAlert.activeSelf);
         Assert.Equal(150, PD.gold.value);
 
-        Press(styles.Find("Theme1"));
+        Tap(styles.Find("Theme1"));
         Tap(board.transform.Find("Confirm"));
         Loop.Run(0.4f);
         Assert.Equal(50, PD.gold.value);

@@ -140,25 +140,40 @@ namespace UnityEngine.UI
     }
 
     /// <summary>
-    /// Stacks its active children downwards, the first at its own origin, each its rect's height
-    /// and the spacing below the one before; the layout is rebuilt at the end of each frame, before
-    /// it is drawn.
+    /// Places its active children one after another, the first at its own origin and each next one
+    /// the child before's size and the spacing further on; the layout is rebuilt at the end of each
+    /// frame, before it is drawn.
     /// </summary>
-    public class VerticalLayoutGroup : UIBehaviour, IRequiresRectTransform
+    public abstract class HorizontalOrVerticalLayoutGroup : UIBehaviour, IRequiresRectTransform
     {
         [SerializeField] float layoutSpacing;
         public float spacing { get => layoutSpacing; set => layoutSpacing = value; }
 
+        /// <summary>From a child to the next one, given the child's rect.</summary>
+        internal abstract Vector3 Step(Rect rect);
+
         void LateUpdate()
         {
-            float y = 0;
+            var at = Vector3.zero;
             foreach (Transform child in transform)
             {
                 if (!child.gameObject.activeSelf) continue;
-                child.localPosition = new Vector3(0, y, 0);
-                y -= ((RectTransform)child).rect.height + layoutSpacing;
+                child.localPosition = at;
+                at += Step(((RectTransform)child).rect);
             }
         }
+    }
+
+    /// <summary>Stacks its rows downwards, each its height and the spacing below the one before.</summary>
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+        internal override Vector3 Step(Rect rect) => new Vector3(0, -(rect.height + spacing), 0);
+    }
+
+    /// <summary>Lines its children up rightwards, each its width and the spacing right of the one before.</summary>
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+        internal override Vector3 Step(Rect rect) => new Vector3(rect.width + spacing, 0, 0);
     }
 
     public class Shadow : UIBehaviour
